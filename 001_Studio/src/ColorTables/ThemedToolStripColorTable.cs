@@ -1,0 +1,17 @@
+using System.Drawing;
+using hsKExHsr6y98PJt29Lu;
+using PelbeRex.Core.Forms;
+
+namespace ColorTables
+{
+    /// <summary>
+    /// The begin, middle and end colours are the same, so the toolstrip background is drawn as a
+    /// flat fill with no gradient.
+    /// </summary>
+    class ThemedToolStripColorTable : PelbeRexToolStripColorTable
+    {
+        public override Color ToolStripGradientBegin { get { return ThemeColors2.klNrrwLx6i; } }
+        public override Color ToolStripGradientMiddle { get { return ThemeColors2.klNrrwLx6i; } }
+        public override Color ToolStripGradientEnd { get { return ThemeColors2.klNrrwLx6i; } }
+    }
+}

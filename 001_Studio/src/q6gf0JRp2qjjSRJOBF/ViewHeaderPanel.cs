@@ -1,0 +1,102 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+using PelbeRex.Core.Forms;
+using hsKExHsr6y98PJt29Lu;
+
+namespace q6gf0JRp2qjjSRJOBF
+{
+    /// <summary>
+    /// Title strip that paints its text and background differently when active.
+    /// </summary>
+    internal class ViewHeaderPanel : BasePanel
+    {
+        private readonly string m_Title;
+        private readonly SolidBrush m_ActiveTextBrush;
+        private readonly SolidBrush m_ActiveBackBrush;
+        private readonly SolidBrush m_InactiveTextBrush;
+        private readonly SolidBrush m_InactiveBackBrush;
+        private readonly StringFormat m_StringFormat;
+
+        private bool m_IsActive;
+
+        public ViewHeaderPanel(string title)
+        {
+            m_Title = title;
+
+            m_ActiveTextBrush = new SolidBrush(ThemeColors2.MNGr06gCw3);
+            m_InactiveTextBrush = new SolidBrush(ThemeColors2.oTDr81CJUn);
+            m_ActiveBackBrush = new SolidBrush(ThemeColors2.HijrNYoB8Q);
+            // Active and inactive backgrounds use the same color here, so only the text brush
+            // tells the states apart.
+            m_InactiveBackBrush = new SolidBrush(ThemeColors2.HijrNYoB8Q);
+
+            m_StringFormat = new StringFormat
+            {
+                Alignment = StringAlignment.Near,
+                LineAlignment = StringAlignment.Center,
+                Trimming = StringTrimming.None,
+                FormatFlags = StringFormatFlags.NoWrap
+            };
+
+            // Fixed 29-pixel strip docked to the top of its parent.
+            Height = 29;
+            Dock = DockStyle.Top;
+            Padding = new Padding(1);
+        }
+
+        public void SetActive(bool value)
+        {
+            // Repaints only on a real change, but the new state is stored before painting runs,
+            // since Invalidate only queues it.
+            if (value != m_IsActive)
+            {
+                Invalidate(true);
+            }
+            
+            m_IsActive = value;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && !IsDisposed)
+            {
+                m_ActiveTextBrush?.Dispose();
+                m_InactiveTextBrush?.Dispose();
+                m_ActiveBackBrush?.Dispose();
+                m_InactiveBackBrush?.Dispose();
+                m_StringFormat?.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            // Text starts 8 pixels in from the left edge and is centred vertically with no
+            // wrapping.
+            Rectangle rc = new Rectangle(Bounds.Left + 8, Bounds.Top, Bounds.Width - 8, Bounds.Height);
+
+            if (m_IsActive)
+            {
+                // Bounds is in the parent's coordinates; it lines up with this panel's own
+                // painting space only when the panel sits at the parent's top-left.
+                e.Graphics.FillRectangle(m_ActiveBackBrush, Bounds);
+                e.Graphics.DrawString(m_Title, Font, m_ActiveTextBrush, rc, m_StringFormat);
+            }
+            else
+            {
+                e.Graphics.FillRectangle(m_InactiveBackBrush, Bounds);
+                e.Graphics.DrawString(m_Title, Font, m_InactiveTextBrush, rc, m_StringFormat);
+            }
+
+            using (Pen p = new Pen(CoreFormsConstants.COLOR_CONTAINER_BORDER))
+            {
+                // Borders run along the clip rectangle's left, top and right sides, with no bottom
+                // line, so a partial repaint draws them at the clip edges.
+                e.Graphics.DrawLine(p, e.ClipRectangle.Left, e.ClipRectangle.Top, e.ClipRectangle.Left, e.ClipRectangle.Bottom - 1);
+                e.Graphics.DrawLine(p, e.ClipRectangle.Left, e.ClipRectangle.Top, e.ClipRectangle.Right - 1, e.ClipRectangle.Top);
+                e.Graphics.DrawLine(p, e.ClipRectangle.Right - 1, e.ClipRectangle.Top, e.ClipRectangle.Right - 1, e.ClipRectangle.Bottom - 1);
+            }
+        }
+    }
+}

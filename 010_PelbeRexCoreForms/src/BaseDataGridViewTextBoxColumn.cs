@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace PelbeRex.Core.Forms
+{
+	/// <summary>
+	/// BaseDataGridViewTextBoxColumn
+	/// </summary>
+	class BaseDataGridViewTextBoxColumn : DataGridViewTextBoxColumn
+	{
+	}
+}

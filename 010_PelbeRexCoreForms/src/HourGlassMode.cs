@@ -1,0 +1,18 @@
+namespace PelbeRex.Core.Forms
+{
+    /// <summary>
+    /// Enumerates the different modes for working the hour glass
+    /// </summary>
+    internal enum HourGlassMode
+    {
+        /// <summary>
+        /// Click occurred on the form
+        /// </summary>
+        Form,
+
+        /// <summary>
+        /// Click occurred in the application area (outside Form)
+        /// </summary>
+        Application
+    }
+}

@@ -1,0 +1,20 @@
+namespace Microsoft.Office.Interop.Excel
+{
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// Excel constants; several are negative, so they cannot be swapped for sequential values.
+    /// </summary>
+    [TypeIdentifier("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.XlHAlign")]
+    public enum XlHAlign
+    {
+        xlHAlignCenter = -4108,
+        xlHAlignCenterAcrossSelection = 7,
+        xlHAlignDistributed = -4117,
+        xlHAlignFill = 5,
+        xlHAlignGeneral = 1,
+        xlHAlignJustify = -4130,
+        xlHAlignLeft = -4131,
+        xlHAlignRight = -4152
+    }
+}

@@ -1,0 +1,8 @@
+namespace PelbeRex.Core
+{
+    internal enum ChartType
+    {
+        Line,
+        Column
+    }
+}

@@ -1,0 +1,12 @@
+namespace PelbeRex.Core
+{
+    /// <summary>
+    /// The quantity that splits a chart into facet panels.
+    /// </summary>
+    internal enum FacetVariable
+    {
+        Scenario,
+        Indicator,
+        Timestep
+    }
+}

@@ -1,0 +1,9 @@
+namespace PelbeRex.Core
+{
+    /// <summary>
+    /// Provides meta data about an update provider.
+    /// </summary>
+    internal class UpdateProviderMetaData : MetaDataClass
+    {
+    }
+}
