@@ -1029,7 +1029,7 @@ class CommandLineApplication : PelbeRexConsole
             String isPublish = item.IsPublish ? "Yes" : "No";
             String isReadOnly = item.IsReadOnly ? "Yes" : "No";
             // Any chart type other than LineChart is reported as "Column".
-            String chartType = item.ChartType == ChartType.LineChart ? "Line" : "Column";
+            String chartType = item.ChartType == ChartType.Line ? "Line" : "Column";
             output.Add(new String[] { Convert.ToString(item.Id), item.Name, isPublish, isReadOnly, chartType });
         }
 
@@ -1905,9 +1905,9 @@ class CommandLineApplication : PelbeRexConsole
             Project project = GetFileVizProjectWithResults(objectId, isMap, dataStore.Library);
             Layout layout = isMap ? CoreShared.GetMapVariableLayoutCheckExists(project, dataStore) : CoreShared.GetImageVariableLayoutCheckExists(project, dataStore);
 
-            // Descriptors are requested with true regardless of isMap, so maps and images both go
-            // through the same descriptor call here.
-            FileVizDescriptorCollection descriptors = vizManager.GetFileVizDescriptors(objectId, true, project, dataStore);
+            // Descriptors are requested with isMap, like the layout above, so an image reads its
+            // own criteria and not those of the map with the same Id.
+            FileVizDescriptorCollection descriptors = vizManager.GetFileVizDescriptors(objectId, isMap, project, dataStore);
 
             // GetTimesteps returns null when the active result scenarios have no timestep range,
             // and that null is passed straight to CreateTimestepList_FileViz.
@@ -2168,6 +2168,15 @@ class CommandLineApplication : PelbeRexConsole
     #endregion
 
     #region Helper Services
+
+    // The commands are dispatched from the constructor; nothing calls these two.
+    public override void RunAction()
+    {
+    }
+
+    public override void ParseDefinitions()
+    {
+    }
 
     /// <summary>
     /// Comparison is exact and case-sensitive. The initial false is only returned after the throw

@@ -1189,7 +1189,7 @@ namespace PelbeRex.Process.Auth
         private static void _writeEncryptedPersistedAuthStateToDisk(string serializedAuthState)
         {
             // get destination
-            string location = _resolveAuthStatePath(false);
+            string location = _resolveAuthStatePath(true);
 
             // remove old tokens
             if (File.Exists(location))
