@@ -1,9 +1,9 @@
-namespace PelbeRex.Core.Forms
+namespace PelbeRex.Apex.Forms
 {
     /// <summary>
     /// Enumerates the different modes for working the hour glass
     /// </summary>
-    internal enum HourGlassMode
+    public enum HourGlassMode
     {
         /// <summary>
         /// Click occurred on the form
