@@ -1,5 +1,4 @@
 using PelbeRex.Core;
-using PelbeRex.Core.Internal;
 using System;
 using System.Data;
 using System.Globalization;

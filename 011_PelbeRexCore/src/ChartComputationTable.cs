@@ -44,9 +44,9 @@ namespace PelbeRex.Core
             int iteration = GetIteration(row);
             int timestep = -1;
 
-            if (row.Table.Columns.Contains(CoreConstants.ColumnNameTimestep) && row[CoreConstants.ColumnNameTimestep] != DBNull.Value)
+            if (row.Table.Columns.Contains(CoreConstants.TIMESTEP_COLUMN_NAME) && row[CoreConstants.TIMESTEP_COLUMN_NAME] != DBNull.Value)
             {
-                timestep = CoreShared.DateTimeToOADateTimestep(Convert.ToDateTime(row[CoreConstants.ColumnNameTimestep], CultureInfo.InvariantCulture));
+                timestep = CoreShared.DateTimeToOADateTimestep(Convert.ToDateTime(row[CoreConstants.TIMESTEP_COLUMN_NAME], CultureInfo.InvariantCulture));
             }
             
             return GetKeyForIterationTimestep(iteration, timestep);
@@ -56,24 +56,24 @@ namespace PelbeRex.Core
         {
             // A missing or null iteration maps to 0, which is also where the fill loop starts when
             // a sheet has no iterations.
-            if (!row.Table.Columns.Contains(CoreConstants.ColumnNameIteration) || row[CoreConstants.ColumnNameIteration] == DBNull.Value)
+            if (!row.Table.Columns.Contains(CoreConstants.ITERATION_COLUMN_NAME) || row[CoreConstants.ITERATION_COLUMN_NAME] == DBNull.Value)
             {
                 return 0;
             }
 
-            return Convert.ToInt32(row[CoreConstants.ColumnNameIteration]);
+            return Convert.ToInt32(row[CoreConstants.ITERATION_COLUMN_NAME]);
         }
 
         private static int GetTimestep(DataRow row)
         {
             // A missing or null timestep maps to -1, which matches the single "t-1" column used
             // when no timesteps are given.
-            if (!row.Table.Columns.Contains(CoreConstants.ColumnNameTimestep) || row[CoreConstants.ColumnNameTimestep] == DBNull.Value)
+            if (!row.Table.Columns.Contains(CoreConstants.TIMESTEP_COLUMN_NAME) || row[CoreConstants.TIMESTEP_COLUMN_NAME] == DBNull.Value)
             {
                 return -1;
             }
 
-            return Convert.ToInt32(row[CoreConstants.ColumnNameTimestep]);
+            return Convert.ToInt32(row[CoreConstants.TIMESTEP_COLUMN_NAME]);
         }
 
         /// <summary>
@@ -82,14 +82,14 @@ namespace PelbeRex.Core
         /// </summary>
         private static void GuaranteeDataColumns(DataTable dt)
         {
-            if (!dt.Columns.Contains(CoreConstants.ColumnNameIteration))
+            if (!dt.Columns.Contains(CoreConstants.ITERATION_COLUMN_NAME))
             {
-                dt.Columns.Add(new DataColumn(CoreConstants.ColumnNameIteration, typeof(int)));
+                dt.Columns.Add(new DataColumn(CoreConstants.ITERATION_COLUMN_NAME, typeof(int)));
             }
 
-            if (!dt.Columns.Contains(CoreConstants.ColumnNameTimestep))
+            if (!dt.Columns.Contains(CoreConstants.TIMESTEP_COLUMN_NAME))
             {
-                dt.Columns.Add(new DataColumn(CoreConstants.ColumnNameTimestep, typeof(int)));
+                dt.Columns.Add(new DataColumn(CoreConstants.TIMESTEP_COLUMN_NAME, typeof(int)));
             }
         }
 
@@ -145,14 +145,14 @@ namespace PelbeRex.Core
             ssWhere = string.Format(
                 CultureInfo.InvariantCulture,
                 "([{0}]={1})",
-                CoreConstants.ColumnNameScenarioId,
+                CoreConstants.SCENARIO_ID_COLUMN_NAME,
                 datasheet.Scenario.Id);
 
             sumClause = string.Format(
                 CultureInfo.InvariantCulture,
                 "SUM([{0}]) AS {1}",
                 descriptor.ColumnName,
-                CoreConstants.ColumnNameSumOfAmount);
+                CoreConstants.SUM_OF_AMOUNT_COLUMN_NAME);
 
             if (descriptor.VariableSourceColumnName != null)
             {
@@ -195,7 +195,7 @@ namespace PelbeRex.Core
 
             // Only applied when the sheet has a transformer column. A null TransformerId selects
             // the rows that have no transformer.
-            if (datasheet.Columns.Contains(CoreConstants.ColumnNameTransformerId))
+            if (datasheet.Columns.Contains(CoreConstants.TRANSFORMER_ID_COLUMN_NAME))
             {
                 if (descriptor.TransformerId != null)
                 {
@@ -214,43 +214,43 @@ namespace PelbeRex.Core
                 }
             }
 
-            ssIncludesIteration = datasheet.Columns.Contains(CoreConstants.ColumnNameIteration);
-            ssIncludesTimestep = datasheet.Columns.Contains(CoreConstants.ColumnNameTimestep);
+            ssIncludesIteration = datasheet.Columns.Contains(CoreConstants.ITERATION_COLUMN_NAME);
+            ssIncludesTimestep = datasheet.Columns.Contains(CoreConstants.TIMESTEP_COLUMN_NAME);
 
             if (ssIncludesIteration & ssIncludesTimestep)
             {
                 sql = string.Format(
                     CultureInfo.InvariantCulture,
                     "SELECT {0},{1},{2} FROM [{3}] WHERE {4} GROUP BY [{5}],[{6}]",
-                    CoreConstants.ColumnNameIteration,
-                    CoreConstants.ColumnNameTimestep,
+                    CoreConstants.ITERATION_COLUMN_NAME,
+                    CoreConstants.TIMESTEP_COLUMN_NAME,
                     sumClause,
                     descriptor.DatasheetName,
                     ssWhere,
-                    CoreConstants.ColumnNameIteration,
-                    CoreConstants.ColumnNameTimestep);
+                    CoreConstants.ITERATION_COLUMN_NAME,
+                    CoreConstants.TIMESTEP_COLUMN_NAME);
             }
             else if (ssIncludesIteration)
             {
                 sql = string.Format(
                     CultureInfo.InvariantCulture,
                     "SELECT {0},{1} FROM [{2}] WHERE {3} GROUP BY [{4}]",
-                    CoreConstants.ColumnNameIteration,
+                    CoreConstants.ITERATION_COLUMN_NAME,
                     sumClause,
                     descriptor.DatasheetName,
                     ssWhere,
-                    CoreConstants.ColumnNameIteration);
+                    CoreConstants.ITERATION_COLUMN_NAME);
             }
             else if (ssIncludesTimestep)
             {
                 sql = string.Format(
                     CultureInfo.InvariantCulture,
                     "SELECT {0},{1} FROM [{2}] WHERE {3} GROUP BY [{4}]",
-                    CoreConstants.ColumnNameTimestep,
+                    CoreConstants.TIMESTEP_COLUMN_NAME,
                     sumClause,
                     descriptor.DatasheetName,
                     ssWhere,
-                    CoreConstants.ColumnNameTimestep);
+                    CoreConstants.TIMESTEP_COLUMN_NAME);
             }
             else
             {
@@ -380,7 +380,7 @@ namespace PelbeRex.Core
                 string ssKey;
                 
                 ssKey = (isTimestepDateTime ? GetKeyForRowAsDateTime(ssRow) : GetKeyForRow(ssRow));
-                object ssValue = ssRow[CoreConstants.ColumnNameSumOfAmount];
+                object ssValue = ssRow[CoreConstants.SUM_OF_AMOUNT_COLUMN_NAME];
                 
                 // Null sums are skipped, and only the first row for a duplicate key is kept.
                 if (ssValue != System.DBNull.Value && !ssValues.ContainsKey(ssKey))
@@ -394,7 +394,7 @@ namespace PelbeRex.Core
 
             // Both conditions are needed. When minimumIteration has a value, maximumIteration must
             // have one too, or .Value throws. Otherwise the loop runs once, for iteration 0.
-            if (minimumIteration.HasValue & ssDataSheet.Columns.Contains(CoreConstants.ColumnNameIteration))
+            if (minimumIteration.HasValue & ssDataSheet.Columns.Contains(CoreConstants.ITERATION_COLUMN_NAME))
             {
                 ssMinIteration = minimumIteration.Value;
                 ssMaxIteration = maximumIteration.Value;

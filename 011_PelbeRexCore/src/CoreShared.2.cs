@@ -1137,7 +1137,7 @@ namespace PelbeRex.Core
 
             // Reached only when the named package is not listed as required by the current
             // package.
-            ThrowPackageException("Package ", builtForPkgName, " is not a required package of ", currentPackage.Name);
+            ThrowPackageException("Package {0} is not a required package of {1}", builtForPkgName, currentPackage.Name);
             return null;
         }
 
@@ -1204,5 +1204,892 @@ namespace PelbeRex.Core
 
             return GetRawDataMaxValue(scenario, yDescriptors, xDescriptor, "Timestep", null, store);
         }
+    
+
+        #region Pipeline
+
+        private static List<TransformerRecord> GetTransformerRecordsById(Project project, DataStore store, out Dictionary<int, TransformerRecord> byId)
+        {
+            List<TransformerRecord> records = new List<TransformerRecord>();
+            byId = new Dictionary<int, TransformerRecord>();
+
+            foreach (DataRow row in project.GetDataSheet("core_Transformer").GetData(store).Rows)
+            {
+                if (row.RowState != DataRowState.Deleted)
+                {
+                    TransformerRecord r = new TransformerRecord(row);
+                    records.Add(r);
+                    byId[r.Id] = r;
+                }
+            }
+
+            return records;
+        }
+
+        /// <summary>
+        /// Returns the stage name ids of the scenario's pipeline (core_Pipeline) in run order. Rows
+        /// without a run order come last, in the order they are stored.
+        /// </summary>
+        internal static List<int> GetPipelineStageIds(Scenario scenario, DataStore store)
+        {
+            List<KeyValuePair<int, int?>> stages = new List<KeyValuePair<int, int?>>();
+
+            foreach (DataRow row in scenario.GetDataSheet("core_Pipeline").GetData(store).Rows)
+            {
+                if (row.RowState != DataRowState.Deleted && row["StageNameId"] != DBNull.Value)
+                {
+                    stages.Add(new KeyValuePair<int, int?>(
+                        Convert.ToInt32(row["StageNameId"], CultureInfo.InvariantCulture), GetNullableInt(row, "RunOrder")));
+                }
+            }
+
+            return stages
+                .Select((kvp, i) => new { kvp.Key, Order = kvp.Value ?? int.MaxValue, Index = i })
+                .OrderBy(s => s.Order).ThenBy(s => s.Index)
+                .Select(s => s.Key)
+                .ToList();
+        }
+
+        /// <summary>
+        /// The transformers of one stage (core_StageValue rows of that stage name), in run order.
+        /// </summary>
+        internal static List<TransformerRecord> GetPipelineTransformersForStage(Scenario scenario, int stageId, DataStore store)
+        {
+            Project project = scenario.Project;
+            GetTransformerRecordsById(project, store, out Dictionary<int, TransformerRecord> byId);
+            List<StageValueRecord> values = new List<StageValueRecord>();
+
+            foreach (DataRow row in project.GetDataSheet("core_StageValue").GetData(store).Rows)
+            {
+                if (row.RowState != DataRowState.Deleted)
+                {
+                    StageValueRecord r = new StageValueRecord(row);
+
+                    if (r.StageNameId == stageId)
+                    {
+                        values.Add(r);
+                    }
+                }
+            }
+
+            List<TransformerRecord> result = new List<TransformerRecord>();
+
+            foreach (StageValueRecord r in values.OrderBy(v => v.RunOrder ?? int.MaxValue))
+            {
+                if (!byId.ContainsKey(r.TransformerId))
+                {
+                    ThrowPipelineException("The pipeline stage '{0}' refers to a transformer that does not exist: {1}", stageId, r.TransformerId);
+                }
+
+                result.Add(byId[r.TransformerId]);
+            }
+
+            return result;
+        }
+
+        // Every transformer of every stage of the scenario's pipeline, in run order.
+        private static List<TransformerRecord> GetPipelineTransformerRecords(Scenario scenario, DataStore store)
+        {
+            List<TransformerRecord> result = new List<TransformerRecord>();
+
+            foreach (int stageId in GetPipelineStageIds(scenario, store))
+            {
+                result.AddRange(GetPipelineTransformersForStage(scenario, stageId, store));
+            }
+
+            return result;
+        }
+
+        internal static TransformerRecord GetPipelineTransformerById(int transformerId, Project project, DataStore store)
+        {
+            GetTransformerRecordsById(project, store, out Dictionary<int, TransformerRecord> byId);
+
+            if (!byId.ContainsKey(transformerId))
+            {
+                ThrowArgumentException("The transformer Id is not valid: {0}", transformerId);
+            }
+
+            return byId[transformerId];
+        }
+
+        // Null when the project has no transformer of that name.
+        internal static TransformerRecord GetPipelineTransformerByName(string transformerName, Project project, DataStore store)
+        {
+            Dictionary<string, TransformerRecord> d = GetPipelineTransformersByName(project, store);
+            return d.ContainsKey(transformerName) ? d[transformerName] : null;
+        }
+
+        internal static Dictionary<string, TransformerRecord> GetPipelineTransformersByName(Project project, DataStore store)
+        {
+            Dictionary<string, TransformerRecord> d = new Dictionary<string, TransformerRecord>();
+
+            foreach (TransformerRecord r in GetTransformerRecordsById(project, store, out Dictionary<int, TransformerRecord> byId))
+            {
+                d[r.Name] = r;
+            }
+
+            return d;
+        }
+
+        internal static Dictionary<string, TransformerRecord> GetPipelineTransformersByDisplayName(Project project, DataStore store)
+        {
+            Dictionary<string, TransformerRecord> d = new Dictionary<string, TransformerRecord>();
+
+            foreach (TransformerRecord r in GetTransformerRecordsById(project, store, out Dictionary<int, TransformerRecord> byId))
+            {
+                d[r.DisplayName] = r;
+            }
+
+            return d;
+        }
+
+        /// <summary>
+        /// The pipeline transformers of the library's packages, leaving out packages whose general
+        /// status failed or is missing.
+        /// </summary>
+        internal static TransformerMetaDataCollection GetPossiblePipelineTransformers(Library library)
+        {
+            TransformerMetaDataCollection result = new TransformerMetaDataCollection();
+
+            foreach (Package p in library.Packages)
+            {
+                if (p.GeneralStatusFailedOrMissing())
+                {
+                    continue;
+                }
+
+                foreach (TransformerMetaData meta in p.TransformerMetaData)
+                {
+                    if (meta.IsPipeline && !result.Contains(meta.Name))
+                    {
+                        result.Add(meta);
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the display name itself when no transformer uses it, else the name followed by
+        /// the package name, numbered if that is taken too: "Run", "Run (pkg)", "Run (pkg) 2".
+        /// </summary>
+        internal static string GetNextTransformerName(string displayName, string packageName, Dictionary<string, TransformerRecord> byDisplayName)
+        {
+            if (!byDisplayName.ContainsKey(displayName))
+            {
+                return displayName;
+            }
+
+            string name = string.Format(CultureInfo.InvariantCulture, "{0} ({1})", displayName, packageName);
+            string candidate = name;
+            int n = 2;
+
+            while (byDisplayName.ContainsKey(candidate))
+            {
+                candidate = string.Format(CultureInfo.InvariantCulture, "{0} {1}", name, n);
+                n++;
+            }
+
+            return candidate;
+        }
+
+        // The sheets of the given pipeline type; sheets declared for both input and output count
+        // for either.
+        internal static DataSheetMetaDataCollection GetDataSheetMetaDataForTransformer(TransformerMetaData meta, PipelineDataSheetType dataSheetType)
+        {
+            DataSheetMetaDataCollection result = new DataSheetMetaDataCollection();
+
+            foreach (PipelineDataSheetMetaData d in meta.PipelineDataSheetMetaData)
+            {
+                if ((d.DataSheetType == dataSheetType || d.DataSheetType == PipelineDataSheetType.Both) &&
+                    d.DataSheetMetaData != null && !result.Contains(d.DataSheetMetaData.Name))
+                {
+                    result.Add(d.DataSheetMetaData);
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The data sheets named by the transformers of the scenario's pipeline, or null when the
+        /// pipeline is empty (then nothing is left out of a result scenario).
+        /// </summary>
+        internal static DataSheetMetaDataCollection GetPipelineDataSheetMetaDataForResultScenario(Scenario scenario, DataStore store)
+        {
+            List<TransformerRecord> records = GetPipelineTransformerRecords(scenario, store);
+
+            if (records.Count == 0)
+            {
+                return null;
+            }
+
+            DataSheetMetaDataCollection result = new DataSheetMetaDataCollection();
+
+            foreach (TransformerRecord r in records)
+            {
+                TransformerMetaData meta = scenario.Library.GetTransformerMetaData(r.Name);
+
+                if (meta == null)
+                {
+                    continue;
+                }
+
+                foreach (PipelineDataSheetMetaData d in meta.PipelineDataSheetMetaData)
+                {
+                    if (d.DataSheetMetaData != null && !result.Contains(d.DataSheetMetaData.Name))
+                    {
+                        result.Add(d.DataSheetMetaData);
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The data feeds that hold the data sheets of the scenario's pipeline transformers. Null
+        /// when there is no scenario or its pipeline is empty, meaning no feed is filtered out.
+        /// </summary>
+        internal static DataFeedMetaDataCollection GetPipelineDataFeedMetaData(Scenario scenario)
+        {
+            if (scenario == null)
+            {
+                return null;
+            }
+
+            DataSheetMetaDataCollection sheets;
+
+            using (DataStore store = scenario.Library.CreateDataStore())
+            {
+                sheets = GetPipelineDataSheetMetaDataForResultScenario(scenario, store);
+            }
+
+            if (sheets == null)
+            {
+                return null;
+            }
+
+            DataFeedMetaDataCollection result = new DataFeedMetaDataCollection();
+
+            foreach (DataSheetMetaData m in sheets)
+            {
+                if (m.DataFeedMetaData != null && !result.Contains(m.DataFeedMetaData.Name))
+                {
+                    result.Add(m.DataFeedMetaData);
+                }
+            }
+
+            return result;
+        }
+
+        #endregion
+
+        #region Scenarios and Folders
+
+        /// <summary>
+        /// For a dependency, the feed of its most recent successful result is used when that
+        /// result has data for the feed; otherwise the feed itself is returned.
+        /// </summary>
+        internal static DataFeed ChangeDataFeedForMostRecentResult(DataFeed feed, DataStore store)
+        {
+            Scenario scenario = feed.Scenario;
+
+            if (scenario == null || scenario.IsResult)
+            {
+                return feed;
+            }
+
+            Scenario mostRecent = null;
+
+            foreach (Scenario r in scenario.Results)
+            {
+                if (!r.IsDeleted && r.RunStatus == RunStatus.Success)
+                {
+                    if (mostRecent == null || r.Id > mostRecent.Id)
+                    {
+                        mostRecent = r;
+                    }
+                }
+            }
+
+            if (mostRecent == null || !mostRecent.DataFeeds.Contains(feed.Name))
+            {
+                return feed;
+            }
+
+            DataFeed resultFeed = mostRecent.DataFeeds[feed.Name];
+            return resultFeed.HasDataCheckExternal(store) ? resultFeed : feed;
+        }
+
+        // Multi-row scenario sheets can take records from several scenarios; the pipeline is never
+        // merged.
+        internal static bool DatasheetSupportsRecordDuplication(DataSheet ds)
+        {
+            return !ds.IsSingleRow && ds.DataScope == DataScope.Scenario && ds.Name != "core_Pipeline";
+        }
+
+        /// <summary>
+        /// With merge dependencies on, the sheet of the scenario and of each of its dependencies
+        /// (most recent result first where there is one) that holds data, in priority order; else
+        /// just the sheet.
+        /// </summary>
+        internal static List<DataSheet> GetMergeDependencyDatasheets(Scenario scenario, DataSheet ds, DataStore store)
+        {
+            List<DataSheet> result = new List<DataSheet>();
+
+            if (!scenario.MergeDependencies || scenario.IgnoreDependencies.ContainsKey(ds.DataFeed.Name))
+            {
+                result.Add(ds);
+                return result;
+            }
+
+            List<Scenario> hierarchy = new List<Scenario>();
+            hierarchy.Add(scenario);
+            AddDependencies(scenario, hierarchy);
+
+            foreach (Scenario s in hierarchy)
+            {
+                if (!s.DataFeeds.Contains(ds.DataFeed.Name))
+                {
+                    continue;
+                }
+
+                DataFeed feed = s.DataFeeds[ds.DataFeed.Name];
+
+                if (s != scenario)
+                {
+                    feed = ChangeDataFeedForMostRecentResult(feed, store);
+                }
+
+                DataSheet sheet = feed.GetDataSheet(ds.Name);
+
+                if (sheet != null && sheet.HasDataCheckExternal(store) && !result.Contains(sheet))
+                {
+                    result.Add(sheet);
+                }
+            }
+
+            return result;
+        }
+
+        // Depth first, each dependency once, deleted ones left out (as Scenario.PrioritizeDataFeeds).
+        private static void AddDependencies(Scenario parent, List<Scenario> dependencies)
+        {
+            foreach (Scenario dependency in parent.Dependencies)
+            {
+                if (!dependency.IsDeleted)
+                {
+                    if (!dependencies.Contains(dependency))
+                    {
+                        dependencies.Add(dependency);
+                    }
+
+                    AddDependencies(dependency, dependencies);
+                }
+            }
+        }
+
+        // The results selected (active) in the project, less the deleted ones.
+        internal static ScenarioResultCollection GetActiveResultScenarios(Project project)
+        {
+            ScenarioResultCollection result = new ScenarioResultCollection();
+
+            foreach (Scenario s in project.Results)
+            {
+                if (!s.IsDeleted && s.IsActive)
+                {
+                    result.Add(s);
+                }
+            }
+
+            return result;
+        }
+
+        internal static ScenarioResultCollection GetPublishResultScenarios(Project project)
+        {
+            ScenarioResultCollection result = new ScenarioResultCollection();
+
+            foreach (Scenario s in GetActiveResultScenarios(project))
+            {
+                if (IsParentPublishScenario(s))
+                {
+                    result.Add(s);
+                }
+            }
+
+            return result;
+        }
+
+        // The parents of the results that are published, each once.
+        internal static ScenarioCollection GetPublishParentScenarios(Project project)
+        {
+            ScenarioCollection result = new ScenarioCollection();
+
+            foreach (Scenario s in GetPublishResultScenarios(project))
+            {
+                if (!result.Contains(s.ParentScenario.Id))
+                {
+                    result.Add(s.ParentScenario);
+                }
+            }
+
+            return result;
+        }
+
+        // A result can be published with its parent while that parent scenario still exists.
+        internal static bool IsParentPublishScenario(Scenario scenario)
+        {
+            return scenario.IsResult && scenario.ParentScenario != null && !scenario.ParentScenario.IsDeleted;
+        }
+
+        internal static bool FolderCollectionContainsFolder(FolderCollection folders, Folder folder)
+        {
+            foreach (Folder f in folders)
+            {
+                if (f == folder || FolderCollectionContainsFolder(f.Folders, folder))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        // The project that holds the folder, at any depth, or null for a folder outside projects.
+        internal static Project GetParentProjectForFolder(Folder folder)
+        {
+            foreach (Project p in folder.Library.Projects)
+            {
+                if (!p.IsDeleted && FolderCollectionContainsFolder(p.Folders, folder))
+                {
+                    return p;
+                }
+            }
+
+            return null;
+        }
+
+        // True when the folder lies in a project and holds scenarios (in it or its sub-folders).
+        internal static bool FolderContainsScenarioWithNoProject(Folder folder)
+        {
+            return GetParentProjectForFolder(folder) != null && FolderHasScenarios(folder);
+        }
+
+        private static bool FolderHasScenarios(Folder folder)
+        {
+            if (folder.Scenarios.Any(s => !s.IsDeleted))
+            {
+                return true;
+            }
+
+            foreach (Folder f in folder.Folders)
+            {
+                if (!f.IsDeleted && FolderHasScenarios(f))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        // A copy within one library reads from the target store itself.
+        internal static DataStore GetOrCreateSourceStore(Library sourceLibrary, Library targetLibrary, DataStore targetStore)
+        {
+            if (sourceLibrary == targetLibrary)
+            {
+                return targetStore;
+            }
+
+            return sourceLibrary.CreateDataStore();
+        }
+
+        internal static void DisposeSourceStore(DataStore sourceStore, DataStore targetStore)
+        {
+            if (sourceStore != null && sourceStore != targetStore)
+            {
+                sourceStore.Dispose();
+            }
+
+            if (targetStore != null)
+            {
+                targetStore.Dispose();
+            }
+        }
+
+        #endregion
+
+        #region Visualizations
+
+        private static DataSheet GetConfigurationSheet(Scenario scenario, Layout layout)
+        {
+            if (layout == null || !layout.Properties.Contains("configurationSheet"))
+            {
+                return null;
+            }
+
+            return scenario.GetDataSheet(layout.Properties["configurationSheet"].Value);
+        }
+
+        private static int? GetRawDataValue(string aggregate, Scenario scenario, IEnumerable<DescriptorBase> yDescriptors, DescriptorBase xDescriptor,
+            string columnName, int? transformerId, DataStore store, bool takeMin)
+        {
+            List<DescriptorBase> descriptors = new List<DescriptorBase>(yDescriptors);
+
+            if (xDescriptor != null)
+            {
+                descriptors.Add(xDescriptor);
+            }
+
+            int? result = null;
+
+            foreach (DescriptorBase d in descriptors)
+            {
+                DataSheet ds = scenario.GetDataSheet(d.DatasheetName);
+
+                if (ds == null || !ds.Columns.Contains(columnName) || !store.TableExists(ds.Name))
+                {
+                    continue;
+                }
+
+                string where = string.Format(CultureInfo.InvariantCulture, "[ScenarioId]={0}", scenario.Id);
+
+                if (ds.Columns.Contains(CoreConstants.TRANSFORMER_ID_COLUMN_NAME))
+                {
+                    where += (transformerId == null) ?
+                        " AND ([TransformerId] IS NULL)" :
+                        string.Format(CultureInfo.InvariantCulture, " AND ([TransformerId]={0})", transformerId.Value);
+                }
+
+                object value = store.ExecuteScalar(string.Format(CultureInfo.InvariantCulture,
+                    "SELECT {0}([{1}]) FROM [{2}] WHERE {3}", aggregate, columnName, ds.Name, where));
+
+                if (value != null && value != DBNull.Value)
+                {
+                    int v = Convert.ToInt32(value, CultureInfo.InvariantCulture);
+
+                    if (result == null || (takeMin ? v < result.Value : v > result.Value))
+                    {
+                        result = v;
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        // The lowest value of the column in the data of the descriptors' sheets for the scenario.
+        private static int? GetRawDataMinValue(Scenario scenario, IEnumerable<DescriptorBase> yDescriptors, DescriptorBase xDescriptor,
+            string columnName, int? transformerId, DataStore store)
+        {
+            return GetRawDataValue("MIN", scenario, yDescriptors, xDescriptor, columnName, transformerId, store, true);
+        }
+
+        private static int? GetRawDataMaxValue(Scenario scenario, IEnumerable<DescriptorBase> yDescriptors, DescriptorBase xDescriptor,
+            string columnName, int? transformerId, DataStore store)
+        {
+            return GetRawDataValue("MAX", scenario, yDescriptors, xDescriptor, columnName, transformerId, store, false);
+        }
+
+        // Date timesteps are stored as OLE Automation day numbers (see DateTimeToOADateTimestep).
+        private static DateTime? GetMinTimestepAsDateTime_PrivateDatasheet(Scenario scenario, IEnumerable<DescriptorBase> yDescriptors,
+            DescriptorBase xDescriptor, string columnName, DataStore store)
+        {
+            int? value = GetRawDataMinValue(scenario, yDescriptors, xDescriptor, columnName, null, store);
+            return value.HasValue ? (DateTime?)DateTime.FromOADate(value.Value) : null;
+        }
+
+        private static DateTime? GetMaxTimestepAsDateTime_PrivateDatasheet(Scenario scenario, IEnumerable<DescriptorBase> yDescriptors,
+            DescriptorBase xDescriptor, string columnName, DataStore store)
+        {
+            int? value = GetRawDataMaxValue(scenario, yDescriptors, xDescriptor, columnName, null, store);
+            return value.HasValue ? (DateTime?)DateTime.FromOADate(value.Value) : null;
+        }
+
+        // Without chosen transformers the only entry is null, meaning the rows with no transformer.
+        internal static List<int?> GetYVariableTransformerList(Scenario scenario, List<int?> yTransformers, DataStore store)
+        {
+            if (yTransformers == null || yTransformers.Count == 0)
+            {
+                return new List<int?>() { null };
+            }
+
+            return yTransformers;
+        }
+
+        // True when the descriptor's sheet has rows for the scenario and the descriptor's transformer.
+        internal static bool TransformerDataExists(ChartDescriptor descriptor, Scenario scenario, DataStore store)
+        {
+            DataSheet ds = scenario.GetDataSheet(descriptor.DatasheetName);
+
+            if (ds == null || !store.TableExists(ds.Name))
+            {
+                return false;
+            }
+
+            string where = string.Format(CultureInfo.InvariantCulture, "[ScenarioId]={0}", scenario.Id);
+
+            if (ds.Columns.Contains(CoreConstants.TRANSFORMER_ID_COLUMN_NAME))
+            {
+                where += (descriptor.TransformerId == null) ?
+                    " AND ([TransformerId] IS NULL)" :
+                    string.Format(CultureInfo.InvariantCulture, " AND ([TransformerId]={0})", descriptor.TransformerId.Value);
+            }
+
+            object value = store.ExecuteScalar(string.Format(CultureInfo.InvariantCulture,
+                "SELECT COUNT(*) FROM [{0}] WHERE {1}", ds.Name, where));
+
+            return Convert.ToInt32(value, CultureInfo.InvariantCulture) > 0;
+        }
+
+        // True when the transformer writes an output sheet that records the transformer id.
+        internal static bool TransformerSpecificOutputExists(string transformerName, Library library)
+        {
+            TransformerMetaData meta = library.GetTransformerMetaData(transformerName);
+
+            if (meta == null)
+            {
+                return false;
+            }
+
+            foreach (PipelineDataSheetMetaData d in meta.PipelineDataSheetMetaData)
+            {
+                if (d.DataSheetType != PipelineDataSheetType.Input && d.DataSheetMetaData != null && d.DataSheetMetaData.HasTransformerId)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        internal static bool DataSheetHasTimeDimension(Project project, string dataSheetName)
+        {
+            DataSheet ds = project.GetDataSheet(dataSheetName);
+            return ds != null && ds.Columns.Contains("Timestep");
+        }
+
+        // Libraries whose timesteps are dates say so with the setting PelbeRex_DateTimeTimesteps=Yes.
+        internal static bool IsDateTimeBasedLibrary(Library library)
+        {
+            return library.GetSettingValue("PelbeRex_DateTimeTimesteps") == "Yes";
+        }
+
+        internal static bool ColumnAttributeExists(DataSheetColumnMetaData m, string attributeName)
+        {
+            return m.Properties != null && m.Properties.GetBooleanProperty(attributeName);
+        }
+
+        internal static ExternalFileType GetColumnFileType(DataSheet ds, string columnName)
+        {
+            DataSheetColumnMetaData m = ds.Columns[columnName].MetaData;
+
+            if (ColumnAttributeExists(m, "isRaster"))
+            {
+                return ExternalFileType.Raster;
+            }
+
+            if (ColumnAttributeExists(m, "isImage"))
+            {
+                return ExternalFileType.Image;
+            }
+
+            return ExternalFileType.Other;
+        }
+
+        // The column named by the file column's bandFilterColumn property, or null.
+        internal static string GetBandFilterColumn(DataSheet ds, string fileColName)
+        {
+            DataSheetColumn c = ds.Columns[fileColName];
+
+            if (c.MetaData.Properties != null && c.MetaData.Properties.Contains("bandFilterColumn"))
+            {
+                string name = c.MetaData.Properties["bandFilterColumn"].Value;
+
+                if (ds.Columns.Contains(name))
+                {
+                    return name;
+                }
+            }
+
+            return null;
+        }
+
+        // The data sheet that validates the band filter column (its Formula1), or null.
+        internal static string GetBandFilterDatasheetName(DataSheet ds, string fileColName)
+        {
+            string filterColumn = GetBandFilterColumn(ds, fileColName);
+
+            if (filterColumn == null)
+            {
+                return null;
+            }
+
+            DataSheetColumn c = ds.Columns[filterColumn];
+            return (c.ValidationType == ColumnValidationType.IsDataSheet) ? c.Formula1 : null;
+        }
+
+        // The library's multiband grouping option (core_SpatialOption); None when not set.
+        internal static MultiBandGrouping GetMultibandGrouping(Library library, string columnName)
+        {
+            DataSheet ds = library.GetDataSheet("core_SpatialOption");
+
+            if (ds == null)
+            {
+                return MultiBandGrouping.None;
+            }
+
+            DataRow dr = ds.GetDataRow();
+
+            if (dr == null || !dr.Table.Columns.Contains(columnName) || dr[columnName] == DBNull.Value)
+            {
+                return MultiBandGrouping.None;
+            }
+
+            return (MultiBandGrouping)Convert.ToInt32(dr[columnName], CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The grouping of a raster column's files: None while they are single-band (the band
+        /// column holds no values), Undefined when the column has no band column or its files
+        /// already carry bands.
+        /// </summary>
+        internal static MultiBandGrouping GetMultibandGrouping(DataSheet ds, string fileColName, DataStore store)
+        {
+            DataSheetColumn c = ds.Columns[fileColName];
+
+            if (c.MetaData.Properties == null || !c.MetaData.Properties.Contains("bandColumn"))
+            {
+                return MultiBandGrouping.Undefined;
+            }
+
+            string bandColumn = c.MetaData.Properties["bandColumn"].Value;
+
+            if (!ds.Columns.Contains(bandColumn))
+            {
+                return MultiBandGrouping.Undefined;
+            }
+
+            return store.ColumnHasData(ds, bandColumn) ? MultiBandGrouping.Undefined : MultiBandGrouping.None;
+        }
+
+        // The sheet named in the project's chart publish filter (core_ChartPublishFilter), or null.
+        internal static string GetPublishFilterSource(Project project)
+        {
+            DataSheet ds = project.GetDataSheet("core_ChartPublishFilter");
+
+            if (ds == null)
+            {
+                return null;
+            }
+
+            DataRow dr = ds.GetDataRow();
+
+            if (dr == null)
+            {
+                return null;
+            }
+
+            string source = GetDataStr(dr, "FilterSource");
+            return string.IsNullOrEmpty(source) ? null : source;
+        }
+
+        // The descriptor sheet's columns that are validated by the filter source sheet.
+        internal static List<DataSheetColumn> GetColumnsWithFilterSourceReference(ChartDescriptor descriptor, string filterSource, Project project)
+        {
+            List<DataSheetColumn> result = new List<DataSheetColumn>();
+            DataSheet ds = project.Library.GetDataSheet(descriptor.DatasheetName);
+
+            if (ds == null)
+            {
+                return result;
+            }
+
+            foreach (DataSheetColumn c in ds.Columns)
+            {
+                if (c.ValidationType == ColumnValidationType.IsDataSheet &&
+                    string.Equals(c.Formula1, filterSource, StringComparison.OrdinalIgnoreCase))
+                {
+                    result.Add(c);
+                }
+            }
+
+            return result;
+        }
+
+        // The descriptors, by id, whose sheet has a column validated by the filter source.
+        internal static Dictionary<int, ChartDescriptor> GetDescriptorsForPublishFilter(ChartDescriptorCollection descriptors, string filterSource, Project project)
+        {
+            Dictionary<int, ChartDescriptor> result = new Dictionary<int, ChartDescriptor>();
+
+            foreach (ChartDescriptor d in descriptors)
+            {
+                if (!result.ContainsKey(d.Id) && GetColumnsWithFilterSourceReference(d, filterSource, project).Count > 0)
+                {
+                    result.Add(d.Id, d);
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Removes the choices that name a variable no package layout holds any more, or a
+        /// transformer no package has; for example after a package is removed.
+        /// </summary>
+        internal static void PurgeUnreferencedCriteria(Library library, CriteriaBase criteria)
+        {
+            HashSet<string> variables = new HashSet<string>();
+            HashSet<string> transformers = new HashSet<string>();
+
+            foreach (Package p in library.Packages)
+            {
+                foreach (Layout layout in new Layout[] { p.ChartVariableLayout, p.MapVariableLayout, p.ImageVariableLayout })
+                {
+                    if (layout != null)
+                    {
+                        AddLayoutItemNames(layout.Items, variables);
+                    }
+                }
+
+                foreach (TransformerMetaData t in p.TransformerMetaData)
+                {
+                    transformers.Add(t.Name.ToUpper());
+                }
+            }
+
+            foreach (string choice in criteria.Choices.ToList())
+            {
+                bool referenced;
+
+                if (choice.StartsWith("TRANSFORMER-", StringComparison.Ordinal))
+                {
+                    referenced = transformers.Contains(choice.Substring("TRANSFORMER-".Length));
+                }
+                else
+                {
+                    int i = choice.IndexOf('-');
+                    referenced = variables.Contains(i < 0 ? choice : choice.Substring(0, i));
+                }
+
+                if (!referenced)
+                {
+                    criteria.Remove(choice);
+                }
+            }
+        }
+
+        private static void AddLayoutItemNames(LayoutItemCollection items, HashSet<string> names)
+        {
+            foreach (LayoutItem item in items)
+            {
+                names.Add(item.Name.ToUpper());
+                AddLayoutItemNames(item.Items, names);
+            }
+        }
+
+        #endregion
     }
 }

@@ -1580,5 +1580,694 @@ namespace PelbeRex.Core
         }
 
         #endregion
+    
+
+        #region Conda Installation
+
+        internal static bool CheckIfCondaInstallDirEmpty(string condaPath)
+        {
+            return !Directory.EnumerateFileSystemEntries(condaPath).Any();
+        }
+
+        /// <summary>
+        /// True when conda is installed in the folder (the configured or default one when null).
+        /// When it is not, install asks for it to be installed (not possible under Mono) and
+        /// throwIfMissing makes the missing installation an error.
+        /// </summary>
+        internal static bool CheckCondaInstallation(bool install, bool throwIfMissing, string installFolder)
+        {
+            if (IsCondaInstalled(installFolder))
+            {
+                return true;
+            }
+
+            if (install && !IsRunningOnMono)
+            {
+                EnsureCondaInstalled(installFolder, CoreConstants.CONDA_MINIFORGE);
+                return IsCondaInstalled(installFolder);
+            }
+
+            if (throwIfMissing)
+            {
+                ThrowCondaException(CoreConstants.CONDA_ENVIRONMENT_INFORMATION);
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Downloads the installer of the chosen distribution (miniforge or miniconda) and runs it
+        /// silently into the folder, which becomes the configured conda folder. Windows only: under
+        /// Mono conda is installed by hand.
+        /// </summary>
+        internal static void EnsureCondaInstalled(string installFolder, string condaInstaller)
+        {
+            if (IsRunningOnMono)
+            {
+                ThrowArgumentException("You must install conda manually when running under Mono.");
+            }
+
+            string url;
+            string exeName;
+
+            if (string.Equals(condaInstaller, CoreConstants.CONDA_MINIFORGE, StringComparison.OrdinalIgnoreCase))
+            {
+                url = CoreConstants.CONDA_MINIFORGE_INSTALLER_URL;
+                exeName = CoreConstants.CONDA_MINIFORGE_INSTALLER_EXE;
+            }
+            else if (string.Equals(condaInstaller, CoreConstants.CONDA_MINICONDA, StringComparison.OrdinalIgnoreCase))
+            {
+                url = CoreConstants.CONDA_MINICONDA_INSTALLER_URL;
+                exeName = CoreConstants.CONDA_MINICONDA_INSTALLER_EXE;
+            }
+            else
+            {
+                ThrowArgumentException("The conda distribution is not valid: {0}", condaInstaller);
+                return;
+            }
+
+            if (string.IsNullOrEmpty(installFolder))
+            {
+                installFolder = GetDefaultCondaEnvironmentFolder();
+            }
+
+            string installerFile = Path.Combine(Path.GetTempPath(), exeName);
+
+            try
+            {
+                using (System.Net.WebClient client = new System.Net.WebClient())
+                {
+                    client.DownloadFile(url, installerFile);
+                }
+
+                ProcessStartInfo psi = new ProcessStartInfo(installerFile,
+                    string.Format(CultureInfo.InvariantCulture, "/InstallationType=JustMe /RegisterPython=0 /AddToPath=0 /S /D={0}", installFolder));
+
+                psi.UseShellExecute = false;
+                psi.CreateNoWindow = true;
+
+                using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
+                {
+                    p.WaitForExit();
+                }
+            }
+            finally
+            {
+                TryDeleteFile(installerFile);
+            }
+
+            if (!IsCondaInstalled(installFolder))
+            {
+                ThrowCondaException("The conda installation failed: {0}", installFolder);
+            }
+
+            SetCondaPath(installFolder);
+        }
+
+        // The script that activates an environment: Scripts\activate.bat, or bin/activate under Mono.
+        internal static string GetCondaActivationScript()
+        {
+            string folder = GetRuntimeCondaInstallationFolder();
+
+            if (IsRunningOnMono)
+            {
+                return Path.Combine(folder, "bin", "activate");
+            }
+
+            return Path.Combine(folder, "Scripts", "activate.bat");
+        }
+
+        /// <summary>
+        /// The transformer's environment file: in its package, else in the built-for package that
+        /// holds it, else beside the running assembly (the places CondaYAMLFileExists looks).
+        /// </summary>
+        internal static string GetCondaYAMLFileName(TransformerMetaData meta)
+        {
+            string condaEnv = meta.Properties["condaEnv"].Value;
+            string fileName = Path.Combine(meta.Package.Location, condaEnv);
+
+            if (File.Exists(fileName))
+            {
+                return fileName;
+            }
+
+            if (meta.Package.BuiltForPackages.Count > 0)
+            {
+                foreach (Package bfp in GetBuiltForPackages(meta))
+                {
+                    string tempYamlFile = GetTempYamlFile(bfp, condaEnv);
+
+                    if (File.Exists(tempYamlFile))
+                    {
+                        return tempYamlFile;
+                    }
+                }
+            }
+
+            string besideAssembly = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), condaEnv);
+            return File.Exists(besideAssembly) ? besideAssembly : fileName;
+        }
+
+        /// <summary>
+        /// Runs the commands one after another in one shell (cmd.exe, or bash under Mono), each
+        /// only if the one before succeeded. A command naming a script file is run in the shell
+        /// itself (call / source), so an activation carries over to the next command. A run that
+        /// outlasts the conda time limit is stopped.
+        /// </summary>
+        internal static void CallConda(List<string> commands)
+        {
+            List<string> lines = new List<string>();
+
+            foreach (string command in commands)
+            {
+                string path = command.Trim().Trim('"');
+
+                if (File.Exists(path))
+                {
+                    lines.Add((IsRunningOnMono ? "source " : "call ") + command);
+                }
+                else
+                {
+                    lines.Add(command);
+                }
+            }
+
+            string script = string.Join(" && ", lines);
+            ProcessStartInfo psi;
+
+            if (IsRunningOnMono)
+            {
+                psi = new ProcessStartInfo(GetCondaShellProgram(), "-c \"" + script.Replace("\"", "\\\"") + "\"");
+            }
+            else
+            {
+                psi = new ProcessStartInfo(GetCondaShellProgram(), "/c \"" + script + "\"");
+            }
+
+            psi.UseShellExecute = false;
+            psi.CreateNoWindow = true;
+
+            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
+            {
+                if (!p.WaitForExit(CoreConstants.CONDA_TIMEOUT_MILLISECONDS))
+                {
+                    PelbeRex.Process.Management.KillProcessTree(p, IsRunningOnMono);
+                    ThrowCondaException("The conda command did not finish in time: {0}", script);
+                }
+            }
+        }
+
+        #endregion
+
+        #region External Programs
+
+        private static bool IsIDEConfiguration(Library library, string dataSheetName, string columnName)
+        {
+            DataSheet ds = library.GetDataSheet(dataSheetName);
+
+            if (ds == null)
+            {
+                return false;
+            }
+
+            System.Data.DataRow row = ds.GetDataRow();
+
+            if (row == null || !row.Table.Columns.Contains(columnName))
+            {
+                return false;
+            }
+
+            return GetDataBool(row, columnName);
+        }
+
+        // R runs in RStudio when the library's R configuration says so.
+        internal static bool Is_R_IDE_Configuration(Library library)
+        {
+            return IsIDEConfiguration(library, "core_RConfig", "UseRStudio");
+        }
+
+        internal static bool Is_Python_IDE_Configuration(Library library)
+        {
+            return IsIDEConfiguration(library, "core_PyConfig", "UseSpyder");
+        }
+
+        internal static bool Is_Julia_IDE_Configuration(Library library)
+        {
+            return IsIDEConfiguration(library, "core_JlConfig", "UseVSCode");
+        }
+
+        // The first of the names found in a folder of the PATH variable, or null.
+        private static string FindOnSearchPath(params string[] names)
+        {
+            string path = Environment.GetEnvironmentVariable("PATH");
+
+            if (string.IsNullOrEmpty(path))
+            {
+                return null;
+            }
+
+            foreach (string name in names)
+            {
+                foreach (string folder in path.Split(Path.PathSeparator))
+                {
+                    if (string.IsNullOrWhiteSpace(folder))
+                    {
+                        continue;
+                    }
+
+                    try
+                    {
+                        string candidate = Path.Combine(folder.Trim('"'), name);
+
+                        if (File.Exists(candidate))
+                        {
+                            return candidate;
+                        }
+                    }
+                    catch (ArgumentException) { }
+                }
+            }
+
+            return null;
+        }
+
+        // The newest installation folder whose name starts with the prefix (for example R-4.3.1).
+        private static string FindNewestFolder(string parentFolder, string prefix)
+        {
+            if (string.IsNullOrEmpty(parentFolder) || !Directory.Exists(parentFolder))
+            {
+                return null;
+            }
+
+            return Directory.GetDirectories(parentFolder, prefix + "*")
+                .OrderByDescending(f => f, StringComparer.OrdinalIgnoreCase)
+                .FirstOrDefault();
+        }
+
+        // The installation folder under Program Files (64-bit first), or null when not there.
+        internal static string GetProgramFilesFolder(string installationFolder)
+        {
+            foreach (Environment.SpecialFolder f in new Environment.SpecialFolder[] {
+                Environment.SpecialFolder.ProgramFiles, Environment.SpecialFolder.ProgramFilesX86 })
+            {
+                string root = Environment.GetFolderPath(f);
+
+                if (string.IsNullOrEmpty(root))
+                {
+                    continue;
+                }
+
+                string folder = Path.Combine(root, installationFolder);
+
+                if (Directory.Exists(folder))
+                {
+                    return folder;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Rscript of the newest R under Program Files\R; under Mono, Rscript on the search path.
+        /// Null when R is not found.
+        /// </summary>
+        internal static string GetProgramFilesRScriptPath()
+        {
+            if (IsRunningOnMono)
+            {
+                return FindOnSearchPath("Rscript");
+            }
+
+            string rFolder = FindNewestFolder(GetProgramFilesFolder("R"), "R-");
+
+            if (rFolder != null)
+            {
+                string exe = Path.Combine(rFolder, "bin", "Rscript.exe");
+
+                if (File.Exists(exe))
+                {
+                    return exe;
+                }
+            }
+
+            return FindOnSearchPath("Rscript.exe");
+        }
+
+        internal static string GetProgramFilesRStudioPath()
+        {
+            if (IsRunningOnMono)
+            {
+                return FindOnSearchPath("rstudio");
+            }
+
+            string folder = GetProgramFilesFolder("RStudio");
+
+            if (folder != null)
+            {
+                foreach (string exe in new string[] { Path.Combine(folder, "rstudio.exe"), Path.Combine(folder, "bin", "rstudio.exe") })
+                {
+                    if (File.Exists(exe))
+                    {
+                        return exe;
+                    }
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// python on the search path (python3 as well under Mono), else the newest per-user
+        /// installation (Programs\Python\PythonXY). Null when not found.
+        /// </summary>
+        internal static string GetDefaultPyScriptPath()
+        {
+            if (IsRunningOnMono)
+            {
+                return FindOnSearchPath("python", "python3");
+            }
+
+            string found = FindOnSearchPath("python.exe");
+
+            if (found != null)
+            {
+                return found;
+            }
+
+            string folder = FindNewestFolder(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs", "Python"), "Python");
+
+            if (folder != null && File.Exists(Path.Combine(folder, "python.exe")))
+            {
+                return Path.Combine(folder, "python.exe");
+            }
+
+            return null;
+        }
+
+        internal static string GetDefaultJlScriptPath()
+        {
+            if (IsRunningOnMono)
+            {
+                return FindOnSearchPath("julia");
+            }
+
+            string found = FindOnSearchPath("julia.exe");
+
+            if (found != null)
+            {
+                return found;
+            }
+
+            string folder = FindNewestFolder(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs"), "Julia");
+
+            if (folder != null && File.Exists(Path.Combine(folder, "bin", "julia.exe")))
+            {
+                return Path.Combine(folder, "bin", "julia.exe");
+            }
+
+            return null;
+        }
+
+        // Visual Studio Code: "code" on the search path, or its per-user installation on Windows.
+        internal static string GetDefaultVSCodePath()
+        {
+            if (IsRunningOnMono)
+            {
+                return FindOnSearchPath("code");
+            }
+
+            string exe = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs", "Microsoft VS Code", "Code.exe");
+
+            if (File.Exists(exe))
+            {
+                return exe;
+            }
+
+            string folder = GetProgramFilesFolder("Microsoft VS Code");
+
+            if (folder != null && File.Exists(Path.Combine(folder, "Code.exe")))
+            {
+                return Path.Combine(folder, "Code.exe");
+            }
+
+            return null;
+        }
+
+        #endregion
+
+        #region Library Backups
+
+        /// <summary>
+        /// The library that a backup holds: the archive entry at its root whose name is a library
+        /// file (.ssim), placed in the folder (the backup's own folder when null).
+        /// </summary>
+        internal static string GetBaseNameOfBackupLibrary(string backupFileName, string folder)
+        {
+            if (!File.Exists(backupFileName))
+            {
+                ThrowArgumentException("The backup file does not exist: {0}", backupFileName);
+            }
+
+            string libraryName = null;
+
+            using (System.IO.Compression.ZipArchive arc = System.IO.Compression.ZipFile.OpenRead(backupFileName))
+            {
+                foreach (System.IO.Compression.ZipArchiveEntry entry in arc.Entries)
+                {
+                    string name = GetBackupEntryPath(entry.FullName);
+
+                    if (!name.Contains(Path.DirectorySeparatorChar.ToString()) &&
+                        string.Equals(Path.GetExtension(name), ".ssim", StringComparison.OrdinalIgnoreCase))
+                    {
+                        libraryName = name;
+                        break;
+                    }
+                }
+            }
+
+            if (libraryName == null)
+            {
+                ThrowArgumentException("The backup file does not contain a library: {0}", backupFileName);
+            }
+
+            if (folder == null)
+            {
+                folder = Path.GetDirectoryName(Path.GetFullPath(backupFileName));
+            }
+
+            return Path.Combine(folder, libraryName);
+        }
+
+        // Entry names written on Windows use '\'; the leading ".\" of a top-level file is dropped.
+        private static string GetBackupEntryPath(string entryName)
+        {
+            string name = entryName.Replace('\\', '/');
+
+            if (name.StartsWith("./", StringComparison.Ordinal))
+            {
+                name = name.Substring(2);
+            }
+
+            return name.Replace('/', Path.DirectorySeparatorChar);
+        }
+
+        internal static string CreateLibraryExtractionTempFolder(string baseName)
+        {
+            string folder = Path.Combine(Path.GetTempPath(),
+                Path.GetFileName(baseName) + "." + Guid.NewGuid().ToString("N", CultureInfo.InvariantCulture));
+
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Extracts the backup into the folder and returns the folder, or null when the backup
+        /// holds no library. Entries that would land outside the folder are refused.
+        /// </summary>
+        internal static string TryExtractLibrary(string backupFileName, string tempFolder)
+        {
+            string fullFolder = Path.GetFullPath(tempFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            bool hasLibrary = false;
+
+            using (System.IO.Compression.ZipArchive arc = System.IO.Compression.ZipFile.OpenRead(backupFileName))
+            {
+                foreach (System.IO.Compression.ZipArchiveEntry entry in arc.Entries)
+                {
+                    string name = GetBackupEntryPath(entry.FullName);
+                    string dest = Path.GetFullPath(Path.Combine(fullFolder, name));
+
+                    if (!dest.StartsWith(fullFolder, StringComparison.Ordinal))
+                    {
+                        ThrowArgumentException("The backup file holds an entry outside its folder: {0}", entry.FullName);
+                    }
+
+                    if (string.IsNullOrEmpty(entry.Name))
+                    {
+                        Directory.CreateDirectory(dest);
+                        continue;
+                    }
+
+                    Directory.CreateDirectory(Path.GetDirectoryName(dest));
+                    System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, dest, true);
+
+                    if (!name.Contains(Path.DirectorySeparatorChar.ToString()) &&
+                        string.Equals(Path.GetExtension(name), ".ssim", StringComparison.OrdinalIgnoreCase))
+                    {
+                        hasLibrary = true;
+                    }
+                }
+            }
+
+            return hasLibrary ? tempFolder : null;
+        }
+
+        /// <summary>
+        /// Moves the extracted library to the target name together with its folders: for a library
+        /// "a.ssim" extracted as target "b.ssim", "a.ssim.data" becomes "b.ssim.data" and so on.
+        /// </summary>
+        internal static void MoveExtractedContentsToTargetFolder(string extractedFolder, string targetLibraryFileName)
+        {
+            string sourceLibrary = Directory.GetFiles(extractedFolder, "*.ssim").FirstOrDefault();
+
+            if (sourceLibrary == null)
+            {
+                ThrowArgumentException("No library was found in the extracted backup: {0}", extractedFolder);
+            }
+
+            string sourceName = Path.GetFileName(sourceLibrary);
+            string targetFolder = Path.GetDirectoryName(Path.GetFullPath(targetLibraryFileName));
+
+            CreateDirectoryIfRequired(targetFolder, true);
+            MoveFile(sourceLibrary, targetLibraryFileName);
+
+            foreach (string folder in Directory.GetDirectories(extractedFolder, sourceName + ".*"))
+            {
+                string suffix = Path.GetFileName(folder).Substring(sourceName.Length);
+                string target = targetLibraryFileName + suffix;
+
+                DeleteDirectoryIfExists(target);
+                CopyDirectory(folder, target);
+                DeleteDirectoryIfExists(folder);
+            }
+        }
+
+        // File.Move cannot cross volumes, so a copy is made instead when it fails.
+        private static void MoveFile(string source, string target)
+        {
+            if (File.Exists(target))
+            {
+                File.Delete(target);
+            }
+
+            try
+            {
+                File.Move(source, target);
+            }
+            catch (IOException)
+            {
+                File.Copy(source, target);
+                File.Delete(source);
+            }
+        }
+
+        /// <summary>
+        /// Restores the library of a backup into the folder (by default the folder above the
+        /// backup folder when the backup is in one, else the backup's own folder) and returns the
+        /// restored library's file name. An existing library is not replaced.
+        /// </summary>
+        internal static string ExtractLibraryFromBackup(string backupFileName, string folder)
+        {
+            if (string.IsNullOrEmpty(backupFileName))
+            {
+                ThrowArgumentException("The backup file name is required.");
+            }
+
+            string fullBackupName = Path.GetFullPath(backupFileName);
+
+            if (string.IsNullOrEmpty(folder))
+            {
+                folder = Path.GetDirectoryName(fullBackupName);
+
+                if (string.Equals(Path.GetExtension(folder), CoreConstants.BACKUP_FOLDER_EXTENSION, StringComparison.OrdinalIgnoreCase))
+                {
+                    folder = Path.GetDirectoryName(folder);
+                }
+            }
+
+            string libraryFileName = GetBaseNameOfBackupLibrary(fullBackupName, Path.GetFullPath(folder));
+            ValidateTargetLibraryClean(libraryFileName);
+
+            string tempFolder = CreateLibraryExtractionTempFolder(libraryFileName);
+
+            try
+            {
+                string extracted = TryExtractLibrary(fullBackupName, tempFolder);
+
+                if (extracted == null)
+                {
+                    ThrowArgumentException("The backup file does not contain a library: {0}", backupFileName);
+                }
+
+                MoveExtractedContentsToTargetFolder(extracted, libraryFileName);
+            }
+            finally
+            {
+                TryDeleteDirectory(tempFolder);
+            }
+
+            return libraryFileName;
+        }
+
+        /// <summary>
+        /// The folder names recorded in a library file (core_SysFolder) and the default folder names
+        /// beside it. Null when the file has no folder table.
+        /// </summary>
+        internal static RawLibraryPathData GetLibraryFolderDataRaw(string fileName)
+        {
+            using (DataStore store = Session.CreateDataStore(fileName))
+            {
+                if (!store.TableExists("core_SysFolder"))
+                {
+                    return null;
+                }
+
+                RawLibraryPathData data = new RawLibraryPathData();
+
+                data.RelativeDataFolder = fileName + CoreConstants.DATA_FOLDER_EXTENSION;
+                data.RelativeExtDataFolder = fileName + CoreConstants.EXTDATA_FOLDER_EXTENSION;
+                data.RelativeTempFolder = fileName + CoreConstants.TEMP_FOLDER_EXTENSION;
+                data.RelativeBackupFolder = fileName + CoreConstants.BACKUP_FOLDER_EXTENSION;
+                data.RelativePublishFolder = fileName + CoreConstants.PUBLISH_FOLDER_EXTENSION;
+
+                System.Data.DataTable dt = store.CreateDataTable("core_SysFolder");
+
+                if (dt.Rows.Count == 1)
+                {
+                    System.Data.DataRow row = dt.Rows[0];
+
+                    data.CustomDataFolder = GetSysFolderValue(row, "DataFolderName");
+                    data.CustomExtDataFolder = GetSysFolderValue(row, "ExternalDataFolderName");
+                    data.CustomTempFolder = GetSysFolderValue(row, "TempFolderName");
+                    data.CustomBackupFolder = GetSysFolderValue(row, "BackupFolderName");
+                    data.CustomPublishFolder = GetSysFolderValue(row, "PublishFolderName");
+                }
+
+                return data;
+            }
+        }
+
+        private static string GetSysFolderValue(System.Data.DataRow row, string columnName)
+        {
+            if (!row.Table.Columns.Contains(columnName))
+            {
+                return null;
+            }
+
+            string value = GetDataStr(row, columnName);
+            return string.IsNullOrWhiteSpace(value) ? null : value;
+        }
+
+        #endregion
     }
 }

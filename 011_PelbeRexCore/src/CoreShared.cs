@@ -10,6 +10,7 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Text;
 
 
 namespace PelbeRex.Core
@@ -1451,5 +1452,1835 @@ namespace PelbeRex.Core
 
             return null;
         }
+    
+
+        #region Exceptions
+
+        // Formats the message with its arguments; a message without arguments is used as it is, so
+        // text that holds braces (for example JSON) is not read as a format string.
+        private static string FormatExceptionMessage(string message, object[] args)
+        {
+            if (args == null || args.Length == 0)
+            {
+                return message;
+            }
+
+            return string.Format(CultureInfo.InvariantCulture, message, args);
+        }
+
+        internal static void ThrowArgumentException(string message, params object[] args)
+        {
+            throw new ArgumentException(FormatExceptionMessage(message, args));
+        }
+
+        internal static void ThrowInvalidOperationException(string message, params object[] args)
+        {
+            throw new InvalidOperationException(FormatExceptionMessage(message, args));
+        }
+
+        // Throws System.Data.DataException, the type the data feed views catch when a paste or an
+        // import is rejected.
+        internal static void ThrowDataException(string message, params object[] args)
+        {
+            throw new DataException(FormatExceptionMessage(message, args));
+        }
+
+        internal static void ThrowAuthException(string message, params object[] args)
+        {
+            throw new AuthException(FormatExceptionMessage(message, args));
+        }
+
+        internal static void ThrowCondaException(string message, params object[] args)
+        {
+            throw new CondaException(FormatExceptionMessage(message, args));
+        }
+
+        internal static void ThrowLibraryOpenException(string message, params object[] args)
+        {
+            throw new LibraryOpenException(FormatExceptionMessage(message, args));
+        }
+
+        // Package files, package configuration and package update files are the argument here.
+        internal static void ThrowPackageException(string message, params object[] args)
+        {
+            throw new ArgumentException(FormatExceptionMessage(message, args));
+        }
+
+        internal static void ThrowPipelineException(string message, params object[] args)
+        {
+            throw new InvalidOperationException(FormatExceptionMessage(message, args));
+        }
+
+        internal static void ThrowPublishException(string message, params object[] args)
+        {
+            throw new PublishException(FormatExceptionMessage(message, args));
+        }
+
+        internal static void ThrowTransformerFailedException(string message, params object[] args)
+        {
+            throw new TransformerFailedException(FormatExceptionMessage(message, args));
+        }
+
+        internal static void ThrowExternalDataException(string message, params object[] args)
+        {
+            throw new ExternalDataException(FormatExceptionMessage(message, args));
+        }
+
+        #endregion
+
+        #region Layout Properties
+
+        /// <summary>
+        /// Returns the value of a layout item property that must be present; a missing property
+        /// throws, naming the item.
+        /// </summary>
+        internal static string GetRequiredProperty(LayoutItem item, string propertyName)
+        {
+            if (!item.Properties.Contains(propertyName))
+            {
+                ThrowArgumentException("The layout item '{0}' is missing the required property: {1}", item.Name, propertyName);
+            }
+
+            return item.Properties[propertyName].Value;
+        }
+
+        internal static string GetOptionalProperty(LayoutItem item, string propertyName, string defaultValue)
+        {
+            if (!item.Properties.Contains(propertyName))
+            {
+                return defaultValue;
+            }
+
+            return item.Properties[propertyName].Value;
+        }
+
+        // A boolean property accepts only "True" and "False", as MetaDataPropertyCollection does.
+        internal static bool GetOptionalProperty(LayoutItem item, string propertyName, bool defaultValue)
+        {
+            if (!item.Properties.Contains(propertyName))
+            {
+                return defaultValue;
+            }
+
+            return item.Properties.GetBooleanProperty(propertyName);
+        }
+
+        #endregion
+
+        #region Data Values
+
+        internal static bool GetDataBool(DataRow row, string columnName)
+        {
+            return GetDataBool(row[columnName]);
+        }
+
+        /// <summary>
+        /// Booleans are stored as integers (-1 or 0, see Booleans.BoolToInt); DBNull and null read
+        /// as false.
+        /// </summary>
+        internal static bool GetDataBool(object value)
+        {
+            if (value is bool)
+            {
+                return (bool)value;
+            }
+
+            return Booleans.BoolFromValue(value);
+        }
+
+        internal static string GetDataStr(DataRow row, string columnName)
+        {
+            return GetDataStr(row[columnName]);
+        }
+
+        // DBNull and null read as null.
+        internal static string GetDataStr(object value)
+        {
+            if (value == null || value == DBNull.Value)
+            {
+                return null;
+            }
+
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        internal static int? GetNullableInt(DataRow row, string columnName)
+        {
+            object value = row[columnName];
+
+            if (value == null || value == DBNull.Value)
+            {
+                return null;
+            }
+
+            return Convert.ToInt32(value, CultureInfo.InvariantCulture);
+        }
+
+        internal static double? GetNullableDouble(DataRow row, string columnName)
+        {
+            object value = row[columnName];
+
+            if (value == null || value == DBNull.Value)
+            {
+                return null;
+            }
+
+            return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+        }
+
+        internal static bool TableHasColumn(string tableName, string columnName, DataStore store)
+        {
+            string query = string.Format(CultureInfo.InvariantCulture, "PRAGMA table_info([{0}])", tableName);
+
+            foreach (DataRow row in store.CreateDataTableFromQuery(query, tableName).Rows)
+            {
+                if (string.Compare(Convert.ToString(row["name"], CultureInfo.InvariantCulture), columnName, StringComparison.OrdinalIgnoreCase) == 0)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        #endregion
+
+        #region Database Records
+
+        /// <summary>
+        /// Inserts one row with the given column values, passed as parameters, and returns the
+        /// identity of the new row.
+        /// </summary>
+        internal static int CreateDatabaseRecord(DataStore store, string tableName, string[] columnNames, object[] columnValues)
+        {
+            if (columnNames.Length != columnValues.Length)
+            {
+                ThrowArgumentException("The number of column names and column values must be the same.");
+            }
+
+            using (DbCommand cmd = store.CreateCommand())
+            {
+                StringBuilder values = new StringBuilder();
+
+                for (int i = 0; i < columnNames.Length; i++)
+                {
+                    DbParameter p = store.CreateParameter();
+                    p.ParameterName = store.ParameterPrefix + "p" + i.ToString(CultureInfo.InvariantCulture);
+                    p.Value = columnValues[i] ?? DBNull.Value;
+                    cmd.Parameters.Add(p);
+
+                    values.AppendFormat(CultureInfo.InvariantCulture, "{0},", p.ParameterName);
+                }
+
+                cmd.CommandType = CommandType.Text;
+                cmd.Connection = store.DatabaseConnection;
+                cmd.CommandText = string.Format(CultureInfo.InvariantCulture, "INSERT INTO [{0}]({1}) VALUES({2})",
+                    tableName, CreateCommaSeparatedColumnList(columnNames), values.ToString().TrimEnd(','));
+
+                cmd.ExecuteNonQuery();
+            }
+
+            return store.GetLastIdentity();
+        }
+
+        internal static void DeleteDatabaseRecords(DataStore store, string tableName)
+        {
+            store.ExecuteNonQuery(string.Format(CultureInfo.InvariantCulture, "DELETE FROM [{0}]", tableName));
+        }
+
+        // Deleting rows one at a time from the end keeps the row indexes valid while the loop runs.
+        internal static void DeleteAllTableRows(DataTable table)
+        {
+            for (int i = table.Rows.Count - 1; i >= 0; i--)
+            {
+                DeleteTableRow(table, table.Rows[i]);
+            }
+        }
+
+        /// <summary>
+        /// An added row is removed from the table at once, since there is nothing to delete in the
+        /// database; any other row is marked deleted so that the next save removes it.
+        /// </summary>
+        internal static void DeleteTableRow(DataTable table, DataRow row)
+        {
+            if (row.RowState == DataRowState.Deleted || row.RowState == DataRowState.Detached)
+            {
+                return;
+            }
+
+            if (row.RowState == DataRowState.Added)
+            {
+                table.Rows.Remove(row);
+            }
+            else
+            {
+                row.Delete();
+            }
+        }
+
+        internal static string CreateCommaSeparatedColumnList(DataSheet dataSheet)
+        {
+            return CreateCommaSeparatedColumnList(dataSheet.Columns);
+        }
+
+        // Each name is put in square brackets; for example A and B give "[A],[B]".
+        internal static string CreateCommaSeparatedColumnList(DataSheetColumnCollection columns)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            foreach (DataSheetColumn c in columns)
+            {
+                sb.AppendFormat(CultureInfo.InvariantCulture, "[{0}],", c.Name);
+            }
+
+            return sb.ToString().TrimEnd(',');
+        }
+
+        internal static string CreateCommaSeparatedColumnList(IEnumerable<string> columnNames)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            foreach (string name in columnNames)
+            {
+                sb.AppendFormat(CultureInfo.InvariantCulture, "[{0}],", name);
+            }
+
+            return sb.ToString().TrimEnd(',');
+        }
+
+        #endregion
+
+        #region Column Meta Data
+
+        internal static DataSheetColumnMetaData CreateIntColumnMetaData(string name)
+        {
+            return CreateColumnMetaData(name, typeof(int));
+        }
+
+        internal static DataSheetColumnMetaData CreateDoubleColumnMetaData(string name)
+        {
+            return CreateColumnMetaData(name, typeof(double));
+        }
+
+        internal static DataSheetColumnMetaData CreateTextColumnMetaData(string name)
+        {
+            return CreateColumnMetaData(name, typeof(string));
+        }
+
+        internal static DataSheetColumnMetaData CreateDateColumnMetaData(string name)
+        {
+            return CreateColumnMetaData(name, typeof(DateTime));
+        }
+
+        // System table columns belong to no data sheet, so the meta data has no parent sheet.
+        private static DataSheetColumnMetaData CreateColumnMetaData(string name, Type dataType)
+        {
+            DataSheetColumnMetaData m = new DataSheetColumnMetaData(null);
+
+            m.InitProperties();
+            m.Name = name;
+            m.DisplayName = name;
+            m.DataType = dataType;
+            m.AllowDBNull = true;
+
+            return m;
+        }
+
+        #endregion
+
+        #region Formatting
+
+        // A field holding a comma, a quote or a line break is quoted, with each quote doubled; for
+        // example a"b,c becomes "a""b,c". A null value gives an empty field.
+        internal static string CSVFormatString(string value)
+        {
+            if (value == null)
+            {
+                return string.Empty;
+            }
+
+            if (value.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0)
+            {
+                return "\"" + value.Replace("\"", "\"\"") + "\"";
+            }
+
+            return value;
+        }
+
+        internal static string CSVFormatInteger(int value)
+        {
+            return value.ToString(CultureInfo.InvariantCulture);
+        }
+
+        // With no format the round-trip form is written, so an export reads back as the same value.
+        internal static string CSVFormatDouble(double value, string format)
+        {
+            if (format == null)
+            {
+                return value.ToString("R", CultureInfo.InvariantCulture);
+            }
+
+            return value.ToString(format, CultureInfo.InvariantCulture);
+        }
+
+        internal static string CSVFormatLines(List<string[]> lines)
+        {
+            StringBuilder sb = new StringBuilder();
+
+            for (int i = 0; i < lines.Count; i++)
+            {
+                sb.Append(string.Join(",", lines[i].Select(f => CSVFormatString(f))));
+
+                if (i < lines.Count - 1)
+                {
+                    sb.AppendLine();
+                }
+            }
+
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Splits one line of CSV text into fields. Quoted fields may hold commas and doubled quotes;
+        /// the line ends at the first line break outside quotes.
+        /// </summary>
+        internal static string[] CSVParseFields(string line)
+        {
+            List<string> fields = new List<string>();
+            StringBuilder field = new StringBuilder();
+            bool inQuotes = false;
+            int i = 0;
+
+            while (i < line.Length)
+            {
+                char c = line[i];
+
+                if (inQuotes)
+                {
+                    if (c == '"')
+                    {
+                        if (i + 1 < line.Length && line[i + 1] == '"')
+                        {
+                            field.Append('"');
+                            i++;
+                        }
+                        else
+                        {
+                            inQuotes = false;
+                        }
+                    }
+                    else
+                    {
+                        field.Append(c);
+                    }
+                }
+                else if (c == '"')
+                {
+                    inQuotes = true;
+                }
+                else if (c == ',')
+                {
+                    fields.Add(field.ToString());
+                    field.Clear();
+                }
+                else if (c == '\r' || c == '\n')
+                {
+                    break;
+                }
+                else
+                {
+                    field.Append(c);
+                }
+
+                i++;
+            }
+
+            if (inQuotes)
+            {
+                ThrowDataException("The line has an unterminated quoted field: {0}", line.TrimEnd());
+            }
+
+            fields.Add(field.ToString());
+            return fields.ToArray();
+        }
+
+        // Pads every column to its widest value, with two spaces between columns.
+        internal static string FormatStringsPadded(List<string[]> lines)
+        {
+            Dictionary<int, int> widths = new Dictionary<int, int>();
+
+            foreach (string[] line in lines)
+            {
+                for (int i = 0; i < line.Length; i++)
+                {
+                    int len = (line[i] ?? string.Empty).Length;
+
+                    if (!widths.ContainsKey(i) || widths[i] < len)
+                    {
+                        widths[i] = len;
+                    }
+                }
+            }
+
+            StringBuilder sb = new StringBuilder();
+
+            for (int n = 0; n < lines.Count; n++)
+            {
+                string[] line = lines[n];
+                StringBuilder row = new StringBuilder();
+
+                for (int i = 0; i < line.Length; i++)
+                {
+                    string value = line[i] ?? string.Empty;
+
+                    if (i < line.Length - 1)
+                    {
+                        row.Append(value.PadRight(widths[i] + 2));
+                    }
+                    else
+                    {
+                        row.Append(value);
+                    }
+                }
+
+                sb.Append(row.ToString().TrimEnd());
+
+                if (n < lines.Count - 1)
+                {
+                    sb.AppendLine();
+                }
+            }
+
+            return sb.ToString();
+        }
+
+        // Values are joined with '|', the separator the layout filter strings use.
+        internal static string CreatePipelinedString(IEnumerable<string> values)
+        {
+            return string.Join("|", values);
+        }
+
+        /// <summary>
+        /// Escapes the characters that JSON does not allow unescaped inside a string: quotes,
+        /// backslashes and control characters. A null value gives null.
+        /// </summary>
+        internal static string CreateJSONFriendlyString(string value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+
+            StringBuilder sb = new StringBuilder();
+
+            foreach (char c in value)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    case '\n': sb.Append("\\n"); break;
+                    case '\r': sb.Append("\\r"); break;
+                    case '\t': sb.Append("\\t"); break;
+                    default:
+                        if (c < ' ')
+                        {
+                            sb.AppendFormat(CultureInfo.InvariantCulture, "\\u{0:x4}", (int)c);
+                        }
+                        else
+                        {
+                            sb.Append(c);
+                        }
+                        break;
+                }
+            }
+
+            return sb.ToString();
+        }
+
+        // For example 1536 gives "1.5 KB".
+        internal static string GetHumanReadableFileSize(long length)
+        {
+            string[] units = { "B", "KB", "MB", "GB", "TB" };
+            double size = length;
+            int unit = 0;
+
+            while (size >= 1024 && unit < units.Length - 1)
+            {
+                size /= 1024;
+                unit++;
+            }
+
+            return string.Format(CultureInfo.InvariantCulture, "{0:0.#} {1}", size, units[unit]);
+        }
+
+        internal static string FormatTimespan3(TimeSpan span)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0:00}:{1:00}:{2:00}.{3:000}",
+                Math.Floor(span.TotalHours), span.Minutes, span.Seconds, span.Milliseconds);
+        }
+
+        internal static string FormatTimespan3(string label, TimeSpan span)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0}: {1}", label, FormatTimespan3(span));
+        }
+
+        #endregion
+
+        #region Validation
+
+        // The user value is read as an invariant number; text that is not a number fails the check.
+        private static bool TryParseValidationValue(string userValue, out double value)
+        {
+            return double.TryParse(userValue, NumberStyles.Any, CultureInfo.InvariantCulture, out value);
+        }
+
+        internal static bool ValidateBetween(string userValue, double low, double high)
+        {
+            double v;
+            return TryParseValidationValue(userValue, out v) && v >= low && v <= high;
+        }
+
+        internal static bool ValidateNotBetween(string userValue, double low, double high)
+        {
+            double v;
+            return TryParseValidationValue(userValue, out v) && (v < low || v > high);
+        }
+
+        internal static bool ValidateEqual(string userValue, double val)
+        {
+            double v;
+            return TryParseValidationValue(userValue, out v) && v == val;
+        }
+
+        internal static bool ValidateNotEqual(string userValue, double val)
+        {
+            double v;
+            return TryParseValidationValue(userValue, out v) && v != val;
+        }
+
+        internal static bool ValidateGreater(string userValue, double low)
+        {
+            double v;
+            return TryParseValidationValue(userValue, out v) && v > low;
+        }
+
+        internal static bool ValidateGreaterEqual(string userValue, double low)
+        {
+            double v;
+            return TryParseValidationValue(userValue, out v) && v >= low;
+        }
+
+        internal static bool ValidateLess(string userValue, double high)
+        {
+            double v;
+            return TryParseValidationValue(userValue, out v) && v < high;
+        }
+
+        internal static bool ValidateLessEqual(string userValue, double high)
+        {
+            double v;
+            return TryParseValidationValue(userValue, out v) && v <= high;
+        }
+
+        internal static string FormatBetweenError(string columnName, object low, object high)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "The value for '{0}' must be between {1} and {2}.", columnName, low, high);
+        }
+
+        internal static string FormatNotBetweenError(string columnName, object low, object high)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "The value for '{0}' must not be between {1} and {2}.", columnName, low, high);
+        }
+
+        internal static string FormatEqualError(string columnName, object val)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "The value for '{0}' must be equal to {1}.", columnName, val);
+        }
+
+        internal static string FormatNotEqualError(string columnName, object val)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "The value for '{0}' must not be equal to {1}.", columnName, val);
+        }
+
+        internal static string FormatGreaterError(string columnName, object low)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "The value for '{0}' must be greater than {1}.", columnName, low);
+        }
+
+        internal static string FormatGreaterEqualError(string columnName, object low)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "The value for '{0}' must be greater than or equal to {1}.", columnName, low);
+        }
+
+        internal static string FormatLessError(string columnName, object high)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "The value for '{0}' must be less than {1}.", columnName, high);
+        }
+
+        internal static string FormatLessEqualError(string columnName, object high)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "The value for '{0}' must be less than or equal to {1}.", columnName, high);
+        }
+
+        /// <summary>
+        /// A column that does not allow nulls must hold a value in every row; the first empty cell
+        /// throws, naming the column.
+        /// </summary>
+        internal static void ValidateForDBNull(DataTable table, DataSheet dataSheet)
+        {
+            foreach (DataSheetColumn c in dataSheet.Columns)
+            {
+                if (c.AllowDBNull || c.IsPrimaryKey || !table.Columns.Contains(c.Name))
+                {
+                    continue;
+                }
+
+                foreach (DataRow row in table.Rows)
+                {
+                    if (row.RowState != DataRowState.Deleted && row[c.Name] == DBNull.Value)
+                    {
+                        ThrowDataException("The column '{0}' of '{1}' requires a value.", c.DisplayName, dataSheet.DisplayName);
+                    }
+                }
+            }
+        }
+
+        #endregion
+    
+
+        #region System
+
+        // Set by SetCustomSystemDataLocation; null means the standard data folders are used.
+        private static string s_CustomSystemDataLocation;
+
+        /// <summary>
+        /// Names the environment variable that can point the system data (packages, settings) at
+        /// another folder, and the one that points the online package index at a server.
+        /// </summary>
+        private const string SYSTEM_DATA_ENVIRONMENT_VARIABLE = "PELBEREX_SYSTEM_DATA";
+        private const string PACKAGE_INDEX_ENVIRONMENT_VARIABLE = "PELBEREX_PACKAGE_INDEX_URL";
+        private const string DEFAULT_PACKAGE_INDEX_URL = "http://127.0.0.1:8765/index.xml";
+
+        internal static bool IsRunningOnMono
+        {
+            get
+            {
+                return Type.GetType("Mono.Runtime") != null;
+            }
+        }
+
+        [DllImport("kernel32.dll")]
+        private static extern uint SetErrorMode(uint mode);
+
+        /// <summary>
+        /// Stops Windows from showing its own error dialogs (missing drive, critical errors) for
+        /// this process, so an unattended run fails with an exception instead of waiting. There
+        /// are no such dialogs elsewhere, so this does nothing under Mono.
+        /// </summary>
+        internal static void SetNoSystemDialogsErrorMode()
+        {
+            if (IsRunningOnMono || !RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            {
+                return;
+            }
+
+            const uint SEM_FAILCRITICALERRORS = 0x0001;
+            const uint SEM_NOGPFAULTERRORBOX = 0x0002;
+            const uint SEM_NOOPENFILEERRORBOX = 0x8000;
+
+            SetErrorMode(SEM_FAILCRITICALERRORS | SEM_NOGPFAULTERRORBOX | SEM_NOOPENFILEERRORBOX);
+        }
+
+        /// <summary>
+        /// Applies the custom system settings that come from the environment: a system data folder
+        /// named by PELBEREX_SYSTEM_DATA takes the place of the standard one.
+        /// </summary>
+        internal static void SetCustomSystemEnvironment()
+        {
+            string sysData = Environment.GetEnvironmentVariable(SYSTEM_DATA_ENVIRONMENT_VARIABLE);
+
+            if (!string.IsNullOrWhiteSpace(sysData))
+            {
+                SetCustomSystemDataLocation(sysData);
+            }
+        }
+
+        internal static void SetCustomSystemDataLocation(string folderName)
+        {
+            if (string.IsNullOrWhiteSpace(folderName))
+            {
+                ThrowArgumentException("The system data location is not valid.");
+            }
+
+            string folder = System.IO.Path.GetFullPath(folderName);
+            CreateDirectoryIfRequired(folder, true);
+
+            s_CustomSystemDataLocation = folder;
+        }
+
+        // The per-user data folder is used unless a custom location is set; the shared folder needs
+        // rights that a user normally lacks (under Mono it is /usr/share).
+        internal static SystemLocation GetSystemLocation()
+        {
+            return SystemLocation.User;
+        }
+
+        private static string GetSystemDataFolder(SystemLocation location)
+        {
+            if (s_CustomSystemDataLocation != null)
+            {
+                return s_CustomSystemDataLocation;
+            }
+
+            return PelbeRex.Process.LocalApplicationData.GetFolderName(location == SystemLocation.User);
+        }
+
+        private static string GetSystemDataSubFolder(SystemLocation location, string name, bool create)
+        {
+            string folder = System.IO.Path.Combine(GetSystemDataFolder(location), name);
+
+            if (create)
+            {
+                CreateDirectoryIfRequired(folder, true);
+            }
+
+            return folder;
+        }
+
+        // Installed packages: <system data>/Packages/<name>/<version>.
+        internal static string GetPackageRepositoryFolder(SystemLocation location, bool create)
+        {
+            return GetSystemDataSubFolder(location, "Packages", create);
+        }
+
+        // Downloaded package files wait here until they are installed.
+        internal static string GetPackageQueueFolder(SystemLocation location, bool create)
+        {
+            return GetSystemDataSubFolder(location, "PackageQueue", create);
+        }
+
+        internal static string GetSettingsFolder(SystemLocation location, bool create)
+        {
+            return GetSystemDataSubFolder(location, "Settings", create);
+        }
+
+        // A package's update files (update-Major.Minor.xml) are kept in its "updates" folder.
+        internal static string GetPackageUpdatesFolder(Package package)
+        {
+            return System.IO.Path.Combine(package.Location, "updates");
+        }
+
+        /// <summary>
+        /// The online package index is read from the address in PELBEREX_PACKAGE_INDEX_URL; by
+        /// default it is the package index server on this machine.
+        /// </summary>
+        internal static RemoteLocation GetRemoteLocation()
+        {
+            string url = Environment.GetEnvironmentVariable(PACKAGE_INDEX_ENVIRONMENT_VARIABLE);
+
+            if (string.IsNullOrWhiteSpace(url))
+            {
+                url = DEFAULT_PACKAGE_INDEX_URL;
+            }
+
+            return new RemoteLocation(url);
+        }
+
+        internal static string GetDocumentsFolder(bool create)
+        {
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+
+            // Some accounts (and Mono without a home folder) report no documents folder.
+            if (string.IsNullOrEmpty(folder))
+            {
+                folder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            }
+
+            if (create)
+            {
+                CreateDirectoryIfRequired(folder, true);
+            }
+
+            return folder;
+        }
+
+        internal static string GetAbbreviatedSystemVersionString()
+        {
+            return PelbeRex.Process.VersionUtils.GetAbbreviatedSystemVersionString();
+        }
+
+        // The license decides whether several model runs may go on at once.
+        internal static bool CanDoMultipleModelRuns()
+        {
+            return PelbeRex.Process.Auth.AuthState.GetLicenseAllowMultipleModelRuns();
+        }
+
+        /// <summary>
+        /// The pipe between a parent and one child process is named from both process ids, so each
+        /// child connects to its own pipe.
+        /// </summary>
+        internal static string GetChildProcessPipeName(int parentProcessId, int childProcessId)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0}-{1}-{2}",
+                CoreConstants.CHILD_PROCESS_PIPE_NAME, parentProcessId, childProcessId);
+        }
+
+        internal static string EncryptChildProcessPipeContents(string contents)
+        {
+            return PelbeRex.Process.Crypto.Encrypt(contents, CoreConstants.CHILD_PROCESS_CRYPTO_KEY);
+        }
+
+        internal static string DecryptChildProcessPipeContents(string contents)
+        {
+            return PelbeRex.Process.Crypto.Decrypt(contents, CoreConstants.CHILD_PROCESS_CRYPTO_KEY);
+        }
+
+        // For a line such as "ssim-task-status=Loading" the text after the first '=' is returned.
+        internal static string GetSSIMStatus(string line)
+        {
+            int i = line.IndexOf('=');
+
+            if (i < 0)
+            {
+                return string.Empty;
+            }
+
+            return line.Substring(i + 1).Trim();
+        }
+
+        internal static int GetSSIMStatusInt(string line)
+        {
+            return int.Parse(GetSSIMStatus(line), NumberStyles.Integer, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Infers the program from the script named first in the arguments: .R runs under
+        /// Rscript, .py under python and .jl under julia. Null when the extension is not known.
+        /// </summary>
+        internal static string GetKnownExecutableNameFromExtension(string programArguments)
+        {
+            string args = programArguments.Trim();
+            string script;
+
+            if (args.StartsWith("\"", StringComparison.Ordinal))
+            {
+                int end = args.IndexOf('"', 1);
+                script = (end > 0) ? args.Substring(1, end - 1) : args.Substring(1);
+            }
+            else
+            {
+                int end = args.IndexOf(' ');
+                script = (end > 0) ? args.Substring(0, end) : args;
+            }
+
+            string ext = System.IO.Path.GetExtension(script).ToUpperInvariant();
+
+            if (ext == ".R")
+            {
+                return "Rscript";
+            }
+
+            if (ext == ".PY")
+            {
+                return "python";
+            }
+
+            if (ext == ".JL")
+            {
+                return "julia";
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// True when long paths are off (or unknown) on Windows and the failure is one that a path
+        /// over the old length limit gives. Elsewhere there is no such limit.
+        /// </summary>
+        internal static bool IsLikelyLongPathFailure(Exception e, Session session)
+        {
+            if (IsRunningOnMono || !RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            {
+                return false;
+            }
+
+            if (session.LongPathsEnabled == LongPathsEnabledStatus.Yes)
+            {
+                return false;
+            }
+
+            for (Exception ex = e; ex != null; ex = ex.InnerException)
+            {
+                if (ex is System.IO.PathTooLongException ||
+                    ex is System.IO.DirectoryNotFoundException ||
+                    ex is System.IO.FileNotFoundException)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        #endregion
+
+        #region Files and Folders
+
+        internal static void CreateDirectoryIfRequired(string folderName, bool create)
+        {
+            if (create && !System.IO.Directory.Exists(folderName))
+            {
+                System.IO.Directory.CreateDirectory(folderName);
+            }
+        }
+
+        internal static void DeleteDirectoryIfExists(string folderName)
+        {
+            if (System.IO.Directory.Exists(folderName))
+            {
+                System.IO.Directory.Delete(folderName, true);
+            }
+        }
+
+        // A folder holding no files and no sub-folders is removed; anything else is left.
+        internal static void DeleteDirectoryIfEmpty(string folderName)
+        {
+            if (System.IO.Directory.Exists(folderName) &&
+                !System.IO.Directory.EnumerateFileSystemEntries(folderName).Any())
+            {
+                System.IO.Directory.Delete(folderName, false);
+            }
+        }
+
+        internal static void TryDeleteDirectory(string folderName)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(folderName))
+                {
+                    DeleteDirectoryIfExists(folderName);
+                }
+            }
+            catch { }
+        }
+
+        internal static void TryDeleteFile(string fileName)
+        {
+            try
+            {
+                if (System.IO.File.Exists(fileName))
+                {
+                    System.IO.File.Delete(fileName);
+                }
+            }
+            catch { }
+        }
+
+        // Copies every file and sub-folder, replacing files of the same name in the target.
+        internal static void CopyDirectory(string sourceFolder, string targetFolder)
+        {
+            CreateDirectoryIfRequired(targetFolder, true);
+
+            foreach (string file in System.IO.Directory.GetFiles(sourceFolder))
+            {
+                System.IO.File.Copy(file, System.IO.Path.Combine(targetFolder, System.IO.Path.GetFileName(file)), true);
+            }
+
+            foreach (string folder in System.IO.Directory.GetDirectories(sourceFolder))
+            {
+                CopyDirectory(folder, System.IO.Path.Combine(targetFolder, System.IO.Path.GetFileName(folder)));
+            }
+        }
+
+        private static string NormalizePath(string path)
+        {
+            return System.IO.Path.GetFullPath(path).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
+        }
+
+        // Windows paths compare without regard to case; Linux paths are case sensitive.
+        private static StringComparison PathComparison
+        {
+            get
+            {
+                return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+            }
+        }
+
+        internal static bool PathsIdentical(string path1, string path2)
+        {
+            return string.Equals(NormalizePath(path1), NormalizePath(path2), PathComparison);
+        }
+
+        // True when child lies below parent, at any depth; a folder does not contain itself.
+        internal static bool ParentDirectoryContainsChild(string parent, string child)
+        {
+            string p = NormalizePath(parent) + System.IO.Path.DirectorySeparatorChar;
+            string c = NormalizePath(child);
+
+            return c.StartsWith(p, PathComparison);
+        }
+
+        internal static bool FileHasExtension(string fileName, string extension)
+        {
+            return string.Equals(System.IO.Path.GetExtension(fileName), extension, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Returns the first free name in the folder made from the file's name and a number; for
+        /// example "a.ssim" gives "a-1.ssim" when "a.ssim" exists, then "a-2.ssim".
+        /// </summary>
+        internal static string GetNextFileName(string fileName, string folderName)
+        {
+            string baseName = System.IO.Path.GetFileNameWithoutExtension(fileName);
+            string ext = System.IO.Path.GetExtension(fileName);
+            string candidate = System.IO.Path.Combine(folderName, System.IO.Path.GetFileName(fileName));
+            int n = 1;
+
+            while (System.IO.File.Exists(candidate) || System.IO.Directory.Exists(candidate))
+            {
+                candidate = System.IO.Path.Combine(folderName, string.Format(CultureInfo.InvariantCulture, "{0}-{1}{2}", baseName, n, ext));
+                n++;
+            }
+
+            return candidate;
+        }
+
+        internal static string CheckFileNameCollision(string fileName)
+        {
+            return GetNextFileName(fileName, System.IO.Path.GetDirectoryName(fileName));
+        }
+
+        // For example "C:\lib\data\a.tif" relative to "C:\lib" gives "data\a.tif".
+        internal static string CreateRelativePath(string fileName, string folderName)
+        {
+            Uri folderUri = new Uri(NormalizePath(folderName) + System.IO.Path.DirectorySeparatorChar);
+            Uri fileUri = new Uri(System.IO.Path.GetFullPath(fileName));
+
+            string relative = Uri.UnescapeDataString(folderUri.MakeRelativeUri(fileUri).ToString());
+            return relative.Replace('/', System.IO.Path.DirectorySeparatorChar);
+        }
+
+        internal static string CreateFileSHA1Hash(string fileName)
+        {
+            using (System.IO.FileStream fs = System.IO.File.OpenRead(fileName))
+            {
+                using (System.Security.Cryptography.SHA1 sha = System.Security.Cryptography.SHA1.Create())
+                {
+                    return BitConverter.ToString(sha.ComputeHash(fs)).Replace("-", string.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A folder may be published to when it does not exist, is empty, or holds an earlier
+        /// publish (its index.html, library.json or a publish marker).
+        /// </summary>
+        internal static bool CanPublishToFolder(string folderName)
+        {
+            if (!System.IO.Directory.Exists(folderName))
+            {
+                return true;
+            }
+
+            if (!System.IO.Directory.EnumerateFileSystemEntries(folderName).Any())
+            {
+                return true;
+            }
+
+            return System.IO.File.Exists(System.IO.Path.Combine(folderName, "library.json"));
+        }
+
+        /// <summary>
+        /// A library may only be created or copied to a name that has no library file and no data
+        /// folders (.data, .extdata, .temp) left from an earlier library; backup and publish folders
+        /// may stay, as Library.Delete leaves them.
+        /// </summary>
+        internal static void ValidateTargetLibraryClean(string libraryFileName)
+        {
+            if (System.IO.File.Exists(libraryFileName))
+            {
+                ThrowArgumentException("The library already exists: {0}", libraryFileName);
+            }
+
+            foreach (string ext in new string[] { CoreConstants.DATA_FOLDER_EXTENSION, CoreConstants.EXTDATA_FOLDER_EXTENSION, CoreConstants.TEMP_FOLDER_EXTENSION })
+            {
+                string folder = libraryFileName + ext;
+
+                if (System.IO.Directory.Exists(folder) && System.IO.Directory.EnumerateFileSystemEntries(folder).Any())
+                {
+                    ThrowArgumentException("The library folder already exists and is not empty: {0}", folder);
+                }
+            }
+        }
+
+        #endregion
+    
+
+        #region External Data References
+
+        // The reference file of a data sheet lies in the sheet's data folder: <sheet name>.ref
+        internal static string CreateExternalDataReferenceFileName(DataSheet dataSheet, bool create)
+        {
+            string folder = dataSheet.Library.GetFolderName(LibraryFolderType.Data, dataSheet, create);
+            return System.IO.Path.Combine(folder, dataSheet.Name + CoreConstants.REF_FILE_EXTENSION);
+        }
+
+        // The reference that stands in for a file is the file name with ".ref" added.
+        internal static string CreateExternalDataReferenceFileName(string fileName)
+        {
+            return fileName + CoreConstants.REF_FILE_EXTENSION;
+        }
+
+        internal static bool DataSheetHasExternalDataReference(DataSheet dataSheet)
+        {
+            // Library and project sheets have no scenario folder to hold a reference.
+            if (dataSheet.DataScope != DataScope.Scenario || dataSheet.Scenario == null)
+            {
+                return false;
+            }
+
+            return System.IO.File.Exists(CreateExternalDataReferenceFileName(dataSheet, false));
+        }
+
+        // The externalized data of a sheet: a zip in the scenario's external data folder holding
+        // <sheet name>.pq
+        private static string GetExtDataZipFileName(DataSheet dataSheet, bool create)
+        {
+            string folder = dataSheet.Library.GetFolderName(LibraryFolderType.ExtData, dataSheet.Scenario, create);
+            return System.IO.Path.Combine(folder, dataSheet.Name + ".zip");
+        }
+
+        internal static string StringFromExtRefType(ExternalReferenceType refType)
+        {
+            switch (refType)
+            {
+                case ExternalReferenceType.File: return CoreConstants.EXT_REF_TYPE_FILE;
+                case ExternalReferenceType.Folder: return CoreConstants.EXT_REF_TYPE_FOLDER;
+                case ExternalReferenceType.Url: return CoreConstants.EXT_REF_TYPE_URL;
+                case ExternalReferenceType.ExtData: return CoreConstants.EXT_REF_TYPE_EXTDATA;
+                case ExternalReferenceType.Library: return CoreConstants.EXT_REF_TYPE_LIBRARY;
+            }
+
+            ThrowArgumentException("The reference type is not valid: {0}", refType);
+            return null;
+        }
+
+        // Text that names no type gives NotSet; the match ignores case.
+        internal static ExternalReferenceType ExtRefTypeFromString(string value)
+        {
+            foreach (ExternalReferenceType t in new ExternalReferenceType[] {
+                ExternalReferenceType.File, ExternalReferenceType.Folder, ExternalReferenceType.Url,
+                ExternalReferenceType.ExtData, ExternalReferenceType.Library })
+            {
+                if (string.Equals(StringFromExtRefType(t), value, StringComparison.OrdinalIgnoreCase))
+                {
+                    return t;
+                }
+            }
+
+            return ExternalReferenceType.NotSet;
+        }
+
+        internal static string GetExternalDataDisplayPath(DataSheet dataSheet)
+        {
+            ExternalRef r = ExternalRef.Load(CreateExternalDataReferenceFileName(dataSheet, false));
+
+            if (r.RefType == ExternalReferenceType.ExtData)
+            {
+                return GetExtDataZipFileName(dataSheet, false);
+            }
+
+            if (r.RefType == ExternalReferenceType.Library)
+            {
+                return string.Format(CultureInfo.InvariantCulture, "{0} (Scenario {1})", r.RefPath, r.RefArg);
+            }
+
+            return r.RefPath;
+        }
+
+        /// <summary>
+        /// The file itself when it exists; else, for a file whose reference stands beside it
+        /// (file.ext.ref), the referenced path, read relative to the library's data folder; else
+        /// null, as the file cannot be found.
+        /// </summary>
+        internal static string GetFileCheckExternalDataReference(string fileName, Library library)
+        {
+            if (System.IO.File.Exists(fileName))
+            {
+                return fileName;
+            }
+
+            string refFileName = CreateExternalDataReferenceFileName(fileName);
+
+            if (!System.IO.File.Exists(refFileName))
+            {
+                return null;
+            }
+
+            ExternalRef r = ExternalRef.Load(refFileName);
+
+            if (System.IO.Path.IsPathRooted(r.RefPath))
+            {
+                return r.RefPath;
+            }
+
+            return System.IO.Path.Combine(library.GetFolderName(LibraryFolderType.Data), r.RefPath);
+        }
+
+        /// <summary>
+        /// A library reference must name a scenario (by id) of another library that holds the
+        /// same data sheet.
+        /// </summary>
+        internal static void ValidateExternalReferenceLibrary(DataSheet dataSheet, string libraryFileName, string scenarioIdArg)
+        {
+            int scenarioId;
+
+            if (scenarioIdArg == null || !int.TryParse(scenarioIdArg, NumberStyles.Integer, CultureInfo.InvariantCulture, out scenarioId))
+            {
+                ThrowArgumentException("A library reference needs the scenario id of the referenced library: {0}", scenarioIdArg);
+                return;
+            }
+
+            if (PathsIdentical(dataSheet.Library.Connection.ConnectionString, libraryFileName))
+            {
+                ThrowArgumentException("A library reference cannot point to the library itself: {0}", libraryFileName);
+            }
+
+            DataStoreConnection dsc = new DataStoreConnection("SQLite", libraryFileName, "Read Only=True;Default Timeout=30;");
+
+            using (DataStore store = Session.CreateDataStore(dsc))
+            {
+                Library lib = Library.Open(dsc, store, dataSheet.Session);
+
+                if (!lib.Scenarios.Contains(scenarioId))
+                {
+                    ThrowArgumentException("The referenced library has no scenario with the Id: {0}", scenarioId);
+                }
+
+                if (lib.Scenarios[scenarioId].GetDataSheet(dataSheet.Name) == null)
+                {
+                    ThrowArgumentException("The referenced scenario has no data sheet named: {0}", dataSheet.Name);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Deletes the sheet's reference file and, for an ExtData reference, the data it owns.
+        /// </summary>
+        internal static void ClearExternalDataReference(DataSheet dataSheet)
+        {
+            string refFileName = CreateExternalDataReferenceFileName(dataSheet, false);
+
+            if (!System.IO.File.Exists(refFileName))
+            {
+                return;
+            }
+
+            ExternalRef r = ExternalRef.Load(refFileName);
+
+            if (r.RefType == ExternalReferenceType.ExtData)
+            {
+                TryDeleteFile(GetExtDataZipFileName(dataSheet, false));
+            }
+
+            System.IO.File.Delete(refFileName);
+        }
+
+        /// <summary>
+        /// Writes the rows held by the referenced data into the target sheet's table: the CSV or
+        /// parquet file of an ExtData reference, or the same sheet of the referenced library's
+        /// scenario.
+        /// </summary>
+        internal static void ImportDataFromExternalRef(DataSheet fromDataSheet, DataSheet toDataSheet)
+        {
+            ExternalRef r = ExternalRef.Load(CreateExternalDataReferenceFileName(fromDataSheet, false));
+
+            if (r.RefType == ExternalReferenceType.ExtData)
+            {
+                string pqFolder = System.IO.Path.Combine(
+                    toDataSheet.Library.GetFolderName(LibraryFolderType.Temporary, toDataSheet, true), "ExtData");
+
+                CreateDirectoryIfRequired(pqFolder, true);
+                HashSet<string> snapshot = SnapshotFolderFiles(pqFolder);
+
+                try
+                {
+                    string zipFileName = GetExtDataZipFileName(fromDataSheet, false);
+                    bool isCsv = false;
+
+                    // A zip written by ExternalizeDataSheet holds <sheet name>.csv; other ExtData
+                    // zips hold parquet files.
+                    if (System.IO.File.Exists(zipFileName))
+                    {
+                        using (System.IO.Compression.ZipArchive arc = System.IO.Compression.ZipFile.OpenRead(zipFileName))
+                        {
+                            isCsv = arc.GetEntry(toDataSheet.Name + ".csv") != null;
+                        }
+                    }
+
+                    if (isCsv)
+                    {
+                        string csvFileName = System.IO.Path.Combine(pqFolder, toDataSheet.Name + ".csv");
+
+                        using (System.IO.Compression.ZipArchive arc = System.IO.Compression.ZipFile.OpenRead(zipFileName))
+                        {
+                            System.IO.Compression.ZipFileExtensions.ExtractToFile(arc.GetEntry(toDataSheet.Name + ".csv"), csvFileName, true);
+                        }
+
+                        InsertRowsIntoDataSheet(DataSheetReadFromCsvFile(csvFileName), toDataSheet);
+                    }
+                    else
+                    {
+                        UncompressParquetPackage(fromDataSheet, toDataSheet, System.IO.Path.GetFileName(zipFileName), pqFolder);
+                    }
+                }
+                finally
+                {
+                    DeleteFilesAddedSince(pqFolder, snapshot);
+                }
+            }
+            else if (r.RefType == ExternalReferenceType.Library)
+            {
+                DataStoreConnection dsc = new DataStoreConnection("SQLite", r.RefPath, "Read Only=True;Default Timeout=30;");
+
+                using (DataStore store = Session.CreateDataStore(dsc))
+                {
+                    Library lib = Library.Open(dsc, store, fromDataSheet.Session);
+                    DataSheet source = lib.Scenarios[Convert.ToInt32(r.RefArg, CultureInfo.InvariantCulture)].GetDataSheet(fromDataSheet.Name);
+
+                    InsertRowsIntoDataSheet(source.GetData(store), toDataSheet);
+                }
+            }
+            else if (r.RefType == ExternalReferenceType.Url)
+            {
+                ThrowExtDataResolverTypeNotSupported(fromDataSheet.Name);
+            }
+            else
+            {
+                ThrowExternalDataException("The external reference type is not valid for a data sheet: {0}", fromDataSheet.Name);
+            }
+        }
+
+        // Inserts the rows (all but deleted ones) into the sheet's table; keys are given anew.
+        private static void InsertRowsIntoDataSheet(DataTable rows, DataSheet toDataSheet)
+        {
+            using (PelbeRexTransactionScope scope = Session.CreateTransactionScope())
+            {
+                using (DataStore store = toDataSheet.Library.CreateDataStore())
+                {
+                    using (DbCommand cmd = store.CreateInsertCommand(toDataSheet))
+                    {
+                        cmd.CommandType = CommandType.Text;
+                        cmd.Connection = store.DatabaseConnection;
+                        string pk = toDataSheet.PrimaryKeyColumn?.Name;
+
+                        foreach (DataRow row in rows.Rows)
+                        {
+                            if (row.RowState == DataRowState.Deleted)
+                            {
+                                continue;
+                            }
+
+                            foreach (DbParameter p in cmd.Parameters)
+                            {
+                                if (p.SourceColumn == null)
+                                {
+                                    continue;
+                                }
+
+                                if (p.SourceColumn == pk || !rows.Columns.Contains(p.SourceColumn))
+                                {
+                                    p.Value = DBNull.Value;
+                                }
+                                else
+                                {
+                                    p.Value = row[p.SourceColumn];
+                                }
+                            }
+
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+                }
+
+                scope.Complete();
+            }
+        }
+
+        /// <summary>
+        /// Moves the sheet's rows out of the library: they are written as <sheet name>.csv to a zip
+        /// in the scenario's external data folder, an ExtData reference is written, and the rows
+        /// are deleted from the library.
+        /// </summary>
+        internal static void ExternalizeDataSheet(DataSheet dataSheet)
+        {
+            string zipFileName = GetExtDataZipFileName(dataSheet, true);
+            string tempFolder = System.IO.Path.Combine(
+                dataSheet.Library.GetFolderName(LibraryFolderType.Temporary, dataSheet, true), "ExtData");
+            string csvFileName = System.IO.Path.Combine(tempFolder, dataSheet.Name + ".csv");
+
+            CreateDirectoryIfRequired(tempFolder, true);
+
+            try
+            {
+                using (DataStore store = dataSheet.Library.CreateDataStore())
+                {
+                    DataSheetWriteToCsvFile(dataSheet, store.CreateDataTable(dataSheet), csvFileName);
+                }
+
+                TryDeleteFile(zipFileName);
+
+                using (System.IO.Compression.ZipArchive arc = System.IO.Compression.ZipFile.Open(zipFileName, System.IO.Compression.ZipArchiveMode.Create))
+                {
+                    System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(arc, csvFileName, dataSheet.Name + ".csv");
+                }
+
+                ExternalRef.Create(CreateExternalDataReferenceFileName(dataSheet, true),
+                    ExternalReferenceType.ExtData, CoreConstants.EXTDATA_REFPATH_PLACEHOLDER, null);
+
+                using (PelbeRexTransactionScope scope = Session.CreateTransactionScope())
+                {
+                    using (DataStore store = dataSheet.Library.CreateDataStore())
+                    {
+                        store.PurgeData(dataSheet);
+                    }
+
+                    scope.Complete();
+                }
+
+                dataSheet.PRIVATE_ResetData();
+            }
+            finally
+            {
+                TryDeleteFile(csvFileName);
+            }
+        }
+
+        /// <summary>
+        /// Brings referenced rows back into the library and removes the reference.
+        /// </summary>
+        internal static void LocalizeDataSheet(DataSheet dataSheet)
+        {
+            using (PelbeRexTransactionScope scope = Session.CreateTransactionScope())
+            {
+                using (DataStore store = dataSheet.Library.CreateDataStore())
+                {
+                    store.PurgeData(dataSheet);
+                }
+
+                scope.Complete();
+            }
+
+            ImportDataFromExternalRef(dataSheet, dataSheet);
+            ClearExternalDataReference(dataSheet);
+            dataSheet.PRIVATE_ResetData();
+        }
+
+        // Writes the sheet's rows (less the key, which is given anew on import) as CSV with a header
+        // of column names; values are written raw, in the invariant culture.
+        private static void DataSheetWriteToCsvFile(DataSheet dataSheet, DataTable data, string toCsvFile)
+        {
+            List<string> columns = new List<string>();
+
+            foreach (DataSheetColumn c in dataSheet.Columns)
+            {
+                if (!c.IsPrimaryKey && data.Columns.Contains(c.Name))
+                {
+                    columns.Add(c.Name);
+                }
+            }
+
+            using (System.IO.StreamWriter writer = new System.IO.StreamWriter(toCsvFile))
+            {
+                writer.WriteLine(string.Join(",", columns.Select(c => CSVFormatString(c))));
+
+                foreach (DataRow row in data.Rows)
+                {
+                    if (row.RowState != DataRowState.Deleted)
+                    {
+                        writer.WriteLine(string.Join(",", columns.Select(c => CSVFormatString(GetDataStr(row[c])))));
+                    }
+                }
+            }
+        }
+
+        // Reads a file written by DataSheetWriteToCsvFile; empty fields read as null.
+        private static DataTable DataSheetReadFromCsvFile(string fromCsvFile)
+        {
+            DataTable table = new DataTable() { Locale = CultureInfo.InvariantCulture };
+
+            using (TextFieldParser parser = new TextFieldParser(fromCsvFile))
+            {
+                string[] headers = parser.ReadFields();
+
+                if (headers == null)
+                {
+                    return table;
+                }
+
+                foreach (string h in headers)
+                {
+                    table.Columns.Add(h, typeof(string));
+                }
+
+                string[] values;
+
+                while ((values = parser.ReadFields()) != null)
+                {
+                    DataRow row = table.NewRow();
+
+                    for (int i = 0; i < headers.Length && i < values.Length; i++)
+                    {
+                        row[i] = (values[i].Length == 0) ? (object)DBNull.Value : values[i];
+                    }
+
+                    table.Rows.Add(row);
+                }
+            }
+
+            return table;
+        }
+
+        #endregion
+
+        #region Data Sheets
+
+        internal static bool DataSheetIsMonitored(string dataSheetName, DataSheetMonitorCollection monitors)
+        {
+            foreach (DataSheetMonitor m in monitors)
+            {
+                if (m.DataSheet != null && string.Equals(m.DataSheet.Name, dataSheetName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        // The display name source is looked for among the project's sheets, then the library's.
+        internal static DataSheet GetDisplayNameSourceDataSheet(DataSheetColumnMetaData metaData, Project project)
+        {
+            DataSheet ds = null;
+
+            if (project != null)
+            {
+                ds = project.DataFeeds.GetDataSheet(metaData.DisplayNameSource);
+
+                if (ds == null)
+                {
+                    ds = project.Library.DataFeeds.GetDataSheet(metaData.DisplayNameSource);
+                }
+            }
+
+            return ds;
+        }
+
+        // User distribution types: those not marked internal.
+        internal static string CreateUserDistributionTypeFilter(Project project)
+        {
+            return "(IsInternal IS NULL) OR (IsInternal = 0)";
+        }
+
+        // Known distribution types: every type with a name, the internal ones included.
+        internal static string CreateKnownDistributionTypeFilter(Project project)
+        {
+            return "(Name IS NOT NULL)";
+        }
+
+        // User stage names: those not made automatically for a transformer.
+        internal static string CreateUserStageNameFilter(Project project)
+        {
+            return "(IsAuto IS NULL) OR (IsAuto = 0)";
+        }
+
+        /// <summary>
+        /// The .NET format string for a chart number style; for example Number with 2 decimals and
+        /// thousands separators gives "N2".
+        /// </summary>
+        internal static string GetDotNetNumberFormat(ChartNumberStyle style, int decimalPlaces, bool thousandsSeparator)
+        {
+            string d = decimalPlaces.ToString(CultureInfo.InvariantCulture);
+
+            switch (style)
+            {
+                case ChartNumberStyle.Currency: return "C" + d;
+                case ChartNumberStyle.Scientific: return "E" + d;
+                case ChartNumberStyle.DateTime_yyyy_MM_dd: return "yyyy-MM-dd";
+                case ChartNumberStyle.DateTime_yyyy_MMM: return "yyyy-MMM";
+                case ChartNumberStyle.DateTime_MMM_dd: return "MMM-dd";
+            }
+
+            return (thousandsSeparator ? "N" : "F") + d;
+        }
+
+        // A table with the sheet's columns holding copies of the rows.
+        internal static DataTable CreateDataTableFromRowCollection(IEnumerable<DataRow> rows, DataSheet dataSheet)
+        {
+            DataTable table = dataSheet.GetData().Clone();
+
+            foreach (DataRow row in rows)
+            {
+                table.ImportRow(row);
+            }
+
+            return table;
+        }
+
+        internal static List<DataRow> GetAllRows(DataSheet dataSheet)
+        {
+            List<DataRow> rows = new List<DataRow>();
+
+            foreach (DataRow row in dataSheet.GetData().Rows)
+            {
+                if (row.RowState != DataRowState.Deleted)
+                {
+                    rows.Add(row);
+                }
+            }
+
+            return rows;
+        }
+
+        // The rows whose primary key is one of the ids.
+        internal static List<DataRow> GetMatchingRows(DataSheet dataSheet, IEnumerable<int> ids)
+        {
+            HashSet<int> idSet = new HashSet<int>(ids);
+            string pk = dataSheet.PrimaryKeyColumn.Name;
+
+            return GetAllRows(dataSheet)
+                .Where(r => r[pk] != DBNull.Value && idSet.Contains(Convert.ToInt32(r[pk], CultureInfo.InvariantCulture)))
+                .ToList();
+        }
+
+        internal static JsonDataSheet CreateJsonDataSheetFromDataSheet(DataSheet dataSheet, DataTable table, int? projectId, int? scenarioId)
+        {
+            JsonDataSheet json = new JsonDataSheet();
+
+            json.Name = dataSheet.Name;
+            json.DisplayName = dataSheet.DisplayName;
+            json.PackageName = dataSheet.DataFeed.MetaData.Package?.Name;
+            json.ProjectId = projectId;
+            json.ScenarioId = scenarioId;
+            json.IsSingleRow = dataSheet.IsSingleRow;
+
+            foreach (DataSheetColumn c in dataSheet.Columns)
+            {
+                json.Columns.Add(new JsonDataSheetColumn()
+                {
+                    Name = c.Name,
+                    DisplayName = c.DisplayName,
+                    DataType = c.DataType?.Name,
+                    IsExternalFile = c.IsExternalFile,
+                    IsRaster = c.MetaData.Properties != null && c.MetaData.Properties.GetBooleanProperty("isRaster"),
+                    ValidationType = c.ValidationType.ToString(),
+                    ValidationCondition = c.ValidationCondition.ToString(),
+                    Formula1 = c.Formula1,
+                    Formula2 = c.Formula2,
+                    IsVisible = c.IsVisible,
+                    IsOptional = c.IsOptional,
+                    IsPrimaryKey = c.IsPrimaryKey
+                });
+            }
+
+            foreach (DataRow row in table.Rows)
+            {
+                if (row.RowState == DataRowState.Deleted)
+                {
+                    continue;
+                }
+
+                // A null value is left out of the row, so an import keeps the column default.
+                Dictionary<string, string> values = new Dictionary<string, string>();
+
+                foreach (DataSheetColumn c in dataSheet.Columns)
+                {
+                    if (table.Columns.Contains(c.Name) && row[c.Name] != DBNull.Value)
+                    {
+                        values.Add(c.Name, Convert.ToString(row[c.Name], CultureInfo.InvariantCulture));
+                    }
+                }
+
+                json.Data.Add(values);
+            }
+
+            return json;
+        }
+
+        internal static void WriteIndividualDataSheetJson(JsonDataSheet jsonDataSheet, System.IO.TextWriter writer, bool pretty)
+        {
+            System.Text.Json.JsonSerializerOptions options = new System.Text.Json.JsonSerializerOptions() { WriteIndented = pretty };
+            writer.Write(System.Text.Json.JsonSerializer.Serialize(jsonDataSheet, options));
+        }
+
+        /// <summary>
+        /// Imports each CSV or JSON file named after a data sheet of the feeds (library or
+        /// scenario scope). With ignoreErrors a file that fails is reported and skipped.
+        /// </summary>
+        internal static DataSheetCollection BulkImportNonProjectScopedSheets(DataFeedCollection dataFeeds, IEnumerable<string> fileNames,
+            DataProvider csvDataProvider, DataProvider jsonDataProvider, DataTransferMethod transferMethod, bool ignoreErrors)
+        {
+            return BulkImportSheets(dataFeeds, false, fileNames, csvDataProvider, jsonDataProvider, transferMethod, ignoreErrors);
+        }
+
+        internal static DataSheetCollection BulkImportProjectScopedSheets(Project project, IEnumerable<string> fileNames,
+            DataProvider csvDataProvider, DataProvider jsonDataProvider, DataTransferMethod transferMethod, bool ignoreErrors)
+        {
+            return BulkImportSheets(project.DataFeeds, true, fileNames, csvDataProvider, jsonDataProvider, transferMethod, ignoreErrors);
+        }
+
+        private static DataSheetCollection BulkImportSheets(DataFeedCollection dataFeeds, bool projectScope, IEnumerable<string> fileNames,
+            DataProvider csvDataProvider, DataProvider jsonDataProvider, DataTransferMethod transferMethod, bool ignoreErrors)
+        {
+            DataSheetCollection imported = new DataSheetCollection();
+
+            foreach (string fileName in fileNames)
+            {
+                DataProvider provider;
+
+                if (FileHasExtension(fileName, ".csv"))
+                {
+                    provider = csvDataProvider;
+                }
+                else if (FileHasExtension(fileName, ".json"))
+                {
+                    provider = jsonDataProvider;
+                }
+                else
+                {
+                    continue;
+                }
+
+                DataSheet ds = dataFeeds.GetDataSheet(System.IO.Path.GetFileNameWithoutExtension(fileName));
+
+                if (ds == null || imported.Contains(ds.Name) || ((ds.DataScope == DataScope.Project) != projectScope))
+                {
+                    continue;
+                }
+
+                // Single-row and project sheets are always replaced.
+                DataTransferMethod method = (ds.IsSingleRow || ds.DataScope == DataScope.Project) ? DataTransferMethod.Overwrite : transferMethod;
+
+                try
+                {
+                    provider.Import(fileName, ds, method);
+                    imported.Add(ds);
+                }
+                catch (Exception ex)
+                {
+                    if (!ignoreErrors)
+                    {
+                        throw;
+                    }
+
+                    Console.Error.WriteLine("{0}: {1}", System.IO.Path.GetFileName(fileName), ex.Message);
+                }
+            }
+
+            return imported;
+        }
+
+        #endregion
     }
 }

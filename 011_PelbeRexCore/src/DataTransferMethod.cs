@@ -21,6 +21,11 @@ namespace PelbeRex.Core
         /// <summary>
         /// Do not transfer data
         /// </summary>
-        None = 2
+        None = 2,
+
+        /// <summary>
+        /// Adds the incoming rows; only the incoming rows are checked against each other.
+        /// </summary>
+        Merge = 3
     }
 }

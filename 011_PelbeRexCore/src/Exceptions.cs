@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace PelbeRex.Core
@@ -176,5 +177,39 @@ namespace PelbeRex.Core
         public ExternalDataException(string message, Exception innerException) : base(message, innerException) { }
 
         private ExternalDataException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+    [Serializable()]
+    public sealed class CondaException : Exception
+    {
+        /// <summary>
+        /// Raised when conda fails or a conda environment cannot be created.
+        /// </summary>
+        public CondaException() : base("Conda exception") { }
+
+        public CondaException(string message) : base(message) { }
+
+        public CondaException(string message, Exception innerException) : base(message, innerException) { }
+
+        private CondaException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+        /// <summary>
+        /// The conda commands that were run, when the failure came from running them.
+        /// </summary>
+        public List<string> Commands { get; set; }
+    }
+
+    [Serializable()]
+    public sealed class AuthException : Exception
+    {
+        /// <summary>
+        /// Raised when the user is not signed in or the license does not allow the operation.
+        /// </summary>
+        public AuthException() : base("Authentication exception") { }
+
+        public AuthException(string message) : base(message) { }
+
+        public AuthException(string message, Exception innerException) : base(message, innerException) { }
+
+        private AuthException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

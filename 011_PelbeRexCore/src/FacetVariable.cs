@@ -7,6 +7,7 @@ namespace PelbeRex.Core
     {
         Scenario,
         Indicator,
-        Timestep
+        Timestep,
+        Spatial
     }
 }

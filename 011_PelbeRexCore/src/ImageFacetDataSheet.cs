@@ -37,7 +37,7 @@ namespace PelbeRex.Core
                 this.EndDeleteRows();
             }
 
-            this.Merge(incomingData);
+            this.Merge(incomingData, null, null);
         }
 
         public override void DeleteRows(IEnumerable<DataRow> rows)

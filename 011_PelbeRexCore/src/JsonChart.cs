@@ -67,7 +67,7 @@ namespace PelbeRex.Core
                 CoreShared.ThrowPublishException("Charts with an x-axis variable cannot be published at this time: {0}", ChartLayoutTitle);
             }
 
-            if (IterationType != IterationType.ReleaseMean)
+            if (IterationType != IterationType.MeanValue)
             {
                 CoreShared.ThrowPublishException("Charts with an Iteration Type of 'Single' or 'All' cannot be published at this time: {0}", ChartLayoutTitle);
             }

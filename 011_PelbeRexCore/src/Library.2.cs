@@ -365,7 +365,7 @@ namespace PelbeRex.Core
 
                     this.RegisterPackages(store);
                     this.InitializeNewPackages(updateLogRecord, store);
-                    this.RefreshDataFeeds();
+                    this.RefreshDataFeeds(store);
                     this.UpdateTransformerTables(store);
                     this.PrunePublishDataSheets(store);
 
@@ -433,7 +433,7 @@ namespace PelbeRex.Core
                     this.UpdateStatusFields();
 
                     this.RegisterPackages(store);
-                    this.RefreshDataFeeds();
+                    this.RefreshDataFeeds(store);
                     this.UpdateTransformerTables(store);
                     this.PrunePublishDataSheets(store);
                    
@@ -502,7 +502,7 @@ namespace PelbeRex.Core
                     this.UpdateStatusFields();
 
                     this.RegisterPackages(store);
-                    this.RefreshDataFeeds();
+                    this.RefreshDataFeeds(store);
                     this.UpdateTransformerTables(store);
                     this.PrunePublishDataSheets(store);
 
@@ -653,7 +653,7 @@ namespace PelbeRex.Core
         /// </summary>
         internal Folder NewFolderInternal(String folderName, DataStore store)
         {
-            Folder folder = new Folder(this.GetNextSequenceId(store), folderName, null, null, false, DateTime.Now, this);
+            Folder folder = new Folder(GetNextSequenceId(store), folderName, null, null, false, DateTime.Now, this);
             folder.SetIsNew(true);
             folder.Changes.Add(new ChangeRecord(this, "Create"));
 
@@ -705,7 +705,7 @@ namespace PelbeRex.Core
         private Project NewProjectInternal(String name, String owner, String description, Boolean isReadOnly, 
             Boolean addDefaultRecords, DataStore store)
         {
-            Project project = new Project(this.GetNextSequenceId(store), name, owner, description, false, isReadOnly, DateTime.Now, this);
+            Project project = new Project(GetNextSequenceId(store), name, owner, description, false, isReadOnly, DateTime.Now, this);
             project.SetIsNew(true);
             project.RefreshDataFeeds(store);
 
@@ -768,7 +768,7 @@ namespace PelbeRex.Core
         internal Scenario NewScenarioInternal(String name, String owner, String description,
             Boolean mergeDependencies, String ignoreDependencies, Project project, Boolean isResult, DataStore store)
         {
-            Scenario scenario = new Scenario(this.GetNextScenarioSequenceId(store), name, owner, description, mergeDependencies, 
+            Scenario scenario = new Scenario(GetNextScenarioSequenceId(store), name, owner, description, mergeDependencies, 
                 ignoreDependencies, RunStatus.None, null, false, false, DateTime.Now, project);
             scenario.SetIsNew(true);
             scenario.RefreshDataFeeds(store);
@@ -828,7 +828,7 @@ namespace PelbeRex.Core
 
                 if (p.IsNew)
                 {
-                    this.RevertNewProject(p);
+                    this.DeleteProject(p);
                 }
             }
         }
@@ -854,7 +854,7 @@ namespace PelbeRex.Core
 
                 if (s.IsNew)
                 {
-                    this.RevertNewScenario(s);
+                    this.DeleteScenario(s);
                 }
             }
         }
@@ -1111,7 +1111,7 @@ namespace PelbeRex.Core
         /// Resolves assemblies from installed package folders; names ending in ".resources" go to
         /// satellite lookup, others to the plain lookup.
         /// </summary>
-        private Assembly CurrentDomain_AssemblyResolve(Object sender, ResolveEventArgs args)
+        private Assembly OnAssemblyResolve(Object sender, ResolveEventArgs args)
         {
             String assemblyName = args.Name;
             

@@ -44,8 +44,8 @@ namespace PelbeRex.Core
                 SaveScenarioResults(store);
                 SaveStructure(store);
                 SaveAudit();
-                DeleteLogContents(LibraryFolderType.Data);
-                DeleteLogContents(LibraryFolderType.ExtData);
+                DeleteOrphanedDataFolders(LibraryFolderType.Data);
+                DeleteOrphanedDataFolders(LibraryFolderType.ExtData);
             }
 
             // Change lists are cleared even when structure was skipped because of a failure
@@ -457,6 +457,7 @@ namespace PelbeRex.Core
 
                 // Use methods below to fetch core tables
                 lib.LoadPackages(store);
+                lib.InitDataFeeds(store);
                 // Broken ids are collected before the objects are loaded, because the loaders
                 // below throw on dangling references and the repair needs the original list.
                 HashSet<string> brokenIds = lib.GetBrokenIds(store);
@@ -1558,7 +1559,7 @@ namespace PelbeRex.Core
                         else
                         {
                             // Provide a new primary key to the target sheet
-                            id = this.GetNextSequenceId(tstore);
+                            id = GetNextSequenceId(tstore);
                         }
                             
                         targetRow[targetDataSheet.PrimaryKeyColumn.Name] = id;

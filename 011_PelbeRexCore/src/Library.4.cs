@@ -1,9 +1,7 @@
 namespace PelbeRex.Core
 {
     using Apex;
-    using PelbeRex.Common;
 
-    using PelbeRex.Core.Forms;
     using System;
     using System.Collections.Generic;
     using System.Data;

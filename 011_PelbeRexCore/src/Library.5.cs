@@ -265,11 +265,11 @@ namespace PelbeRex.Core
             }
         }
 
-        private readonly FolderCollection m_Folders = new FolderCollection();
-        private readonly ProjectCollection m_Projects = new ProjectCollection();
-        private readonly ScenarioCollection m_Scenarios = new ScenarioCollection();
-        private readonly DataFeedCollection m_DataFeeds = new DataFeedCollection();
-        private readonly PackageCollectionKeyed m_Packages = new PackageCollectionKeyed();
+        private readonly FolderCollection wrGfkaOtyW = new FolderCollection();
+        private readonly ProjectCollection JnifHl65fF = new ProjectCollection();
+        private readonly ScenarioCollection UIuf5OrnpL = new ScenarioCollection();
+        private readonly DataFeedCollection emhfKTf2uo = new DataFeedCollection();
+        private readonly PackageCollectionKeyed Sr4fXJbEVx = new PackageCollectionKeyed();
 
         // Methods
         //---------------------------------------------------------------------
@@ -292,7 +292,7 @@ namespace PelbeRex.Core
 
         public DataSheet GetDataSheet(string dataSheetName)
         {
-            return this.InternalGetDataSheet(dataSheetName);
+            return this.GetDataSheetByName(dataSheetName);
         }
 
         /// <summary>
@@ -380,7 +380,7 @@ namespace PelbeRex.Core
         /// <returns>True, if there are change otherwise false.</returns>
         public bool HasChanges()
         {
-            return this.InternalHasChanges();
+            return this.AreChanges();
         }
 
         /// <summary>
@@ -411,9 +411,9 @@ namespace PelbeRex.Core
         /// </summary>
         internal void Revert()
         {
-            this.RemoveDeleted();
+            this.RemoveDeletedObjects();
             this.ClearRunStatus();
-            this.CacheVariableProperties();
+            this.InitScenarioIgnoreDependencies();
             this.ChildCollectionRevert();
         }
 
@@ -866,7 +866,7 @@ namespace PelbeRex.Core
             store.CreateSchema("core_UpdateLog", dc);
         }
 
-        private void SaveLibrary(DataStore store, Package package)
+        private void CreatePackageRecord(DataStore store, Package package)
         {
             double schemaVersion = package.SchemaVersion;
 
@@ -889,7 +889,7 @@ namespace PelbeRex.Core
             CoreShared.CreateDatabaseRecord(store, "core_Package", CoreConstants.PACKAGE_TABLE_COLUMN_NAMES, columnValues);
         }
 
-        private void SaveLibrary(DataStore store)
+        private void CreateLibraryRecord(DataStore store)
         {
             // A blank or whitespace name is replaced with the file name of the connection string.
             // Because this uses the Name setter, it also records a change and raises the property
@@ -912,7 +912,7 @@ namespace PelbeRex.Core
             CoreShared.CreateDatabaseRecord(store, "core_Library", CoreConstants.LIBRARY_TABLE_COLUMN_NAMES, columnValues);
         }
 
-        private static void SaveFolder(DataStore store, Folder folder)
+        private static void CreateFolderRecord(DataStore store, Folder folder)
         {
             object[] columnValues = new object[]
             {
@@ -927,7 +927,7 @@ namespace PelbeRex.Core
             CoreShared.CreateDatabaseRecord(store, "core_Folder", CoreConstants.FOLDER_TABLE_COLUMN_NAMES, columnValues);
         }
 
-        private static void SaveProject(DataStore store, Project project)
+        private static void CreateProjectRecord(DataStore store, Project project)
         {
             // The order of these values must match PROJECT_TABLE_COLUMN_NAMES; IsActive comes
             // before LastModified here.
@@ -945,7 +945,7 @@ namespace PelbeRex.Core
             CoreShared.CreateDatabaseRecord(store, "core_Project", CoreConstants.PROJECT_TABLE_COLUMN_NAMES, columnValues);
         }
 
-        private static void SaveScenario(DataStore store, Scenario scenario)
+        private static void CreateScenarioRecord(DataStore store, Scenario scenario)
         {
 
             // An empty run log is stored as a database NULL rather than an empty string.
@@ -1014,7 +1014,7 @@ namespace PelbeRex.Core
             // Deleted scenarios and result scenarios are purged only after the per-folder,
             // per-project and per-scenario passes have cleaned up children and dependencies. The
             // top-level collections are cleared last, so the earlier loops still see every object.
-            RemoveDeletedScenarios();
+            DisposeDeletedScenarios();
             RemoveDeletedResultScenarios();
 
             RemoveDeletedChildren(this.Folders);

@@ -18,7 +18,7 @@ namespace PelbeRex.Core
     /// </summary>
     public sealed partial class Library : IDisposable
     {
-        private static void InitCollectionScenario(ScenarioCollection scenarios)
+        private static void RemoveDeletedChildren(ScenarioCollection scenarios)
         {
             if (scenarios.Count == 0)
             {
@@ -44,7 +44,7 @@ namespace PelbeRex.Core
             }
         }
 
-        private static void InitCollectionScenarioDependency(ScenarioDependencyCollection dependencies)
+        private static void RemoveDeletedDependencies(ScenarioDependencyCollection dependencies)
         {
             if (dependencies.Count == 0)
             {
@@ -55,7 +55,7 @@ namespace PelbeRex.Core
             // Unlike scenarios, dependencies are removed without being disposed.
             for (int i = dependencies.Count - 1; i >= 0; i--)
             {
-                ScenarioDependency dependency = dependencies[i];
+                Scenario dependency = dependencies[i];
 
                 if (dependency.IsDeleted)
                 {
@@ -1577,7 +1577,7 @@ namespace PelbeRex.Core
         {
             // Create the package table, then insert a record for the system package.
 
-            CreatePackageManagerTable(store);
+            CreatePackageTable(store);
             // The system package row is written first, followed by a row for each 2.x base package
             // and add-on.
             PackageManager packageManager = new PackageManager();

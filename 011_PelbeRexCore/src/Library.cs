@@ -16,27 +16,27 @@ namespace PelbeRex.Core
     {
         private DataSheet m_publishDataSheet;
         private DataView m_publishDataView;
-        private readonly Session m_session;
-        private DataStoreConnection m_connection;
-        private Project m_project;
-        private DateTime m_maxModifiedTime;
-        private bool m_isDisposed;
+        private readonly Session uYpfwyMWbh;
+        private DataStoreConnection gvBf8nTh17;
+        private Project AoTf38xXgu;
+        private DateTime wTFfE6XqPZ;
+        private bool IjcfuT9DSN;
         private bool m_isDirty;
-        private LibraryStatus m_status;
+        private LibraryStatus mfef7yVd6A;
         private string m_completedOperation;
         private double m_progress;
-        private string m_message;
+        private string zw4fvOj44l;
         private string m_Name;
-        private string m_description;
-        private string m_owner;
-        private bool m_isReadOnly;
+        private string PuifmmYy9M;
+        private string XOwf2QCEqA;
+        private bool Y65fW8qZTS;
         private bool m_isClosing;
-        private ChangeRecordCollection m_changes;
-        private TagCollection m_tags;
+        private ChangeRecordCollection f7kfRsjdtR;
+        private TagCollection c7vfA1HMdP;
 
         #region Private Constants
 
-        private static PackageReference m_coreCompatiblePackageReference = null;
+        private static PackageReference EnyfiSwbW6 = null;
 
         #endregion
 
@@ -54,76 +54,25 @@ namespace PelbeRex.Core
         /// </event>
         internal event EventHandler<LibraryEventArgs> AfterLoad;
 
-        /// <event cref="Library.FolderBeforeAdd">
-        /// Occurs before a folder is added.
-        /// </event>
-        public event EventHandler<FolderEventArgs> FolderBeforeAdd;
-
-        /// <event cref="Library.FolderBeforeDelete">
-        /// Occurs before a folder is deleted.
-        /// </event>
-        public event EventHandler<FolderEventArgs> FolderBeforeDelete;
-
         /// <event cref="Library.FolderPropertyChanged">
         /// Occurs when the public settable properties for a folder have changed.
         /// </event>
-        public event EventHandler<FolderEventArgs> FolderPropertyChanged;
-
-        /// <event cref="Library.ProjectBeforeAdd">
-        /// Occurs before a project is added from .ssim or API.
-        /// </event>
-        public event EventHandler<ProjectEventArgs> ProjectBeforeAdd;
-
-        /// <event cref="Library.ProjectBeforeDelete">
-        /// Occurs before a project is deleted.
-        /// </event>
-        public event EventHandler<ProjectEventArgs> ProjectBeforeDelete;
+        internal event EventHandler<FolderEventArgs> FolderPropertyChanged;
 
         /// <event cref="Library.ProjectPropertyChanged">
         /// Occurs when the public settable properties for a project have changed.
         /// </event>
         public event EventHandler<ProjectEventArgs> ProjectPropertyChanged;
 
-        /// <event cref="Library.ScenarioBeforeAdd">
-        /// Occurs before a scenario is added from .ssim or API.
-        /// </event>
-        public event EventHandler<ScenarioEventArgs> ScenarioBeforeAdd;
-
-        /// <event cref="Library.ScenarioBeforeDelete">
-        /// Occurs before a scenario is deleted.
-        /// </event>
-        public event EventHandler<ScenarioEventArgs> ScenarioBeforeDelete;
-
         /// <event cref="Library.ScenarioPropertyChanged">
         /// Occurs when the public settable properties for a scenario have changed.
         /// </event>
-        public event EventHandler<ScenarioEventArgs> ScenarioPropertyChanged;
-
-        /// <event cref="Library.AfterSave">
-        /// Occurs after the library is saved.
-        /// </event>
-        internal event EventHandler<LibraryEventArgs> AfterSave;
-
-        /// <event cref="Library.PropertyChanged">
-        /// Occurs when a public settable property of the object model changed (R/Python only). Refer
-        /// to <see cref="PropertyChangeEventArgs"/> for more information on the properties for this event.
-        /// </event>
-        public event EventHandler<PropertyChangeEventArgs> PropertyChanged;
-
-        /// <event cref="Library.BeforeSave">
-        /// Occurs before the library is saved.
-        /// </event>
-        internal event EventHandler<EventArgs> BeforeSave;
+        internal event EventHandler<ScenarioEventArgs> ScenarioPropertyChanged;
 
         /// <event cref="Library.BeforeCompact">
         /// Occurs before the library is compacted.
         /// </event>
         public event EventHandler<EventArgs> BeforeCompact;
-
-        /// <event cref="Library.PublishDataSheet">
-        /// Occurs when a library is saved to allow data to be published to an external feed.
-        /// </event>
-        internal event EventHandler<PublishDataSheetEventArgs> PublishDataSheet;
 
         /// <event cref="Library.DataFeedBeforeAdd">
         /// Occurs before a data feed is added from stock data providers. This event is not
@@ -152,10 +101,6 @@ namespace PelbeRex.Core
         /// </event>
         internal event EventHandler<ProjectEventArgs> ProjectBeforeRuntime;
 
-        /// <event cref="Library.Compact">
-        /// Occurs after a library is compacted.
-        /// </event>
-        public event EventHandler<LibraryEventArgs> Compact;
         #endregion
 
         #region Backup Utility Functions
@@ -630,9 +575,9 @@ namespace PelbeRex.Core
                 m_publishDataSheet.Changes.Add(new ChangeRecord(this, "Edited Publish Datasheets"));
             }
 
-            if (this.PublishDataSheet != null)
+            if (this.pdGf9RYFLm != null)
             {
-                this.PublishDataSheet(this, new PublishDataSheetEventArgs(store));
+                this.pdGf9RYFLm(this, new PublishDataSheetEventArgs(store));
             }
         }
 
@@ -744,7 +689,7 @@ namespace PelbeRex.Core
                     string name = CoreShared.GetNextTransformerName(meta.DisplayName, meta.Package.Name, dt);
 
                     // Insert row into main transformer sheet
-                    int nextid = this.GetNextSequenceId(store);
+                    int nextid = GetNextSequenceId(store);
                     var row = tt.NewRow();
                     row[transformerSheet.PrimaryKeyColumn.Name] = nextid;
                     row["Name"] = meta.Name;
@@ -757,7 +702,7 @@ namespace PelbeRex.Core
                     dt.Add(name, new TransformerRecord(row));
 
                     // Insert stage name row
-                    int s1id = this.GetNextSequenceId(store);
+                    int s1id = GetNextSequenceId(store);
                     row = tsn.NewRow();
                     row[stageNameSheet.PrimaryKeyColumn.Name] = s1id;
                     row["Name"] = name;
@@ -771,7 +716,7 @@ namespace PelbeRex.Core
 
                     // Insert stage value row
                     row = tsv.NewRow();
-                    row[stageValueSheet.PrimaryKeyColumn.Name] = this.GetNextSequenceId(store);
+                    row[stageValueSheet.PrimaryKeyColumn.Name] = GetNextSequenceId(store);
                     row["StageNameId"] = s1id;
                     row["TransformerId"] = nextid;
                     // int.MinValue is used as the run order for automatically created stage
@@ -786,9 +731,9 @@ namespace PelbeRex.Core
             // unchanged project is not marked as edited.
             if (hasChanged)
             {
-                transformerSheet.Changes.Add(new ChangeRecord(this, EsxfBu0FPo));
-                stageNameSheet.Changes.Add(new ChangeRecord(this, UpcfIXHXru));
-                stageValueSheet.Changes.Add(new ChangeRecord(this, aM2f6AblrL));
+                transformerSheet.Changes.Add(new ChangeRecord(this, AddedTransformersMessage));
+                stageNameSheet.Changes.Add(new ChangeRecord(this, AddedStageNamesMessage));
+                stageValueSheet.Changes.Add(new ChangeRecord(this, AddedStageValuesMessage));
             }
         }
 
@@ -1298,9 +1243,9 @@ namespace PelbeRex.Core
                 store.Compact();
             }
 
-            if (this.Compact != null)
+            if (this.cPNfG4q6O3 != null)
             {
-                this.Compact(this, new LibraryEventArgs(library, null));
+                this.cPNfG4q6O3(this, new LibraryEventArgs(library, null));
             }
         }
 

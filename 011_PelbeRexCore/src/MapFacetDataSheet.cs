@@ -52,7 +52,7 @@ namespace PelbeRex.Core
                 EndDeleteRows();
             }
             
-            Merge(incomingData);
+            Merge(incomingData, null, null);
         }
 
         /// <summary>

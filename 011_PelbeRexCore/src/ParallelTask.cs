@@ -16,7 +16,7 @@ namespace PelbeRex.Core
         // ------------------------------------------------------------
         private readonly string m_fileName;
         private readonly string m_shortName;
-        private Process m_process;
+        private System.Diagnostics.Process m_process;
         private string m_standardError;
         private bool m_hasProgress;
         private int m_totalSteps;
@@ -44,7 +44,7 @@ namespace PelbeRex.Core
         // ------------------------------------------------------------
         public string FileName => m_fileName;
         public string ShortName => m_shortName;
-        public Process Process
+        public System.Diagnostics.Process Process
         {
             get => m_process;
             set => m_process = value;

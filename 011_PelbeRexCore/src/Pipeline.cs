@@ -4,7 +4,6 @@ using PelbeRex.Process;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using PelbeRex.Core.Internal;
 
 namespace PelbeRex.Core
 {

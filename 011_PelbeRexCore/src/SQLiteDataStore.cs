@@ -303,7 +303,7 @@ namespace PelbeRex.Core
         {
             // Multiple-scope sheets are counted whole; Project and Scenario scopes are limited to
             // the owning project or scenario id.
-            if (dataSheet.DataScope == DataScope.Multiple)
+            if (dataSheet.DataScope == DataScope.Library)
             {
                 return System.Convert.ToInt32(this.ExecuteScalar(string.Format(
                     CultureInfo.InvariantCulture,

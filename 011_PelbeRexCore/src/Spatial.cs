@@ -1164,7 +1164,7 @@ namespace PelbeRex.Core
                 "--folder=\"{0}\" --comptype={1} --vrtfile=\"{2}\" --mbfile=\"{3}\"", folder,
                 CompressionTypeToName(compType), vrtFile, mbFile);
 
-            Process p = new Process();
+            System.Diagnostics.Process p = new System.Diagnostics.Process();
 
             ProcessStartInfo psi = new ProcessStartInfo(utilityLocation, parms);
             string error = null;

@@ -66,12 +66,12 @@ namespace PelbeRex.Core
         /// </summary>
         private static bool DataRowIsAutomatic(DataRow dr)
         {
-            if (dr[Jobs.StageName.ColumnNames.IsAuto.ToString()] == DBNull.Value)
+            if (dr[CoreConstants.DATASHEET_STAGENAME_ISAUTO_COLUMN_NAME] == DBNull.Value)
             {
                 return false;
             }
 
-            if ((int)(long)dr[Jobs.StageName.ColumnNames.IsAuto.ToString()] != Booleans.BoolToInt(true))
+            if ((int)(long)dr[CoreConstants.DATASHEET_STAGENAME_ISAUTO_COLUMN_NAME] != Booleans.BoolToInt(true))
             {
                 return false;
             }

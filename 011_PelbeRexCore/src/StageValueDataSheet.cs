@@ -106,12 +106,12 @@ namespace PelbeRex.Core
         /// </summary>
         private static bool DataRowIsAutomatic(DataRow dr)
         {
-            if (dr[Jobs.StageValue.ColumnNames.IsAuto.ToString()] == DBNull.Value)
+            if (dr[CoreConstants.DATASHEET_STAGEVALUE_ISAUTO_COLUMN_NAME] == DBNull.Value)
             {
                 return false;
             }
 
-            if ((int)(long)dr[Jobs.StageValue.ColumnNames.IsAuto.ToString()] != Booleans.BoolToInt(true))
+            if ((int)(long)dr[CoreConstants.DATASHEET_STAGEVALUE_ISAUTO_COLUMN_NAME] != Booleans.BoolToInt(true))
             {
                 return false;
             }

@@ -1289,7 +1289,7 @@ namespace PelbeRex.Core
                 {
                     Library library = PelbeRex.Core.Library.Open(conn, store, this.Session);
 
-                    if (library.Status != StatusType.None)
+                    if (library.Status != LibraryStatus.OK)
                     {
                         string message = string.Format("Child library {0} failed to load: Status: {1} - {2}", job.Library, library.Status, library.StatusMessage);
                         ResultScenario.RecordStatus(StatusType.Warning, message);

@@ -3,6 +3,8 @@ using System.IO;
 using System.Globalization;
 using System.Collections.Generic;
 using System.Xml.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace PelbeRex.Core
 {
@@ -359,5 +361,71 @@ namespace PelbeRex.Core
 			return path;
 		}
 		#endregion
+	}
+	/// <summary>
+	/// Marks a static method of a DotNetUpdateProvider as the update step for a schema version.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
+	internal sealed class UpdateAttribute : Attribute
+	{
+		public double SchemaVersion { get; private set; }
+		public string Comment { get; private set; }
+
+		public UpdateAttribute(double schemaVersion, string comment)
+		{
+			SchemaVersion = schemaVersion;
+			Comment = comment;
+		}
+	}
+
+	/// <summary>
+	/// An update provider whose steps are the static methods of the derived class that carry the
+	/// Update(version, comment) attribute; each takes the DataStore to update.
+	/// </summary>
+	internal abstract class DotNetUpdateProvider : UpdateProvider
+	{
+		protected DotNetUpdateProvider()
+		{
+		}
+
+		/// <summary>
+		/// Runs, oldest first, every step whose version is greater than the current schema version,
+		/// and logs each one as the XML provider does.
+		/// </summary>
+		public override void PerformUpdate(DataStore store, double currentSchemaVersion)
+		{
+			List<KeyValuePair<UpdateAttribute, MethodInfo>> steps = new List<KeyValuePair<UpdateAttribute, MethodInfo>>();
+
+			foreach (MethodInfo method in GetType().GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				UpdateAttribute attribute = (UpdateAttribute)Attribute.GetCustomAttribute(method, typeof(UpdateAttribute));
+
+				if (attribute != null)
+				{
+					steps.Add(new KeyValuePair<UpdateAttribute, MethodInfo>(attribute, method));
+				}
+			}
+
+			steps.Sort(delegate(KeyValuePair<UpdateAttribute, MethodInfo> r1, KeyValuePair<UpdateAttribute, MethodInfo> r2)
+				{ return r1.Key.SchemaVersion.CompareTo(r2.Key.SchemaVersion); });
+
+			foreach (KeyValuePair<UpdateAttribute, MethodInfo> step in steps)
+			{
+				if (currentSchemaVersion < step.Key.SchemaVersion)
+				{
+					try
+					{
+						step.Value.Invoke(null, new object[] { store });
+					}
+					catch (TargetInvocationException ex)
+					{
+						ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+					}
+
+					string packageName = LegacyPackageName == null ? Package.Name : LegacyPackageName;
+					InsertRecordIntoUpdateLog(store, packageName, Package.Version, step.Key.SchemaVersion, step.Key.Comment);
+				}
+			}
+		}
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Globalization;
-using PelbeRex.Core.Forms;
 using PelbeRex.Apex;
 
 namespace PelbeRex.Core
@@ -225,7 +224,7 @@ namespace PelbeRex.Core
             // SingleValue and All both take one pass. For All, the X and Y lookups get the All
             // type, so the iterations are combined inside those lookups rather than by looping
             // here.
-            if (m_IterationType == IterationType.SingleValue || m_IterationType == IterationType.All)
+            if (m_IterationType == IterationType.SingleValue || m_IterationType == IterationType.AllValue)
             {
                 // In this use case, we only have one iteration value to process
                 this.AppendSingleIterationData(yDescriptor, m_IterationType, 
@@ -320,7 +319,7 @@ namespace PelbeRex.Core
                     // When iterations are combined, or the table has none, the Iteration column is
                     // left null. This means every row for the point looks the same whichever
                     // iteration produced it.
-                    if (!computationTable.HasIterations || iterationType == IterationType.All)
+                    if (!computationTable.HasIterations || iterationType == IterationType.AllValue)
                     {
                         rowIteration = null;
                     }
@@ -693,7 +692,7 @@ namespace PelbeRex.Core
             // NoEdit means no error bars are wanted. Percentile bars also need a minimum
             // percentile, and both min/max and percentile bars need iterations to exist, both
             // chart-wide and for this scenario.
-            if (m_ErrorBarType == ErrorBarType.NoEdit)
+            if (m_ErrorBarType == ErrorBarType.None)
             {
                 return false;
             }
