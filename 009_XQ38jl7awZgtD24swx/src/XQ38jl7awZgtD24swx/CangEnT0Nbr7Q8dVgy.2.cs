@@ -43,11 +43,11 @@ namespace XQ38jl7awZgtD24swx
 
             // The datasheet's scope decides which owner is loaded. Library sheets need no id,
             // project sheets read --pid, and every other scope reads --sid.
-            if (scope == DataScope.LibraryOnly)
+            if (scope == DataScope.Library)
             {
                 sheet = lib.GetDataSheet(metaData.Name);
             }
-            else if (scope == DataScope.ProjectScope)
+            else if (scope == DataScope.Project)
             {
                 Int32 pid = GetDatabaseIdArgument("pid");
                 sheet = GetProject(pid, lib).GetDataSheet(metaData.Name);
@@ -256,11 +256,11 @@ namespace XQ38jl7awZgtD24swx
 
             DataSheet sheet;
 
-            if (scope == DataScope.LibraryOnly)
+            if (scope == DataScope.Library)
             {
                 sheet = lib.GetDataSheet(metaData.Name);
             }
-            else if (scope == DataScope.ProjectScope)
+            else if (scope == DataScope.Project)
             {
                 Int32 pid = GetDatabaseIdArgument("pid");
                 sheet = GetProject(pid, lib).GetDataSheet(metaData.Name);
@@ -433,7 +433,7 @@ namespace XQ38jl7awZgtD24swx
             {
                 retv = String.Format("{0}={1}", col.Name, val);
             }
-            else if (col.ValidationType == ColumnValidationType.DataSheet && col.ValidationTable.ContainsValue(colValue) == true)
+            else if (col.ValidationType == ColumnValidationType.IsDataSheet && col.ValidationTable.ContainsValue(colValue) == true)
             {
                 retv = String.Format("{0}={1}", col.Name, col.ValidationTable.GetValue(colValue));
             }
@@ -610,7 +610,7 @@ namespace XQ38jl7awZgtD24swx
             {
                 DataSheetColumn col = cols[i];
 
-                if (col.ValidationType == ColumnValidationType.DataSheet)
+                if (col.ValidationType == ColumnValidationType.IsDataSheet)
                 {
                     // Two columns validated by the same sheet need separate joins, so each one
                     // gets its own alias.
@@ -660,7 +660,7 @@ namespace XQ38jl7awZgtD24swx
         {
             DataSheetColumn col = column.Column;
 
-            if (col.ValidationType != ColumnValidationType.DataSheet)
+            if (col.ValidationType != ColumnValidationType.IsDataSheet)
             {
                 return null;
             }
@@ -684,7 +684,7 @@ namespace XQ38jl7awZgtD24swx
         {
             DataSheetColumn col = column.Column;
 
-            if (col.ValidationType == ColumnValidationType.DataSheet && rawValues == false)
+            if (col.ValidationType == ColumnValidationType.IsDataSheet && rawValues == false)
             {
                 DataSheet valSheet = col.DataSheet.Project.GetDataSheet(col.Formula1);
 
@@ -693,7 +693,7 @@ namespace XQ38jl7awZgtD24swx
 
                 return retv;
             }
-            else if (col.ValidationType == ColumnValidationType.Table && rawValues == false)
+            else if (col.ValidationType == ColumnValidationType.IsList && rawValues == false)
             {
                 StringBuilder sb = new StringBuilder();
 
@@ -763,11 +763,11 @@ namespace XQ38jl7awZgtD24swx
         /// </summary>
         protected static string GetScopeFilter(DataSheet sheet)
         {
-            if (sheet.DataScope == DataScope.ProjectScope)
+            if (sheet.DataScope == DataScope.Project)
             {
                 return BuildProjectFilter(sheet);
             }
-            else if (sheet.DataScope == DataScope.ScenarioScope)
+            else if (sheet.DataScope == DataScope.Scenario)
             {
                 return BuildScenarioFilter(sheet);
             }
@@ -887,15 +887,15 @@ namespace XQ38jl7awZgtD24swx
 
             DataSheetMetaData metaData = GetDataSheetMetaDataFromArguments(lib);
             DataScope scope = metaData.DataFeedMetaData.DataScope;
-            DataTransferMethod transferMethod = DataTransferMethod.Replace;
+            DataTransferMethod transferMethod = DataTransferMethod.Overwrite;
 
             DataSheet sheet;
 
-            if (scope == DataScope.LibraryOnly)
+            if (scope == DataScope.Library)
             {
                 sheet = lib.GetDataSheet(metaData.Name);
             }
-            else if (scope == DataScope.ProjectScope)
+            else if (scope == DataScope.Project)
             {
                 Int32 pid = GetDatabaseIdArgument("pid");
                 sheet = GetProject(pid, lib).GetDataSheet(metaData.Name);

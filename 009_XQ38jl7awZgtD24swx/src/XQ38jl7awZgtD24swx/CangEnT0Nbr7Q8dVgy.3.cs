@@ -725,31 +725,31 @@ namespace XQ38jl7awZgtD24swx
 		/// <returns>The readable string</returns>
 		private static string GetValidationTypeName(DataSheetColumnMetaData m)
 		{
-			if (m.ValidationType == ColumnValidationType.AnyValue)
+			if (m.ValidationType == ColumnValidationType.IsAnyValue)
 			{
 				return "AnyValue";
 			}
-			else if (m.ValidationType == ColumnValidationType.WholeNumber)
+			else if (m.ValidationType == ColumnValidationType.IsWholeNumber)
             {
                 return "WholeNumber";
             }
-            else if (m.ValidationType == ColumnValidationType.String)
+            else if (m.ValidationType == ColumnValidationType.IsString)
             {
                 return "String";
             }
-            else if (m.ValidationType == ColumnValidationType.Decimal)
+            else if (m.ValidationType == ColumnValidationType.IsDecimal)
             {
                 return "Decimal";
             }
-            else if (m.ValidationType == ColumnValidationType.Date)
+            else if (m.ValidationType == ColumnValidationType.IsDate)
             {
                 return "Date";
             }
-            else if (m.ValidationType == ColumnValidationType.Unique)
+            else if (m.ValidationType == ColumnValidationType.IsUnique)
             {
                 return "Unique";
             }
-            else if (m.ValidationType == ColumnValidationType.List)
+            else if (m.ValidationType == ColumnValidationType.IsList)
             {
                 return "List";
             }

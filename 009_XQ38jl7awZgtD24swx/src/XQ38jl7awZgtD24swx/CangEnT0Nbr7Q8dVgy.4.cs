@@ -285,14 +285,14 @@ namespace XQ38jl7awZgtD24swx
             }
             catch (Exception ex)
             {
-                sourceScenario.RunStatus = RunStatus.Error;
-                sourceScenario.RecordStatus(StatusType.Terminated, "MERGE FAILED: " + ex.Message);
+                sourceScenario.RunStatus = RunStatus.Failure;
+                sourceScenario.RecordStatus(StatusType.Failure, "MERGE FAILED: " + ex.Message);
                 lib.Save();
             }
 
             // This branch depends on the RunStatus set in the catch block above, or by the merge
             // itself. It is the only signal of failure that reaches the user.
-            if (sourceScenario.RunStatus == RunStatus.Error)
+            if (sourceScenario.RunStatus == RunStatus.Failure)
             {
                 this.PrintQuiet("Result scenario Id is: {0}. MERGE FAILED. See scenario run log.", sourceScenario.Id);
             }
@@ -697,7 +697,7 @@ namespace XQ38jl7awZgtD24swx
             string outputFile = this.GetRequiredArgument("mbfile");
             string vrtFile = this.GetRequiredArgument("vrtfile");
             string compType = this.GetRequiredArgument("comptype");
-            GeoTiffCompressionType ct = GeoTiffCompressionType.Default;
+            GeoTiffCompressionType ct = GeoTiffCompressionType.LZW;
             string[] tiffFiles = Directory.GetFiles(inputFolderName, "*.tif");
 
             if (!string.IsNullOrWhiteSpace(compType))

@@ -187,12 +187,12 @@ namespace XQ38jl7awZgtD24swx
             }
             else if (transformerName != null)
             {
-                AnalyticsManager.WriteEventToLog(new ApplicationStart(ApplicationType.Console));
+                AnalyticsManager.WriteEventToLog(new ApplicationStart(ApplicationType.CONSOLE));
                 QueuePipelinesWithTransformer(library, transformerName, scenarios);
             }
             else
             {
-                AnalyticsManager.WriteEventToLog(new ApplicationStart(ApplicationType.Console));
+                AnalyticsManager.WriteEventToLog(new ApplicationStart(ApplicationType.CONSOLE));
                 QueueScenarioPipelines(library, scenarios);
             }
 
@@ -210,11 +210,11 @@ namespace XQ38jl7awZgtD24swx
                 // A failed pipeline is rethrown so the process exits with an error code; a parent
                 // console waiting on this process sees it and stops instead of continuing to
                 // automate runs after a failure.
-                if ((pipeline.Status == TaskStatus.Failed) && (pipeline.IsChildProcess == false))
+                if ((pipeline.Status == TaskStatus.Failure) && (pipeline.IsChildProcess == false))
                 {
                     CoreShared.ThrowTransformerFailedException(PelbeRex.Core.Properties.Resources.CORE_ERROR_SCENARIO_FAILED_TO_RUN, pipeline.Scenario.Name);
                 }
-                else if ((pipeline.Status == TaskStatus.Failed) && (pipeline.IsChildProcess == true))
+                else if ((pipeline.Status == TaskStatus.Failure) && (pipeline.IsChildProcess == true))
                 {
                     // Failures in child-process pipelines are reported with the multi-process
                     // message and no scenario name.
@@ -770,7 +770,7 @@ namespace XQ38jl7awZgtD24swx
 
             if (string.IsNullOrEmpty(folderName))
             {
-                folderName = scenario.Library.GetFolderName(LibraryFolderType.Transfer, scenario, false);
+                folderName = scenario.Library.GetFolderName(LibraryFolderType.Temporary, scenario, false);
                 // The default location is an SSimJobs folder under the scenario's transfer folder.
                 folderName = Path.Combine(folderName, "SSimJobs");
             }

@@ -469,32 +469,32 @@ namespace XQ38jl7awZgtD24swx
 
             // Each failed status throws its own message. A status not listed here falls through to
             // the expiry warning check.
-            if (status == LicenseValidationStatus.FetchError)
+            if (status == LicenseValidationStatus.Auth_FetchError)
             {
                 CoreShared.ThrowAuthException(PelbeRex.Core.Properties.Resources.CORE_AUTH_FETCH_ERROR);
             }
 
-            if (status == LicenseValidationStatus.NotSignedIn)
+            if (status == LicenseValidationStatus.Auth_NotSignedIn)
             {
                 CoreShared.ThrowAuthException(PelbeRex.Core.Properties.Resources.CORE_AUTH_NOT_SIGNED_IN);
             }
             
-            if (status == LicenseValidationStatus.DisabledAccount)
+            if (status == LicenseValidationStatus.Auth_AccessDisabled)
             {
                 CoreShared.ThrowAuthException(PelbeRex.Core.Properties.Resources.CORE_AUTH_ACCOUNT_DISABLED);
             }
 
-            if (status == LicenseValidationStatus.MaximumDevices)
+            if (status == LicenseValidationStatus.Auth_MaxDevicesExceeded)
             {
                 CoreShared.ThrowAuthException(PelbeRex.Core.Properties.Resources.CORE_AUTH_MAX_DEVICES_EXCEEDED);
             }
 
-            if (status == LicenseValidationStatus.OfflineExpired)
+            if (status == LicenseValidationStatus.Auth_OfflineGracePeriodSurpassed)
             {
                 CoreShared.ThrowAuthException(PelbeRex.Core.Properties.Resources.CORE_AUTH_OFFLINE_GRACE_PERIOD_SURPASSED);
             }
 
-            if (status == LicenseValidationStatus.ExpiredAccount)
+            if (status == LicenseValidationStatus.Auth_LicenseExpired)
             {
                 CoreShared.ThrowAuthException(string.Format(PelbeRex.Core.Properties.Resources.CORE_AUTH_ACCOUNT_EXPIRED, PelbeRex.Process.Auth.AuthState.IsTrialLicense() ? "trial" : "license"));
             }
@@ -528,7 +528,7 @@ namespace XQ38jl7awZgtD24swx
 
             LicenseValidationStatus status = Licensing.ValidateLicense();
 
-            if (status == LicenseValidationStatus.TimeExpired)
+            if (status == LicenseValidationStatus.Auth_LicenseExpired)
             {
                 CoreShared.ThrowAuthException(string.Format(PelbeRex.Core.Properties.Resources.CORE_AUTH_ACCOUNT_EXPIRED, "license"));
             }
@@ -536,7 +536,7 @@ namespace XQ38jl7awZgtD24swx
             {
                 CoreShared.ThrowAuthException(PelbeRex.Core.Properties.Resources.CORE_AUTH_MACHINE_CODE_INVALID);
             }
-            else if (status == LicenseValidationStatus.Valid)
+            else if (status == LicenseValidationStatus.OK)
             {
                 int maximum = Licensing.GetMaximumDays();
                 int consumed = Licensing.GetDaysConsumed();
@@ -568,6 +568,18 @@ namespace XQ38jl7awZgtD24swx
                     CoreShared.ThrowAuthException(PelbeRex.Core.Properties.Resources.CORE_AUTH_MAX_JOBS_EXCEEDED, licenseJobs);
                 }
             }
+        }
+
+        // The sheets a bulk export writes, gathered by CollectExportSheets.
+        private struct ExportSheetsHolder
+        {
+            public List<DataSheet> ExportSheets;
+        }
+
+        // The column whose attributes are being listed.
+        private struct ColumnContext
+        {
+            public DataSheetColumnMetaData ColumnMetaData;
         }
         
         /// <summary>
@@ -618,31 +630,31 @@ namespace XQ38jl7awZgtD24swx
             // Precedence runs from general failure or missing, through resolution failure, info
             // and warning, to dependency-change warnings. The first match wins, so a package in
             // several states shows only one.
-            if (package.GeneralStatus.Code == PackageStatusCode.Failed)
+            if (package.GeneralStatus.Code == PackageStatusCode.PackageFailed)
             {
                 return $"Failed - {package.GeneralStatus.Message}";
             }
-            else if (package.GeneralStatus.Code == PackageStatusCode.Missing)
+            else if (package.GeneralStatus.Code == PackageStatusCode.PackageMissing)
             {
                 return $"Missing - {package.GeneralStatus.Message}";
             }
-            else if (package.ResolutionStatus.Code == PackageStatusCode.Failed)
+            else if (package.ResolutionStatus.Code == PackageStatusCode.PackageFailed)
             {
                 return $"Failed - {package.ResolutionStatus.Message}";
             }
-            else if (package.ResolutionStatus.Code == PackageStatusCode.Info)
+            else if (package.ResolutionStatus.Code == PackageStatusCode.SchemaWarningBenign)
             {
                 return $"Info - {package.ResolutionStatus.Message}";
             }
-            else if (package.ResolutionStatus.Code == PackageStatusCode.Warning)
+            else if (package.ResolutionStatus.Code == PackageStatusCode.SchemaWarningSevere)
             {
                 return $"Warning - {package.ResolutionStatus.Message}";
             }
-            else if (package.GeneralStatus.Code == PackageStatusCode.PackageDependencyChanged)
+            else if (package.GeneralStatus.Code == PackageStatusCode.MetaDataMissing)
             {
                 return $"Warning - {package.GeneralStatus.Message}";
             }
-            else if (package.GeneralStatus.Code == PackageStatusCode.LibraryDependencyChanged)
+            else if (package.GeneralStatus.Code == PackageStatusCode.MetaDataPelbeRexVersionMismatch)
             {
                 return $"Warning - {package.GeneralStatus.Message}";
             }
@@ -700,11 +712,11 @@ namespace XQ38jl7awZgtD24swx
         {
             // Each status maps to a single letter. Every status not listed, including failure,
             // shows as F.
-            if (scenario.RunStatus == RunStatus.NotRun)
+            if (scenario.RunStatus == RunStatus.None)
             {
                 return "N";
             }
-            else if (scenario.RunStatus == RunStatus.Incomplete)
+            else if (scenario.RunStatus == RunStatus.Information)
             {
                 return "I";
             }
@@ -930,11 +942,11 @@ namespace XQ38jl7awZgtD24swx
         internal static string GetDataScopeText(DataSheetMetaData metaData)
         {
             // Any scope other than Library or Project is shown as Scenario.
-            if (metaData.DataFeedMetaData.DataScope == DataScope.LibraryScope)
+            if (metaData.DataFeedMetaData.DataScope == DataScope.Library)
             {
                 return "Library";
             }
-            else if (metaData.DataFeedMetaData.DataScope == DataScope.ProjectScope)
+            else if (metaData.DataFeedMetaData.DataScope == DataScope.Project)
             {
                 return "Project";
             }
@@ -962,7 +974,7 @@ namespace XQ38jl7awZgtD24swx
 
             // Value and display members are shown only for project-scoped sheets that can
             // validate. Otherwise N/A is shown.
-            if (metaData.DataFeedMetaData.DataScope == DataScope.ProjectScope && metaData.CanValidate)
+            if (metaData.DataFeedMetaData.DataScope == DataScope.Project && metaData.CanValidate)
             {
                 return metaData.ValueMember;
             }
@@ -974,7 +986,7 @@ namespace XQ38jl7awZgtD24swx
         {
             string displayMember = "N/A";
 
-            if (metaData.DataFeedMetaData.DataScope == DataScope.ProjectScope && metaData.CanValidate)
+            if (metaData.DataFeedMetaData.DataScope == DataScope.Project && metaData.CanValidate)
             {
                 return metaData.DisplayMember;
             }

@@ -18,7 +18,7 @@ namespace XQ38jl7awZgtD24swx
         /// Returns true only when a session exists or was established; every declined prompt or
         /// failed flow returns false.
         /// </summary>
-        async Task<bool> SignIn()
+        async Task<bool> SignInAsync()
         {
             if (File.Exists(Licensing.GetLicenseFileName()))
             {
@@ -88,7 +88,7 @@ namespace XQ38jl7awZgtD24swx
             return true;
         }
 
-        async Task<bool> SignOut()
+        async Task<bool> SignOutAsync()
         {
             // Signing in from the stored refresh token confirms there is a session to revoke; this
             // call blocks on the result.

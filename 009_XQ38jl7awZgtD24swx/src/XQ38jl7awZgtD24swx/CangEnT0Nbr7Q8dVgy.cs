@@ -437,7 +437,7 @@ partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
 
         if (name == null) { name = folder.Name; }
         // Folder copies always include children and references; only flattening is optional.
-        CopyOption folderCopyOption = CopyOption.IncludeChildren | CopyOption.IncludeReferences;
+        CopyOption folderCopyOption = CopyOption.CopyFolders | CopyOption.CopyProjects | CopyOption.CopyScenarios | CopyOption.CopyChildren;
         if (flatten) { folderCopyOption |= CopyOption.FlattenDependencies; }
         NewItemTracker tracker = new NewItemTracker();
         Folder folderCopy = copyLibrary.CopyFolderInternal(folder, name, folderCopyOption, tracker);
@@ -503,8 +503,8 @@ partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
         if (name == null) { name = project.Name; }
         // Without --copychildren only the project itself is copied, and --flatten still sets the
         // flag but has nothing to flatten.
-        CopyOption copyOption = CopyOption.None;
-        if (copyChildren) { copyOption |= CopyOption.IncludeChildren | CopyOption.IncludeReferences; }
+        CopyOption copyOption = 0;
+        if (copyChildren) { copyOption |= CopyOption.CopyFolders | CopyOption.CopyProjects | CopyOption.CopyScenarios | CopyOption.CopyChildren; }
         if (flatten) { copyOption |= CopyOption.FlattenDependencies; }
 
         NewItemTracker tracker = new NewItemTracker();
@@ -603,7 +603,7 @@ partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
     internal static Project CopyProjectForTarget(Project project, Library library, Folder folderInLibrary)
     {
         // Create placeholder project and add to library
-        Project copyProject = library.CopyProjectInternal(project, project.Name, CopyOption.IncludeReferences, null);
+        Project copyProject = library.CopyProjectInternal(project, project.Name, 0, null);
         // This tracker is new and empty, not the one used by the copy above, so the post-copy step
         // here sees no tracked items.
         NewItemTracker tracker = new NewItemTracker();

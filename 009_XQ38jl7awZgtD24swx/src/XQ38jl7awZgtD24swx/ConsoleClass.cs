@@ -10,7 +10,7 @@ using PelbeRex.Analytics;
 
 namespace XQ38jl7awZgtD24swx
 {
-	internal partial class ConsoleClass : PelbeRexConsole
+	internal partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
 	{
 		/// <summary>
 		/// Creates the reference file for one datasheet of an input scenario. --reftype selects
@@ -60,10 +60,10 @@ namespace XQ38jl7awZgtD24swx
 					ExternalRef.Create(fileName, ExternalReferenceType.Url, extRefPath, null);
 					break;
 
-				case ExternalReferenceType.ExtRef:
+				case ExternalReferenceType.ExtData:
 					// An ExtData reference ignores --refpath and always stores the fixed value
 					// "ExtData".
-					ExternalRef.Create(fileName, ExternalReferenceType.ExtRef, "ExtData", null);
+					ExternalRef.Create(fileName, ExternalReferenceType.ExtData, "ExtData", null);
 					break;
 
 				case ExternalReferenceType.Library:
@@ -309,7 +309,7 @@ namespace XQ38jl7awZgtD24swx
 			}
 			else if (refType == "ExtData")
 			{
-				return ExternalReferenceType.ExtRef;
+				return ExternalReferenceType.ExtData;
 			}
 			else if (refType == "Library")
 			{
@@ -661,7 +661,7 @@ namespace XQ38jl7awZgtD24swx
 			Console.WriteLine("  --create --result --lib=test.ssim --sid=123 --name=\"my result\"");
 		}
 
-		public ConsoleClass(string[] args) : base(args)
+		public CangEnT0Nbr7Q8dVgy(string[] args) : base(args)
 		{
 			// With no arguments the console prints its banner and usage and runs no command.
 			if (GetArguments().Count() == 0)
@@ -673,6 +673,16 @@ namespace XQ38jl7awZgtD24swx
 				return;
 			}
 
+			RunAction();
+		}
+
+		// The base constructor's parser has already read every argument; this console defines no others.
+		public override void ParseDefinitions()
+		{
+		}
+
+		public override void RunAction()
+		{
 			// Commands are tried in this order and the first matching switch wins, so only one
 			// top-level command runs per call.
 			if (HandleSwitchArgument("list", HandleListCommand)) return;

@@ -10,9 +10,9 @@ using PelbeRex.Process.Auth;
 
 namespace XQ38jl7awZgtD24swx
 {
-	internal partial class PelbeRexConsole : PelbeRex.Core.PelbeRexConsole
+	internal partial class CangEnT0Nbr7Q8dVgy : PelbeRex.Core.PelbeRexConsole
 	{
-		private void Import(bool overwrite)
+		private void ImportBulk(bool overwrite)
 		{
 			// Retrieve command-line arguments
 			//
@@ -244,59 +244,6 @@ namespace XQ38jl7awZgtD24swx
 		}
 
 		/// <summary>
-		/// Sign out the user by revoking their refresh token.
-		/// </summary>
-		private async Task<bool> SignOutAsync()
-		{
-			// Only attempt sign out if refresh token revocation endpoint
-			// is available via AppSettings.
-			//
-			if (AuthContext.Configured)
-			{
-				// Ensure the user has all the required info to sign out.
-				//
-				this.AuthenticateSession();
-
-				bool isSignedOut =
-					await AuthState.AttemptSignOutViaRefreshTokenRevocation().ConfigureAwait(false);
-
-				if (!isSignedOut)
-				{
-					// The status code is read from the current logger's error table. This depends
-					// on the revocation attempt having recorded a row whose second cell is a
-					// string array of at least two elements.
-					BasicDataTable errorDataTable = CoreLogger.CurrentLogger.ErrorDataTable;
-
-					throw new Exception(
-						string.Format(
-							Resources.CORE_AUTH_SIGNOUT_FAILED_WITH_STATUS_CODE_2_FORMAT,
-
-							// The status code will be the 2nd element of the array stored
-							// in the cell for the second column of the first row.
-							//
-							((string[])errorDataTable.GetCellValue(0, 1))[1]));
-				}
-				else
-				{
-					System.Console.WriteLine(Resources.CORE_SIGNOUT_SUCCEEDED);
-				}
-			}
-			else
-			{
-				// Cannot make a call to the refresh token revocation endpoint
-				// if the endpoint is not available (configured via AppSettings).
-				// Instead, the calling process should just delete the persisted access
-				// and refresh tokens and consider the user signed out.
-				//
-				AuthState.AttemptSignOutViaRefreshTokenRevocation(true);
-			}
-
-			// Failure is reported by throwing rather than through the return value, so callers
-			// only ever see true.
-			return true;
-		}
-
-		/// <summary>
 		/// Signs in a user, using their redeemed license.
 		/// </summary>
 		private void SignIn()
@@ -307,41 +254,6 @@ namespace XQ38jl7awZgtD24swx
 			}
 
 			Task.Run(() => this.SignInAsync()).Wait();
-		}
-
-		/// <summary>
-		/// Attempts to sign in a user, using their license.
-		/// </summary>
-		private async Task<bool> SignInAsync()
-		{
-			// Only attempt sign in if authorization token endpoint
-			// is available via AppSettings.
-			//
-			if (AuthContext.Configured)
-			{
-				// Ensure the user has all the required info to sign in.
-				//
-				this.AuthenticateSession();
-			}
-			else
-			{
-				// Cannot sign in if there is no way to obtain an authorization
-				// token. Instead, treat the user as signed in since licensing
-				// is not being used, and dispatch a license is valid notification
-				// to PelbeRex's Notification Center (since no license has been redeemed).
-				//
-				PelbeRex.Core.Forms.FormsUiProvider.DispatchNotification(
-				new Notification()
-				{
-					NotificationType = NotificationType.License,
-					EventType = EventType.LicenseIsValid,
-					Trigger = NotificationTrigger.UponSignIn,
-					Subject = PelbeRex.Core.Properties.Resources.CORE_NOTIFICATION_LICENSE_SUBJECT,
-					Summary = PelbeRex.Core.Properties.Resources.CORE_NOTIFICATION_LICENSE_IS_VALID_SUMMARY
-				});
-			}
-
-			return true;
 		}
 
 		/// <summary>
@@ -747,9 +659,9 @@ namespace XQ38jl7awZgtD24swx
 			dataArray.Add(new string[] { "Data files:", library.GetFolderName(
 				LibraryFolderType.Data) });
 			dataArray.Add(new string[] { "External files:", library.GetFolderName(
-				LibraryFolderType.External) });
+				LibraryFolderType.ExtData) });
 			dataArray.Add(new string[] { "Publish files:", library.GetFolderName(
-				LibraryFolderType.Publishing) });
+				LibraryFolderType.Publish) });
 			dataArray.Add(new string[] { "Temporary files:", library.GetFolderName(
 				LibraryFolderType.Temporary) });
 			dataArray.Add(new string[] { "Backup files:", library.GetFolderName(
@@ -995,7 +907,7 @@ namespace XQ38jl7awZgtD24swx
 				{
 					dataArray.Add(new string[] { Convert.ToString(scenario.Id, CultureInfo.InvariantCulture),
 						Convert.ToString(scenario.Project.Id, CultureInfo.InvariantCulture), GetParentScenarioIdText(scenario),
-						scenario.Name, GetScenarioOwnerText(scenario), GetMergeDependenciesText(scenario), GetIgnoredDependenciesText(scenario),
+						scenario.Name, GetScenarioOwnerText(scenario), GetScenarioMergeDepsText(scenario), GetIgnoredDependenciesText(scenario),
 						GetScenarioIsResultText(scenario), GetScenarioReadOnlyText(scenario), GetScenarioActiveText(scenario),
 						GetScenarioLastModifiedText(scenario)
 					});
