@@ -172,7 +172,7 @@ namespace PelbeRex.Excel
                 finally
                 {
                     if (sheets != null)
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(sheets);
+                        Marshal.ReleaseComObject(sheets);
                 }
             }
             else
@@ -207,14 +207,14 @@ namespace PelbeRex.Excel
                     {
                         // Each enumerated sheet is released even on the early return, so no stray
                         // references keep Excel alive.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(wkst);
+                        Marshal.ReleaseComObject(wkst);
                     }
                 }
             }
             finally
             {
                 if (sheets != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(sheets);
+                    Marshal.ReleaseComObject(sheets);
             }
 
             return false;
@@ -473,14 +473,14 @@ namespace PelbeRex.Excel
                     }
                     finally
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(wkst);
+                        Marshal.ReleaseComObject(wkst);
                     }
                 }
             }
             finally
             {
                 if (sheets != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(sheets);
+                    Marshal.ReleaseComObject(sheets);
             }
             return null;
         }

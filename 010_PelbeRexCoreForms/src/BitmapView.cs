@@ -324,7 +324,7 @@ namespace PelbeRex.Core.Forms
 
             if (e.Button == MouseButtons.Left)
             {
-                if (InteractiveMode == InteractiveMode.Navigate)
+                if (InteractiveMode == InteractiveMode.Pan)
                 {
                     // Pan
                     m_panStart = e.Location;
@@ -342,7 +342,7 @@ namespace PelbeRex.Core.Forms
 
             if (e.Button == MouseButtons.Left)
             {
-                if (InteractiveMode == InteractiveMode.Navigate)
+                if (InteractiveMode == InteractiveMode.Pan)
                 {
                     // Pan
                     PanCompleteEvent?.Invoke(this, new ExtentEventArgs(this, m_extent));
@@ -360,7 +360,7 @@ namespace PelbeRex.Core.Forms
 
             if (e.Button == MouseButtons.Left)
             {
-                if (InteractiveMode == InteractiveMode.Navigate)
+                if (InteractiveMode == InteractiveMode.Pan)
                 {
                     // Point.Empty marks "no pan started"; a press exactly at 0,0 therefore does
                     // not start a pan.

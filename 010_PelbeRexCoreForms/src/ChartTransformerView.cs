@@ -6,6 +6,7 @@ using System.Data;
 using System.Windows.Forms;
 using System.Globalization;
 using PelbeRex.Core.Forms.Properties;
+using PelbeRex.Apex.Forms;
 
 namespace PelbeRex.Core.Forms
 {

@@ -79,17 +79,17 @@ namespace PelbeRex.Core.Forms
 
         private void btnMoreInfo_Click(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Process.Start("https://simulation-docs.example/conda");
+            System.Diagnostics.Process.Start("https://simulation-docs.example/conda");
         }
 
         private void LinkLabelMiniforge_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Process.Start("https://github.com/conda-forge/miniforge");
+            System.Diagnostics.Process.Start("https://github.com/conda-forge/miniforge");
         }
 
         private void linkLabelMiniconda_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Process.Start("https://docs.conda.io/en/latest/miniconda.html");
+            System.Diagnostics.Process.Start("https://docs.conda.io/en/latest/miniconda.html");
         }
 
         protected override void Dispose(bool disposing)

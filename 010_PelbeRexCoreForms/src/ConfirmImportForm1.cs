@@ -10,7 +10,7 @@ namespace PelbeRex.Core.Forms
         /// Starts as Cancel so closing the dialog by any route other than Append or Overwrite
         /// reports Cancel.
         /// </summary>
-        private DataTransferMethod m_TransferMethod = DataTransferMethod.Cancel;
+        private DataTransferMethod m_TransferMethod = DataTransferMethod.None;
 
         public ConfirmImportForm1() : base()
         {
@@ -50,7 +50,7 @@ namespace PelbeRex.Core.Forms
 
         private void ButtonCancel_Click(object c, System.EventArgs e)
         {
-            m_TransferMethod = DataTransferMethod.Cancel;
+            m_TransferMethod = DataTransferMethod.None;
             DialogResult = DialogResult.Cancel;
             this.Close();
         }

@@ -9,7 +9,7 @@ namespace PelbeRex.Core.Forms
         /// <summary>
         /// Starts as Cancel so closing the window without a choice reports Cancel.
         /// </summary>
-        private DataTransferMethod m_TransferMethod = DataTransferMethod.Cancel;
+        private DataTransferMethod m_TransferMethod = DataTransferMethod.None;
 
         public ConfirmImportForm2() : base()
         {
@@ -41,7 +41,7 @@ namespace PelbeRex.Core.Forms
 
         private void ButtonCancel_Click(object c, System.EventArgs e)
         {
-            m_TransferMethod = DataTransferMethod.Cancel;
+            m_TransferMethod = DataTransferMethod.None;
             DialogResult = DialogResult.Cancel;
             this.Close();
         }

@@ -9,7 +9,7 @@ namespace PelbeRex.Core.Forms
         /// <summary>
         /// Starts as Cancel so closing without a choice reports Cancel.
         /// </summary>
-        private DataTransferMethod m_TransferMethod = DataTransferMethod.Cancel;
+        private DataTransferMethod m_TransferMethod = DataTransferMethod.None;
 
         public ConfirmImportForm3() : base()
         {
@@ -37,7 +37,7 @@ namespace PelbeRex.Core.Forms
 
         private void ButtonCancel_Click(object c, System.EventArgs e)
         {
-            m_TransferMethod = DataTransferMethod.Cancel;
+            m_TransferMethod = DataTransferMethod.None;
             DialogResult = DialogResult.Cancel;
             this.Close();
         }

@@ -1303,7 +1303,7 @@ namespace PelbeRex.Core.Forms
                 FileVizRecord record = map[key];
                 Control content = null;
 
-                if (record.SearchResult == DataSearchResult.foundExact)
+                if (record.SearchResult == DataSearchResult.OK)
                 {
                     if (record.FileType == ExternalFileType.Raster)
                     {
@@ -1383,12 +1383,12 @@ namespace PelbeRex.Core.Forms
         /// </summary>
         private Control CreateFileVizLabelFromMetaDataItem(FacetMetaDataItem item, Facet f)
         {
-            if (item.Record.Variable == FacetVariable.scenarioName)
+            if (item.Record.Variable == FacetVariable.Scenario)
             {
                 return new FileVizScenarioLabel((Scenario)item.ContainedObject, m_showScenarioId, m_showTimestamp);
             }
 
-            if (item.Record.Variable == FacetVariable.timestep)
+            if (item.Record.Variable == FacetVariable.Timestep)
             {
                 return new FileVizTimestepLabel(f.GetTimestep(), m_showTimestepPrefix, m_timestepLabel);
             }
@@ -1430,11 +1430,11 @@ namespace PelbeRex.Core.Forms
             {
                 if (r.ArrangeIn == a)
                 {
-                    if (r.Variable == FacetVariable.scenarioName)
+                    if (r.Variable == FacetVariable.Scenario)
                     {
                         outList.Add(typeof(FileVizScenarioLabel));
                     }
-                    else if (r.Variable == FacetVariable.indicatorName)
+                    else if (r.Variable == FacetVariable.Indicator)
                     {
                         outList.Add(typeof(FileVizIndicatorLabel));
                     }
@@ -1595,7 +1595,7 @@ namespace PelbeRex.Core.Forms
 
             if (m_nestLabels)
             {
-                if (this.GetArrangeInLabelCount(FacetArrangeIn.column) == 2)
+                if (this.GetArrangeInLabelCount(FacetArrangeIn.Columns) == 2)
                 {
                     this.NestRowLabelAroundColumnLabel();
                 }
@@ -1631,7 +1631,7 @@ namespace PelbeRex.Core.Forms
 
             // Determine the type of controls used to display labels for fileviz row/column facets
 
-            var types = this.GetArrangeInLabelControlTypes(FacetArrangeIn.column);
+            var types = this.GetArrangeInLabelControlTypes(FacetArrangeIn.Columns);
             Type colType = types.First();
             Type rowType = types.Last();
 
@@ -1694,7 +1694,7 @@ namespace PelbeRex.Core.Forms
 
             // Collect row label types
 
-            var rowTypes = this.GetArrangeInLabelControlTypes(FacetArrangeIn.column);
+            var rowTypes = this.GetArrangeInLabelControlTypes(FacetArrangeIn.Columns);
 
             // Disable col labels in row/col layout
 
@@ -1853,7 +1853,7 @@ namespace PelbeRex.Core.Forms
             {
                 // Left-align the labels of the row facet types and center all others
 
-                var rowTypes = this.GetArrangeInLabelControlTypes(FacetArrangeIn.column);
+                var rowTypes = this.GetArrangeInLabelControlTypes(FacetArrangeIn.Columns);
 
                 foreach (FileVizLabel c in this.GetLabels())
                 {
@@ -2146,7 +2146,7 @@ namespace PelbeRex.Core.Forms
         {
             // Column 1 is searched for the first row that holds each type. Labels of that type in
             // any other row are removed.
-            var outerTypes = this.GetArrangeInLabelControlTypes(FacetArrangeIn.row);
+            var outerTypes = this.GetArrangeInLabelControlTypes(FacetArrangeIn.Rows);
 
             foreach (Type outerType in outerTypes)
             {
@@ -2177,7 +2177,7 @@ namespace PelbeRex.Core.Forms
             // The row facet types are expected in rows 0 and 1. The type with the longer runs of
             // equal labels has each run merged into one spanning label. Equal run lengths leave
             // the table as it is.
-            var rowTypes = this.GetArrangeInLabelControlTypes(FacetArrangeIn.row);
+            var rowTypes = this.GetArrangeInLabelControlTypes(FacetArrangeIn.Rows);
             Type firstType = rowTypes.First();
             Type lastType = rowTypes.Last();
             int firstRow = this.GetRowAssociatedWithOuterLabel(firstType);
@@ -2414,27 +2414,27 @@ namespace PelbeRex.Core.Forms
 
         private string GetToolTipMessageFromDataSearchResult(DataSearchResult result)
         {
-            if (result == DataSearchResult.noData)
+            if (result == DataSearchResult.NoData)
             {
                 return string.Format("No data found for this variable, iteration, and {0}. Please review your output options.", m_timestepLabel.ToLower());
             }
 
-            if (result == DataSearchResult.rasterNotFound)
+            if (result == DataSearchResult.FileMissing)
             {
                 return "The raster or image file for this variable was not found.";
             }
 
-            if (result == DataSearchResult.noDataPossible)
+            if (result == DataSearchResult.NoDataPossible)
             {
                 return string.Format("No data is possible for this image variable, iteration, and {0}.", m_timestepLabel.ToLower());
             }
 
-            if (result == DataSearchResult.missingIteration)
+            if (result == DataSearchResult.IterationRequired)
             {
                 return "This image variable requires an iteration.";
             }
 
-            if (result == DataSearchResult.missingTimestep)
+            if (result == DataSearchResult.TimestepRequired)
             {
                 return string.Format("This image variable requires a {0}.", m_timestepLabel.ToLower());
             }
@@ -2470,7 +2470,7 @@ namespace PelbeRex.Core.Forms
             // LayoutControl
             //
             this.LayoutControl.AutoSize = true;
-            this.LayoutControl.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            this.LayoutControl.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
             this.LayoutControl.ColumnCount = 1;
             this.LayoutControl.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
             this.LayoutControl.Location = new Point(0, 0);

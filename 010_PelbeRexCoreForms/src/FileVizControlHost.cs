@@ -1,6 +1,7 @@
 namespace PelbeRex.Core.Forms
 {
     using System;
+    using PelbeRex.Apex.Forms;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Data;
@@ -843,7 +844,7 @@ namespace PelbeRex.Core.Forms
         {
             // Without an input folder there are no color map files to track, so the snapshot stays
             // empty.
-            if (this.Library.GetFolderName(LibraryFolderType.Input, this.Project, false) == null)
+            if (this.Library.GetFolderName(LibraryFolderType.Data, this.Project, false) == null)
             {
                 return;
             }
@@ -883,7 +884,7 @@ namespace PelbeRex.Core.Forms
         {
             Dictionary<string, bool> datasheetNames = new Dictionary<string, bool>();
 
-            if (this.Library.GetFolderName(LibraryFolderType.Input, this.Project, false) == null)
+            if (this.Library.GetFolderName(LibraryFolderType.Data, this.Project, false) == null)
             {
                 return;
             }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 using PelbeRex.Core;
 using PelbeRex.Core.Forms;
+using PelbeRex.Apex.Forms;
 
 namespace PelbeRex.Core.Forms
 {

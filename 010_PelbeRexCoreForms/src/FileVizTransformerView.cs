@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.Windows.Forms;
+using PelbeRex.Apex.Forms;
 
 namespace PelbeRex.Core.Forms
 {

@@ -177,7 +177,7 @@ namespace PelbeRex.Core.Forms
         {
             m_dataFeeds = dataFeeds;
 
-            if (m_library.Status != LibraryStatus.DataMissing)
+            if (m_library.Status != LibraryStatus.GeneralFailure)
             {
                 m_dataSourcesControl.LoadDataFeeds(dataFeeds);
             }
@@ -297,7 +297,7 @@ namespace PelbeRex.Core.Forms
         {
             TreeViewMain.Nodes.Add(new GeneralItemTreeNode("Summary", m_libraryPropertiesControl, GeneralControlItemType.LibraryProperties));
 
-            if (m_library.Status != LibraryStatus.DataMissing)
+            if (m_library.Status != LibraryStatus.GeneralFailure)
             {
                 TreeViewMain.Nodes.Add(new GeneralItemTreeNode("Datasheets", m_dataSourcesControl, GeneralControlItemType.DataSourcesControl));
             }
@@ -319,7 +319,7 @@ namespace PelbeRex.Core.Forms
 
             TreeViewMain.Nodes.Add(pipelineNode);
 
-            if (m_library.Status != LibraryStatus.DataMissing)
+            if (m_library.Status != LibraryStatus.GeneralFailure)
             {
                 TreeViewMain.Nodes.Add(new GeneralItemTreeNode("Datasheets", m_dataSourcesControl, GeneralControlItemType.DataSourcesControl));
             }
@@ -330,7 +330,7 @@ namespace PelbeRex.Core.Forms
             TreeViewMain.Nodes.Add(new GeneralItemTreeNode("Summary", m_scenarioPropertiesControl, GeneralControlItemType.ScenarioProperties));
             TreeViewMain.Nodes.Add(new GeneralItemTreeNode(m_pipelineDataFeedView.DataFeed.DisplayName, m_pipelineDataFeedView, GeneralControlItemType.PipelineDataFeedView));
 
-            if (m_library.Status != LibraryStatus.DataMissing)
+            if (m_library.Status != LibraryStatus.GeneralFailure)
             {
                 TreeViewMain.Nodes.Add(new GeneralItemTreeNode("Datasheets", m_dataSourcesControl, GeneralControlItemType.DataSourcesControl));
             }

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Collections.Generic;
+using PelbeRex.Apex.Forms;
 
 namespace PelbeRex.Core.Forms
 {

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using PelbeRex.Apex.Forms;
 
 namespace PelbeRex.Core.Forms
 {

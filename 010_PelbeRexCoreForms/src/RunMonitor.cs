@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using PelbeRex.Common.Forms;
 using PelbeRex.Core.Forms.Properties;
 using PelbeRex.Process;
 using PelbeRex.Process.Auth;
+using PelbeRex.Apex.Forms;
 
 namespace PelbeRex.Core.Forms
 {
@@ -689,7 +689,7 @@ namespace PelbeRex.Core.Forms
 
                 // Red is applied only when a task fails. The colour is never set back within this
                 // method.
-                if (task.Status == TaskStatus.Failed)
+                if (task.Status == TaskStatus.Failure)
                 {
                     statusCell.Style.ForeColor = System.Drawing.Color.Red;
                     statusCell.Style.SelectionForeColor = System.Drawing.Color.Red;
@@ -756,7 +756,7 @@ namespace PelbeRex.Core.Forms
 
                     // Only queued or running pipelines are canceled. Finished ones are left as
                     // they are.
-                    if ((pipeline.Status == TaskStatus.Queued) || (pipeline.Status == TaskStatus.Running))
+                    if ((pipeline.Status == TaskStatus.None) || (pipeline.Status == TaskStatus.Running))
                     {
                         m_Session.PipelineRunner.Cancel(pipeline);
                     }
@@ -773,7 +773,7 @@ namespace PelbeRex.Core.Forms
             foreach (DataGridViewRow row in DataGridViewPipeline.Rows)
             {
                 Pipeline pipeline = (Pipeline)row.Tag;
-                if ((pipeline.Status == TaskStatus.Queued) || (pipeline.Status == TaskStatus.Running))
+                if ((pipeline.Status == TaskStatus.None) || (pipeline.Status == TaskStatus.Running))
                 {
                     return true;
                 }
@@ -823,7 +823,7 @@ namespace PelbeRex.Core.Forms
             Pipeline pipeline = (Pipeline)DataGridViewPipeline.Rows[e.RowIndex].Tag;
 
             // Prompt to cancel a scenario that is running or queued
-            if (pipeline.Status == TaskStatus.Running || pipeline.Status == TaskStatus.Queued)
+            if (pipeline.Status == TaskStatus.Running || pipeline.Status == TaskStatus.None)
             {
                 CancelScenario(pipeline);
             }            
@@ -861,8 +861,8 @@ namespace PelbeRex.Core.Forms
             }
 
             // Prompt for log if scenario is normal or has a failure, warning, information
-            if (pipeline.Status == TaskStatus.Failed || pipeline.Status == TaskStatus.Information ||
-                pipeline.Status == TaskStatus.Warning || pipeline.Status == TaskStatus.Normal)
+            if (pipeline.Status == TaskStatus.Failure || pipeline.Status == TaskStatus.Information ||
+                pipeline.Status == TaskStatus.Warning || pipeline.Status == TaskStatus.Success)
             {
                 // A deleted result scenario no longer has a log to show.
                 if (pipeline.ResultScenario.IsDeleted)
@@ -902,7 +902,7 @@ namespace PelbeRex.Core.Forms
             
             Pipeline pipeline = (Pipeline)DataGridViewPipeline.Rows[e.RowIndex].Tag;
 
-            if (pipeline.Status == TaskStatus.Running || pipeline.Status == TaskStatus.Queued)
+            if (pipeline.Status == TaskStatus.Running || pipeline.Status == TaskStatus.None)
             {
                 this.DataGridViewPipeline.Cursor = Cursors.Hand;
             }
@@ -985,15 +985,15 @@ namespace PelbeRex.Core.Forms
         private static bool HasScenarioRun(TaskStatus status)
         {
             return 
-                (status == TaskStatus.Normal) || 
-                (status == TaskStatus.Failed) || 
+                (status == TaskStatus.Success) || 
+                (status == TaskStatus.Failure) || 
                 (status == TaskStatus.Warning) || 
                 (status == TaskStatus.Information);
         }
 
         private static Image GetStatusImage(TaskStatus status)
         {
-            if (status == TaskStatus.Normal)
+            if (status == TaskStatus.Success)
             {
                 return Resources.OK16x16;
             }
@@ -1008,7 +1008,7 @@ namespace PelbeRex.Core.Forms
                 return Resources.Info16x16;
             }
 
-            if (status == TaskStatus.Failed)
+            if (status == TaskStatus.Failure)
             {
                 return Resources.ScenarioFailure16x16;
             }
@@ -1025,13 +1025,13 @@ namespace PelbeRex.Core.Forms
 
         private static string GetStatusText(TaskStatus status)
         {
-            if (status == TaskStatus.Failed || status == TaskStatus.Information ||
-                status == TaskStatus.Warning || status == TaskStatus.Normal)
+            if (status == TaskStatus.Failure || status == TaskStatus.Information ||
+                status == TaskStatus.Warning || status == TaskStatus.Success)
             {
                 return "Done";
             }
 
-            if (status == TaskStatus.Queued)
+            if (status == TaskStatus.None)
             {
                 return "Queued";
             }

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using PelbeRex.Core.Forms.Properties;
+using PelbeRex.Apex.Forms;
 
 namespace PelbeRex.Core.Forms
 {
@@ -586,7 +587,7 @@ namespace PelbeRex.Core.Forms
 
                     DataGridViewRow r = MainDataGridView.Rows[i];
 
-                    ((DataGridViewTextBoxCell)r.Cells[DisplayNameColumn.Name]).Style.Alignment = c.HeaderAlignment;
+                    ((DataGridViewTextBoxCell)r.Cells[DisplayNameColumn.Name]).Style.Alignment = CoreFormsShared.AlignmentFromAlignment(c.HeaderAlignment);
 
                     if (c.ValidationTable == null)
                     {
@@ -1066,7 +1067,7 @@ namespace PelbeRex.Core.Forms
                     MainDataGridView.EndEdit();
 
                     DataProvider provider = this.Library.CreateDataProvider(dataProviderMetaData);
-                    provider.Import(fileName, m_DataSheet, DataTransferMethod.Replace);
+                    provider.Import(fileName, m_DataSheet, DataTransferMethod.Overwrite);
                 }
                 catch (System.IO.PathTooLongException ex)
                 {
@@ -1678,7 +1679,7 @@ namespace PelbeRex.Core.Forms
             }
 
             DataRow row = m_DataSheet.GetData().NewRow();
-            DataTransferMethod transferMethod = DataTransferMethod.Replace;
+            DataTransferMethod transferMethod = DataTransferMethod.Overwrite;
 
             if (m_DataSheet.GetDataRow() == null)
             {
@@ -2009,7 +2010,7 @@ namespace PelbeRex.Core.Forms
             // Get the selected external file from the selected row of the grid
             String valueCell = (String)MainDataGridView.Rows[rowIndex].Cells[ValueColumn.Index].Value;
 
-            string datasheetFile = Path.Combine(m_DataSheet.Library.GetFolderName(LibraryFolderType.Input, m_DataSheet, false),
+            string datasheetFile = Path.Combine(m_DataSheet.Library.GetFolderName(LibraryFolderType.Data, m_DataSheet, false),
                 Path.GetFileName(valueCell));
 
             SaveFileDialog d = new SaveFileDialog();

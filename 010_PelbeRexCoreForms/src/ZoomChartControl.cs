@@ -115,7 +115,7 @@ namespace PelbeRex.Core.Forms
             }
 
             // On date-time charts the axis labels are hidden unless custom labels give the text.
-            if (sourceChart.ChartType == ChartType.DateTime)
+            if (sourceChart.AreaXAxisValueType == ChartValueType.DateTime)
             {
                 if (newArea.AxisX.CustomLabels.Count == 0)
                 {

@@ -1867,8 +1867,9 @@ namespace PelbeRex.Core
 
         internal static bool DataSheetHasTimeDimension(Project project, string dataSheetName)
         {
-            DataSheet ds = project.GetDataSheet(dataSheetName);
-            return ds != null && ds.Columns.Contains("Timestep");
+            // Read from the metadata: a scenario sheet is not found through the project.
+            DataSheetMetaData ds = project.Library.GetDataSheetMetaData(dataSheetName);
+            return ds != null && ds.DataSheetColumnMetaData.Contains("Timestep");
         }
 
         // Libraries whose timesteps are dates say so with the setting PelbeRex_DateTimeTimesteps=Yes.

@@ -2541,10 +2541,12 @@ namespace PelbeRex.Core
             // before the merge adds rows.
             if (transferMethod == DataTransferMethod.Overwrite)
             {
+                DataTable existing = this.GetData();
+
                 try
                 {
                     this.BeginDeleteRows();
-                    CoreShared.DeleteAllTableRows(this.GetData());
+                    CoreShared.DeleteAllTableRows(existing);
                 }
                 finally
                 {

@@ -597,6 +597,7 @@ namespace PelbeRex.Core
                     // The core schema version is set before the initialization set and table
                     // creation run.
                     library.CoreSchemaVersion = 3.2;
+                    library.UpdateStatusFields();
 
                     library.ApplyInitializationSet(store);
                     library.CreateDataSheetTables(store);
@@ -714,7 +715,7 @@ namespace PelbeRex.Core
                 project.AddDefaultRecords(store);
             }
 
-            this.AddInitialDataToDefaultProviders(project.DataFeeds, store);
+            InitCollectionDataFeed(project.DataFeeds, store);
 
             project.Changes.Add(new ChangeRecord(this, "Create"));
 
@@ -778,7 +779,7 @@ namespace PelbeRex.Core
                 scenario.AddDefaultRecords(store);
             }
 
-            this.AddInitialDataToDefaultProviders(scenario.DataFeeds, store);
+            InitCollectionDataFeed(scenario.DataFeeds, store);
 
             scenario.Changes.Add(new ChangeRecord(this, "Create"));
 

@@ -44,8 +44,7 @@ namespace PelbeRex.Core
                 SaveScenarioResults(store);
                 SaveStructure(store);
                 SaveAudit();
-                DeleteOrphanedDataFolders(LibraryFolderType.Data);
-                DeleteOrphanedDataFolders(LibraryFolderType.ExtData);
+                DeleteEmptyFolders();
             }
 
             // Change lists are cleared even when structure was skipped because of a failure
@@ -457,6 +456,7 @@ namespace PelbeRex.Core
 
                 // Use methods below to fetch core tables
                 lib.LoadPackages(store);
+                lib.UpdateStatusFields();
                 lib.InitDataFeeds(store);
                 // Broken ids are collected before the objects are loaded, because the loaders
                 // below throw on dangling references and the repair needs the original list.
@@ -472,6 +472,7 @@ namespace PelbeRex.Core
                 lib.SetDefaultProjects(store);
                 lib.LoadAuditToScenarioRecords(store);
                 lib.RepairBrokenIds(brokenIds, store);
+                lib.RefreshDataFeeds(store);
                 lib.InitSimpleMode();
                 lib.InitIsPartialLibrary();
 

@@ -148,13 +148,15 @@ namespace PelbeRex.Core
         }
 
         /// <summary>
-        /// Creates the library's own data feeds and fills their tables with their default records.
+        /// Creates the library's own data feeds, fills their tables with their default records and
+        /// lets the new feeds set up their monitors.
         /// </summary>
         /// <param name="store">The open <see cref="DataStore"/>.</param>
         private void CreateCoreTables(DataStore store)
         {
             this.InitDataFeeds(store);
             this.AddDefaultRecords(store);
+            this.RefreshDataFeeds(store);
         }
 
         /// <summary>
@@ -167,22 +169,6 @@ namespace PelbeRex.Core
         {
             this.CreateDataSheetTables(store);
             this.InitDataFeeds(store);
-        }
-
-        /// <summary>
-        /// Loads the data of each data sheet of a new project or scenario from the store.
-        /// </summary>
-        /// <param name="dataFeeds">The data feeds of the new object.</param>
-        /// <param name="store">The open <see cref="DataStore"/>.</param>
-        private void AddInitialDataToDefaultProviders(DataFeedCollection dataFeeds, DataStore store)
-        {
-            foreach (DataFeed dataFeed in dataFeeds)
-            {
-                foreach (DataSheet dataSheet in dataFeed.DataSheets)
-                {
-                    dataSheet.GetData(store);
-                }
-            }
         }
 
         /// <summary>

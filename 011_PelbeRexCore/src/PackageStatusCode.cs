@@ -41,6 +41,16 @@ namespace PelbeRex.Core
         /// The metadata present in the library don't match those
         /// of the current PelbeRex client session
         /// </summary>
-        MetaDataPelbeRexVersionMismatch = 6
+        MetaDataPelbeRexVersionMismatch = 6,
+
+        /// <summary>
+        /// The package is deprecated
+        /// </summary>
+        Deprecated = 7,
+
+        /// <summary>
+        /// A newer version of the package is available
+        /// </summary>
+        Outdated = 8
     }
 }

@@ -2029,8 +2029,11 @@ namespace PelbeRex.Core
             // variable of the same name is overwritten.
             if (psi != null)
             {
-                foreach (string key in psi.Keys)
+                foreach (string lowerKey in psi.Keys)
                 {
+                    // StringDictionary keeps its keys in lower case, and names are case sensitive
+                    // outside Windows: the SSIM_ names are upper case.
+                    string key = lowerKey.ToUpperInvariant();
                     string value = psi[key];
 
                     if (startInfo.EnvironmentVariables.ContainsKey(key))

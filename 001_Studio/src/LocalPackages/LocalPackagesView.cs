@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Globalization;
 using PelbeRex.Core;
 using PelbeRex.Core.Forms;
+using PelbeRex.Apex.Forms;
 using MainWindowApp;
 
 namespace LocalPackages
@@ -224,7 +225,7 @@ namespace LocalPackages
         // Status codes are stored as Int32 in the table and cast back to PackageStatusCode; a null
         // cell converts to 0.
         PackageStatusCode generalStatus = (PackageStatusCode)Convert.ToInt32(r.Cells[GeneralStatusColumn.Index].Value);
-        Boolean packageIsInvalid = generalStatus == PackageStatusCode.Fail || generalStatus == PackageStatusCode.Incompatible;
+        Boolean packageIsInvalid = generalStatus == PackageStatusCode.PackageFailed || generalStatus == PackageStatusCode.MetaDataPelbeRexVersionMismatch;
 
         // Handle the editing of conda column cells in response to various conditions
 
@@ -276,18 +277,18 @@ namespace LocalPackages
         // The checks run in priority order, so a row gets a single tooltip: general failure first,
         // then resolution failure, then resolution advisory or warning, then deprecated or
         // outdated.
-        if (generalStatus == PackageStatusCode.Fail || generalStatus == PackageStatusCode.Incompatible)
+        if (generalStatus == PackageStatusCode.PackageFailed || generalStatus == PackageStatusCode.MetaDataPelbeRexVersionMismatch)
         {
           r.Cells[CondaEnabledColumn.Index].ReadOnly = true;
           statusCell.ToolTipText = Convert.ToString(r.Cells[GeneralStatusMessageColumn.Index].Value);
           showStatusColumn = true;
         }
-        else if (resolutionStatus == PackageStatusCode.Fail || resolutionStatus == PackageStatusCode.Incompatible)
+        else if (resolutionStatus == PackageStatusCode.PackageFailed || resolutionStatus == PackageStatusCode.MetaDataPelbeRexVersionMismatch)
         {
           statusCell.ToolTipText = Convert.ToString(r.Cells[ResolutionStatusMessageColumn.Index].Value);
           showStatusColumn = true;
         }
-        else if (resolutionStatus == PackageStatusCode.Advisory || resolutionStatus == PackageStatusCode.Warning)
+        else if (resolutionStatus == PackageStatusCode.SchemaWarningBenign || resolutionStatus == PackageStatusCode.SchemaWarningSevere)
         {
           statusCell.ToolTipText = Convert.ToString(r.Cells[ResolutionStatusMessageColumn.Index].Value);
           showStatusColumn = true;
@@ -308,7 +309,7 @@ namespace LocalPackages
 
         // The conda column shows only if at least one valid package can use conda; invalid
         // packages never make it visible.
-        if (generalStatus != PackageStatusCode.Fail && generalStatus != PackageStatusCode.Incompatible)
+        if (generalStatus != PackageStatusCode.PackageFailed && generalStatus != PackageStatusCode.MetaDataPelbeRexVersionMismatch)
         {
           Boolean canUseConda = Convert.ToBoolean(r.Cells[CanUseCondaColumn.Index].Value);
 
@@ -424,7 +425,7 @@ namespace LocalPackages
     private Boolean HasCondaYAMLFileInPackageFolder(DataGridViewRow row)
     {
       PackageStatusCode generalStatus = (PackageStatusCode)Convert.ToInt32(row.Cells[GeneralStatusColumn.Index].Value);
-      Boolean packageIsInvalid = generalStatus == PackageStatusCode.Fail || generalStatus == PackageStatusCode.Incompatible;
+      Boolean packageIsInvalid = generalStatus == PackageStatusCode.PackageFailed || generalStatus == PackageStatusCode.MetaDataPelbeRexVersionMismatch;
 
       // Invalid packages are never loaded, so they report no YAML file.
       if (packageIsInvalid)
@@ -612,19 +613,19 @@ namespace LocalPackages
         Int32 imageY = e.CellBounds.Y + (e.CellBounds.Height / 2) - PelbeRex.Core.Forms.Properties.Resources.CheckBox1.Height / 2 - 2;
         // The icon priority matches the tooltip order in UpdateAdditionalColumns, so the icon and
         // its tooltip always describe the same status.
-        if (generalStatus == PackageStatusCode.Fail || generalStatus == PackageStatusCode.Incompatible)
+        if (generalStatus == PackageStatusCode.PackageFailed || generalStatus == PackageStatusCode.MetaDataPelbeRexVersionMismatch)
         {
           e.Graphics.DrawImage(PelbeRex.Core.Forms.Properties.Resources.Error16x16, imageX, imageY);
         }
-        else if (resolutionStatus == PackageStatusCode.Fail || resolutionStatus == PackageStatusCode.Incompatible)
+        else if (resolutionStatus == PackageStatusCode.PackageFailed || resolutionStatus == PackageStatusCode.MetaDataPelbeRexVersionMismatch)
         {
           e.Graphics.DrawImage(PelbeRex.Core.Forms.Properties.Resources.Error16x16, imageX, imageY);
         }
-        else if (resolutionStatus == PackageStatusCode.Advisory)
+        else if (resolutionStatus == PackageStatusCode.SchemaWarningBenign)
         {
           e.Graphics.DrawImage(PelbeRex.Core.Forms.Properties.Resources.Info16x16, imageX, imageY);
         }
-        else if (resolutionStatus == PackageStatusCode.Warning)
+        else if (resolutionStatus == PackageStatusCode.SchemaWarningSevere)
         {
           e.Graphics.DrawImage(PelbeRex.Core.Forms.Properties.Resources.Warning16x16, imageX, imageY);
         }
@@ -642,7 +643,7 @@ namespace LocalPackages
         Boolean canUseConda = Convert.ToBoolean(row.Cells[CanUseCondaColumn.Index].Value);
         Boolean condaEnabled = Convert.ToBoolean(row.Cells[CondaEnabledColumn.Index].Value);
         Boolean hasCondaYAMLFile = HasCondaYAMLFileInPackageFolder(row);
-        Boolean packageIsInvalid = generalStatus == PackageStatusCode.Fail || generalStatus == PackageStatusCode.Incompatible;
+        Boolean packageIsInvalid = generalStatus == PackageStatusCode.PackageFailed || generalStatus == PackageStatusCode.MetaDataPelbeRexVersionMismatch;
 
         Boolean isReadOnlyDueToMissingCondaYAMLAndExclusivelyForConda = false;
 
@@ -803,7 +804,7 @@ namespace LocalPackages
       // Loading the folder first reads its name and version for the duplicate check and rejects a
       // folder that fails to load before anything is installed.
       Package package = PackageManager.TryLoadPackage(fbdPackage.SelectedPath, false);
-      if (package.GeneralStatus.Code == PackageStatusCode.Fail)
+      if (package.GeneralStatus.Code == PackageStatusCode.PackageFailed)
       {
         CoreFormsShared.ErrorMessageBox("The Package could not be loaded. More information:" + Environment.NewLine + Environment.NewLine + package.GeneralStatus.Message);
         return;
@@ -924,7 +925,7 @@ namespace LocalPackages
           {
             Boolean removeConda = false;
             // Invalid packages are not loaded, so they are removed without asking about conda.
-            if (generalStatus != PackageStatusCode.Fail && generalStatus != PackageStatusCode.Incompatible)
+            if (generalStatus != PackageStatusCode.PackageFailed && generalStatus != PackageStatusCode.MetaDataPelbeRexVersionMismatch)
             {
               Package package = GetPackageFromRow(row);
               if (IsThisTheOnlyConda(package))

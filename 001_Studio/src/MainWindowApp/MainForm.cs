@@ -42,10 +42,13 @@ using PelbeRex.Core.Forms.Auth;
 using PelbeRex.Process;
 using PelbeRex.Process.Auth;
 using PelbeRex.Studio.Properties;
+using PelbeRex.Apex.Forms;
+using FindScenarioDialog;
+using NativeMethods = PelbeRex.Core.Forms.NativeMethods;
+using TaskStatus = System.Threading.Tasks.TaskStatus;
 using ToolStripItems;
 using ToolStripRendering;
 using ViewHosting;
-using WKtSlBssZnIXFGEHZ3w;
 
 namespace MainWindowApp
 {
@@ -122,7 +125,7 @@ namespace MainWindowApp
                 // GetOrCreateTabControl is the only code to add.
                 ClosableTabControl tabControl = (ClosableTabControl)SplitContainerMain.Panel2.Controls[0];
 
-                if (tabControl.IsHighlighted())
+                if (tabControl.IsHighlighted)
                 {
                     return RouteCommandToControls(cmd, tabControl.Controls, execute);
                 }
@@ -319,7 +322,7 @@ namespace MainWindowApp
             {
                 // ApplicationStart is logged only for a launch that did not receive an analytics
                 // session id on the command line.
-                AnalyticsManager.WriteEventToLog(new ApplicationStart(PelbeRex.Analytics.Events.ApplicationType.Studio));
+                AnalyticsManager.WriteEventToLog(new ApplicationStart(PelbeRex.Analytics.Events.ApplicationType.STUDIO));
             }
         }
 
@@ -569,7 +572,7 @@ namespace MainWindowApp
 
                 if (tabControl != null)
                 {
-                    tabControl.IsHighlighted(tabControl.ContainsFocus);
+                    tabControl.IsHighlighted = tabControl.ContainsFocus;
                 }
             }
         }
@@ -1012,7 +1015,7 @@ namespace MainWindowApp
                 {
                     // Only pipelines whose result scenario actually started are included.
                     // NotStarted ones are skipped.
-                    if (pipeline.ResultScenario.RunStatus != RunStatus.NotStarted)
+                    if (pipeline.ResultScenario.RunStatus != RunStatus.None)
                     {
                         resultScenarios.Add(pipeline.ResultScenario);
                     }
@@ -2728,7 +2731,7 @@ namespace MainWindowApp
                 {
                     ((IWinFormApplication)this).SetStatusMessageWithEvents(Resources.qVHNrBrBxE(), fileName);
 
-                    return m_Session.OpenLibrary(fileName, null);
+                    return m_Session.OpenLibrary(fileName, (string)null);
                 }
                 finally
                 {
@@ -2777,7 +2780,7 @@ namespace MainWindowApp
         {
             // Error, Incomplete and package warnings are checked in that order, and only the first
             // that applies is reported.
-            if (m_Library.Status == LibraryStatus.Error)
+            if (m_Library.Status == LibraryStatus.GeneralFailure)
             {
                 CoreFormsShared.ApplicationMessageBox("The Library could not be opened due to a general failure:" +
                     Environment.NewLine + Environment.NewLine + m_Library.StatusMessage + Environment.NewLine + 
@@ -2787,7 +2790,7 @@ namespace MainWindowApp
                 return;
             }
 
-            if (m_Library.Status == LibraryStatus.Incomplete)
+            if (m_Library.Status == LibraryStatus.PackageFailed)
             {
                 CoreFormsShared.ApplicationMessageBox("The Library was opened successfully, but some Packages " +
                     "failed to load." +
@@ -2845,7 +2848,7 @@ namespace MainWindowApp
             bool includeInputs = publishForm.IsBackupIncluded();
             bool includeOutputs = publishForm.IsVisualizationsIncluded();
             bool includeTransferData = publishForm.IsDatafeedsIncluded();
-            bool clipToBoundary = publishForm.GboyLtibig();
+            bool clipToBoundary = publishForm.GetCreateCOGs();
             double fuzzyBoundaryThickness = publishForm.GetPublishFormatVersion();
 
             // Don't even bother attempting to publish if unsaved changes are
@@ -3993,10 +3996,10 @@ namespace MainWindowApp
             // then returns null, and the next hosted view creates a new one.
             if (tabControl.TabPages.Count == 0)
             {
-                tabControl.RemoveCloseRequested(OnTabCloseRequested);
-                tabControl.RemoveCloseAllRequested(OnTabCloseAllRequested);
-                tabControl.RemoveCloseAllButThisRequested(OnTabCloseAllButThisRequested);
-                tabControl.RemoveDetachRequested(OnTabDetachRequested);
+                tabControl.CloseRequested -= OnTabCloseRequested;
+                tabControl.CloseAllRequested -= OnTabCloseAllRequested;
+                tabControl.CloseAllButThisRequested -= OnTabCloseAllButThisRequested;
+                tabControl.DetachRequested -= OnTabDetachRequested;
 
                 tabControl.Dispose();
                 SplitContainerMain.Panel2.Controls.Clear();
@@ -4014,10 +4017,10 @@ namespace MainWindowApp
 
                 SplitContainerMain.Panel2.Controls.Add(tabControl);
 
-                tabControl.AddCloseRequested(OnTabCloseRequested);
-                tabControl.AddCloseAllRequested(OnTabCloseAllRequested);
-                tabControl.AddCloseAllButThisRequested(OnTabCloseAllButThisRequested);
-                tabControl.AddDetachRequested(OnTabDetachRequested);
+                tabControl.CloseRequested += OnTabCloseRequested;
+                tabControl.CloseAllRequested += OnTabCloseAllRequested;
+                tabControl.CloseAllButThisRequested += OnTabCloseAllButThisRequested;
+                tabControl.DetachRequested += OnTabDetachRequested;
             }
 
             return GetTabControl();
@@ -4067,7 +4070,7 @@ namespace MainWindowApp
             {
                 if (LibraryFileFactory.Em3rBENYae(detachForm.Tag, tag))
                 {
-                    return detachForm.View();
+                    return detachForm.View;
                 }
             }
 

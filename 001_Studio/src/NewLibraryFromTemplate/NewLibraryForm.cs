@@ -8,8 +8,10 @@ using System.Linq;
 using System.Windows.Forms;
 using PelbeRex.Core;
 using PelbeRex.Core.Forms;
+using PelbeRex.Apex.Forms;
 using PelbeRex.Studio.Properties;
 using Studio.Ui.Controls;
+using osiBGVsJDqMFSZbFKHg;
 
 namespace NewLibraryFromTemplate
 {
@@ -277,7 +279,7 @@ namespace NewLibraryFromTemplate
             {
                 // Keeps this programmatic text change from being counted as a user edit.
                 m_isLoading = true;
-                OnlineLibrary library = this.GetLibrary();
+                ExplorerItem library = this.GetLibrary();
                 this.fileNameTextBox.Text = library.Name + ".ssim";
                 m_isLoading = false;
             }

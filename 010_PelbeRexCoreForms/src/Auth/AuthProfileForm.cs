@@ -99,7 +99,7 @@ namespace PelbeRex.Core.Forms.Auth
             }
             else
             {
-                m_PictureBoxAvatar.Image = ProfileAvatar.CreateRectangle(AuthState.GetUsernameInitial(), 65, 65);
+                m_PictureBoxAvatar.Image = ProfileAvatar.CreateRectangle(AuthState.GetUsernameInitial(), 65, 65, null);
             }
         }
 

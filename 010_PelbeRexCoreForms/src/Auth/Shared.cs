@@ -57,13 +57,13 @@ namespace PelbeRex.Core.Forms.Auth
             {
                 LicenseValidationStatus STATUS = AuthState.ValidateAuthState();
 
-                if (STATUS == LicenseValidationStatus.WebRequestError)
+                if (STATUS == LicenseValidationStatus.Auth_FetchError)
                 {
                     CoreFormsShared.InformationMessageBox(Resources.CORE_AUTH_FETCH_ERROR);
                     return false;
                 }
 
-                if (STATUS == LicenseValidationStatus.Disabled)
+                if (STATUS == LicenseValidationStatus.Auth_AccessDisabled)
                 {
                     AccountDisabledForm accountDisabledForm = new AccountDisabledForm();
                     DialogResult RESULT = accountDisabledForm.ShowDialog(parent);
@@ -82,7 +82,7 @@ namespace PelbeRex.Core.Forms.Auth
                     return false;
                 }
 
-                if (STATUS == LicenseValidationStatus.MaxDevices)
+                if (STATUS == LicenseValidationStatus.Auth_MaxDevicesExceeded)
                 {
                     MaxDevicesExceededForm maxDevicesExceededForm = new MaxDevicesExceededForm();
                     maxDevicesExceededForm.ShowDialog(parent);
@@ -91,13 +91,13 @@ namespace PelbeRex.Core.Forms.Auth
                     return false;
                 }
 
-                if (STATUS == LicenseValidationStatus.OfflineGracePeriod)
+                if (STATUS == LicenseValidationStatus.Auth_OfflineGracePeriodSurpassed)
                 {
                     CoreFormsShared.InformationMessageBox(Resources.CORE_AUTH_OFFLINE_GRACE_PERIOD_SURPASSED);
                     return false;
                 }
 
-                if (STATUS == LicenseValidationStatus.LicenseExpired)
+                if (STATUS == LicenseValidationStatus.Auth_LicenseExpired)
                 {
                     LicenseExpiredForm licenseExpiredForm = new LicenseExpiredForm();
                     DialogResult RESULT = licenseExpiredForm.ShowDialog(parent);
@@ -114,7 +114,7 @@ namespace PelbeRex.Core.Forms.Auth
                     return false;
                 }
 
-                if (STATUS == LicenseValidationStatus.Valid)
+                if (STATUS == LicenseValidationStatus.OK)
                 {
                     // Subscribed and free-tier licences get no expiry warning.
                     if (!AuthState.IsLicenseSubscribed() && !AuthState.IsLicenseFreeTier())
@@ -167,13 +167,13 @@ namespace PelbeRex.Core.Forms.Auth
 
                         LicenseValidationStatus STATUS = Licensing.ValidateLicense();
 
-                        if (STATUS == LicenseValidationStatus.Expired)
+                        if (STATUS == LicenseValidationStatus.Auth_LicenseExpired)
                         {
                             CoreFormsShared.ErrorMessageBox(string.Format(Resources.CORE_AUTH_ACCOUNT_EXPIRED, "license"));
                             return false;
                         }
 
-                        if (STATUS == LicenseValidationStatus.Invalid)
+                        if (STATUS == LicenseValidationStatus.MachineCodeInvalid)
                         {
                             CoreFormsShared.ErrorMessageBox(Resources.CORE_AUTH_MACHINE_CODE_INVALID);
                             return false;

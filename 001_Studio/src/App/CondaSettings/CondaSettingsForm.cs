@@ -6,6 +6,7 @@ using System.IO;
 
 using PelbeRex.Core;
 using PelbeRex.Core.Forms;
+using PelbeRex.Apex.Forms;
 
 namespace App.CondaSettings
 {

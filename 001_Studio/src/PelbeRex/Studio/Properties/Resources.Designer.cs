@@ -9,7 +9,7 @@ namespace PelbeRex.Studio.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
+    internal partial class Resources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -564,6 +564,61 @@ namespace PelbeRex.Studio.Properties {
             get {
                 object obj = ResourceManager.GetObject("Warning32x32", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap AddFile {
+            get {
+                object obj = ResourceManager.GetObject("AddFile", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap AddFolder {
+            get {
+                object obj = ResourceManager.GetObject("AddFolder", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap AddServer {
+            get {
+                object obj = ResourceManager.GetObject("AddServer", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap PackageFolder {
+            get {
+                object obj = ResourceManager.GetObject("PackageFolder", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap QuestionMarkIcon {
+            get {
+                object obj = ResourceManager.GetObject("QuestionMarkIcon", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap studio_libraryleft {
+            get {
+                object obj = ResourceManager.GetObject("studio_libraryleft", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap studio_libraryright {
+            get {
+                object obj = ResourceManager.GetObject("studio_libraryright", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static string DirectoryCreatePermissionDeniedError {
+            get {
+                return ResourceManager.GetString("DIRECTORY_CREATE_PERMISSION_DENIED_ERROR", resourceCulture);
             }
         }
     }

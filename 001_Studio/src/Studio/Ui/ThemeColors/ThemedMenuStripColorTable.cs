@@ -1,4 +1,5 @@
 using System.Drawing;
+using hsKExHsr6y98PJt29Lu;
 using PelbeRex.Core.Forms;
 
 namespace Studio.Ui.ThemeColors

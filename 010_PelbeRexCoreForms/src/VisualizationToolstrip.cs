@@ -1,0 +1,9 @@
+using System;
+using System.Windows.Forms;
+
+namespace PelbeRex.Core.Forms
+{
+    internal class VisualizationToolstrip : ToolStrip
+    {
+    }
+}
