@@ -107,14 +107,14 @@ namespace PelbeRex.Process
         }
 
         /// <summary>
-        /// Compares the given Major.Minor with the running one: less than zero when the given
+        /// Compares the running Major.Minor with the given one: less than zero when the running
         /// version is older.
         /// </summary>
         public static int CompareMajorMinorToSystemMajorMinor(int major, int minor)
         {
             Version system = SystemVersion;
 
-            return new Version(major, minor).CompareTo(new Version(system.Major, system.Minor));
+            return new Version(system.Major, system.Minor).CompareTo(new Version(major, minor));
         }
 
         /// <summary>

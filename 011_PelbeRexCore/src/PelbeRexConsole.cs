@@ -705,8 +705,8 @@ namespace PelbeRex.Core
             }
 
             // The version gates apply in order. Major 1 is always rejected, major 2 needs a
-            // detected legacy schema of at least 100, and then major.minor must not be below the
-            // system's.
+            // detected legacy schema of at least 100, and then the system's major.minor must not be
+            // below the library's.
             if (info.MajorVersion == 1)
             {
                 CoreShared.ThrowArgumentException(
