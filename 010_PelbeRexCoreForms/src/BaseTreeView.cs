@@ -155,6 +155,14 @@ namespace PelbeRex.Core.Forms
             return new Rectangle(0, node.Bounds.Top, this.ClientRectangle.Width, node.Bounds.Height);
         }
 
+        /// <summary>
+        /// Gets whether the node is drawn as selected.
+        /// </summary>
+        protected virtual bool IsNodeSelected(TreeNode node)
+        {
+            return (node == this.SelectedNode);
+        }
+
         protected override void OnDrawNode(DrawTreeNodeEventArgs e)
         {
             BaseTreeNode node = e.Node as BaseTreeNode;
@@ -167,7 +175,7 @@ namespace PelbeRex.Core.Forms
             }
 
             Rectangle row = this.GetRowBounds(node);
-            bool selected = (node == this.SelectedNode);
+            bool selected = this.IsNodeSelected(node);
             bool focused = this.ContainsFocus || this.ForceFocusColors;
             Color back = this.BackColor;
             Color fore = node.IsDisabled ? SystemColors.GrayText : this.ForeColor;

@@ -98,7 +98,7 @@ namespace PelbeRex.Core.Forms
             m_ChartType = settings.GetChartType();
             this.PanelYAxisNumberStyle = settings.GetPanelYAxisNumberStyle();
             this.PanelYAxisDecimalPlaces = settings.GetYAxisDecimalPlaces();
-            this.PanelYAxisThousandsSep = settings.GetChartBool("PanelYAxisThousandsSep");
+            this.PanelYAxisThousandsSep = settings.GetChartBool("PanelYAxisShowThousandsSep");
             m_XNumberStyle = settings.GetPanelXAxisNumberStyle();
             m_XDecimalPlaces = settings.GetXAxisDecimalPlaces();
             this.IsXVersusYChart = isXVersusY;

@@ -971,6 +971,9 @@ namespace PelbeRex.Core.Forms
         /// </summary>
         public static Font FontFromString(string value, Font defaultFont)
         {
+            // The default comes back as a copy: callers replace (and dispose) the font they passed.
+            defaultFont = (defaultFont == null) ? null : (Font)defaultFont.Clone();
+
             if (string.IsNullOrEmpty(value))
             {
                 return defaultFont;

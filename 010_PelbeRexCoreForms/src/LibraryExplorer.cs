@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using PelbeRex.Apex.Forms;
@@ -10,9 +12,10 @@ using PelbeRex.Core.Forms.Properties;
 namespace PelbeRex.Core.Forms
 {
     /// <summary>
-    /// The library explorer: a tree of the library, its projects, their scenarios and each
-    /// scenario's results. It offers the commands that act on the selected nodes (new project or
-    /// scenario, rename, delete, run, run log, add to or remove from results).
+    /// The library explorer: a tree of the library, its folders and projects, the projects' folders
+    /// and scenarios, and each scenario's dependencies and results. It offers the commands that act
+    /// on the selected nodes (new folder, project or scenario, copy, paste, rename, delete, read only,
+    /// run, run log, add to or remove from results). Ctrl+click and Shift+click select several nodes.
     /// </summary>
     [ToolboxItem(false)]
     internal class LibraryExplorer : PelbeRexView
@@ -66,9 +69,9 @@ namespace PelbeRex.Core.Forms
             {
                 List<LibraryTreeNode> nodes = new List<LibraryTreeNode>();
 
-                if (m_TreeView.SelectedNode != null)
+                foreach (TreeNode n in m_TreeView.SelectedNodes)
                 {
-                    nodes.Add((LibraryTreeNode)m_TreeView.SelectedNode);
+                    nodes.Add((LibraryTreeNode)n);
                 }
 
                 return nodes;
@@ -148,9 +151,11 @@ namespace PelbeRex.Core.Forms
         public void RefreshTreeNodes()
         {
             string selectedPath = (m_RefreshCount > 0 || m_SelectedNodePath != null) ? m_SelectedNodePath : this.SelectedNodePath;
+            List<string> selectedPaths = m_TreeView.GetSelectedPaths();
             string topPath = m_TreeView.TopNodePath;
             List<string> expanded = new List<string>(m_TreeView.ExpandedNodes.Keys);
 
+            m_TreeView.ClearSelection();
             m_TreeView.Nodes.Clear();
 
             if (m_Library == null)
@@ -161,19 +166,34 @@ namespace PelbeRex.Core.Forms
             LibraryTreeNode libraryNode = CreateNode(m_Library.Name, LibraryTreeNodeType.Library, m_Library, Resources.Library16x16);
             m_TreeView.Nodes.Add(libraryNode);
 
+            // Folders and projects that sit in a folder or a project are shown under it; the
+            // others are shown under the library.
+            HashSet<LibraryObject> children = new HashSet<LibraryObject>();
+
+            foreach (Folder f in m_Library.Folders)
+            {
+                children.UnionWith(f.Folders);
+                children.UnionWith(f.Projects);
+            }
+
+            foreach (Project p in m_Library.Projects)
+            {
+                children.UnionWith(p.Folders);
+            }
+
+            foreach (Folder folder in m_Library.Folders)
+            {
+                if (!folder.IsDeleted && !children.Contains(folder))
+                {
+                    libraryNode.Nodes.Add(this.CreateFolderNode(folder));
+                }
+            }
+
             foreach (Project project in m_Library.Projects)
             {
-                LibraryTreeNode projectNode = CreateNode(project.Name, LibraryTreeNodeType.Project, project, Resources.Project16x16);
-                libraryNode.Nodes.Add(projectNode);
-
-                foreach (Scenario scenario in project.Scenarios)
+                if (!project.IsDeleted && !children.Contains(project))
                 {
-                    if (scenario.IsResult)
-                    {
-                        continue;
-                    }
-
-                    projectNode.Nodes.Add(this.CreateScenarioNode(scenario));
+                    libraryNode.Nodes.Add(this.CreateProjectNode(project));
                 }
             }
 
@@ -189,6 +209,21 @@ namespace PelbeRex.Core.Forms
 
             m_TreeView.TopNodePath = topPath;
             m_TreeView.SelectedNode = (selectedPath == null) ? null : FindNode(m_TreeView.Nodes, selectedPath);
+
+            // The other nodes of a multiple selection are selected again when they are still there.
+            if (selectedPaths.Count > 1 && selectedPaths.Contains(selectedPath))
+            {
+                foreach (string path in selectedPaths)
+                {
+                    TreeNode n = FindNode(m_TreeView.Nodes, path);
+
+                    if (n != null)
+                    {
+                        m_TreeView.AddToSelection(n);
+                    }
+                }
+            }
+
             m_SelectedNodePath = null;
         }
 
@@ -315,12 +350,19 @@ namespace PelbeRex.Core.Forms
         {
             base.InitializeView();
 
-            this.Commands.Add(new Command("ssim_new_project", Resources.CORE_FORMS_NEW_PROJECT, this.NewProjectClick, this.LibraryNodeUpdate));
-            this.Commands.Add(new Command("ssim_new_scenario", Resources.CORE_FORMS_NEW_SCENARIO, Resources.ScenarioAdd16x16, this.NewScenarioClick, this.ProjectNodeUpdate));
+            Command newCommand = new Command("ssim_new", "New");
+            newCommand.AddCommand("ssim_new_folder", CoreFormsConstants.CMDTXT_NEW_FOLDER, this.NewFolderClick, this.NewFolderUpdate);
+            newCommand.AddCommand("ssim_new_project", CoreFormsConstants.CMDTXT_NEW_PROJECT, this.NewProjectClick, this.LibraryNodeUpdate);
+            newCommand.AddCommand("ssim_new_scenario", CoreFormsConstants.CMDTXT_NEW_SCENARIO, Resources.ScenarioAdd16x16, this.NewScenarioClick, this.ProjectNodeUpdate);
+            this.Commands.Add(newCommand);
             this.Commands.Add(new Command("ssim_edit_scenario", "Open", Resources.OpenItem16x16, this.EditScenarioClick, this.ScenarioNodeUpdate));
+            this.Commands.Add(Command.CreateSeparatorCommand());
+            this.Commands.Add(new Command("ssim_copy", CoreFormsConstants.CMDTXT_COPY, this.CopyClick, this.CopyUpdate));
+            this.Commands.Add(new Command("ssim_paste", CoreFormsConstants.CMDTXT_PASTE, this.PasteClick, this.PasteUpdate));
             this.Commands.Add(Command.CreateSeparatorCommand());
             this.Commands.Add(new Command("ssim_rename", "Rename...", this.RenameClick, this.RenameUpdate));
             this.Commands.Add(new Command("ssim_delete", Resources.CORE_FORMS_DELETE, Resources.Delete16x16, this.DeleteClick, this.DeleteUpdate));
+            this.Commands.Add(new Command("ssim_setreadonly", CoreFormsConstants.CMDTXT_SETREADONLY, this.ReadOnlyClick, this.ReadOnlyUpdate));
             this.Commands.Add(Command.CreateSeparatorCommand());
             this.Commands.Add(new Command("ssim_run", "Run", Resources.Run16x16, this.RunClick, this.RunUpdate));
             this.Commands.Add(new Command("ssim_cancel_run", "Cancel All Runs", Resources.Stop16x16, this.CancelRunClick, this.CancelRunUpdate));
@@ -330,62 +372,136 @@ namespace PelbeRex.Core.Forms
             this.Commands.Add(new Command("ssim_remove_from_results", "Remove from Results", Resources.ScenarioRemove16x16, this.RemoveFromResultsClick, this.RemoveFromResultsUpdate));
         }
 
+        private bool CanChangeLibrary()
+        {
+            return (m_Library != null && !m_Library.IsReadOnly && !this.Session.IsPipelineActive);
+        }
+
+        /// <summary>
+        /// A new project goes into the library, or into the selected folder when that folder is
+        /// not inside a project.
+        /// </summary>
         private void LibraryNodeUpdate(Command c)
         {
-            c.IsEnabled = (m_Library != null && !m_Library.IsReadOnly && !this.Session.IsPipelineActive);
+            LibraryTreeNode node = this.SelectedNode;
+
+            c.IsEnabled = this.CanChangeLibrary() && (node == null || node.NodeType == LibraryTreeNodeType.Library ||
+                (node.NodeType == LibraryTreeNodeType.Folder && GetProjectOfNode(node) == null));
         }
 
         private void ProjectNodeUpdate(Command c)
         {
-            c.IsEnabled = (this.GetSelectedProject() != null && !m_Library.IsReadOnly && !this.Session.IsPipelineActive);
+            c.IsEnabled = (this.GetSelectedProject() != null && this.CanChangeLibrary());
+        }
+
+        /// <summary>
+        /// A new folder goes into the library, a folder or a project.
+        /// </summary>
+        private void NewFolderUpdate(Command c)
+        {
+            LibraryTreeNode node = this.SelectedNode;
+
+            c.IsEnabled = this.CanChangeLibrary() && node != null &&
+                (node.NodeType & (LibraryTreeNodeType.Library | LibraryTreeNodeType.Folder | LibraryTreeNodeType.Project)) != 0;
+        }
+
+        private void NewFolderClick(Command c)
+        {
+            LibraryTreeNode node = this.SelectedNode;
+            FolderCollection target = GetFolderCollection(node);
+            string name = target.GetNextFolderName(Resources.CORE_FORMS_NEW_FOLDER, false, false, null);
+
+            if (!AskItemName(Resources.CORE_FORMS_NEW_FOLDER, ref name, n => target.GetFolder(n, false) != null))
+            {
+                return;
+            }
+
+            using (new HourGlass())
+            {
+                // The folder is registered with the library and then put in its parent.
+                Folder folder = m_Library.CreateFolder(name);
+                m_Library.Folders.Add(folder);
+
+                if (node.NodeType != LibraryTreeNodeType.Library)
+                {
+                    folder.IsChild = true;
+                    target.Add(folder);
+                }
+
+                m_SelectedNodePath = node.FullPath + m_TreeView.PathSeparator + folder.Name;
+                this.RefreshTreeNodes();
+            }
         }
 
         private void NewProjectClick(Command c)
         {
+            LibraryTreeNode node = this.SelectedNode;
             string name = m_Library.Projects.GetNextProjectName(Resources.CORE_FORMS_NEW_PROJECT, false, false, null);
 
-            using (ItemNameForm form = new ItemNameForm())
+            if (!AskItemName(Resources.CORE_FORMS_NEW_PROJECT, ref name, n => m_Library.Projects.GetProject(n, false) != null))
             {
-                form.Initialize(Resources.CORE_FORMS_NEW_PROJECT, name, 256, n => m_Library.Projects.GetProject(n, false) != null);
-
-                if (form.ShowDialog(this) != DialogResult.OK)
-                {
-                    return;
-                }
-
-                name = form.ItemName;
+                return;
             }
 
             using (new HourGlass())
             {
                 Project project = m_Library.CreateProject(name, null, null, false);
-                m_SelectedNodePath = m_Library.Name + m_TreeView.PathSeparator + project.Name;
+                m_Library.Projects.Add(project);
+                m_Library.SetSimpleMode(false);
+
+                string parentPath = m_Library.Name;
+
+                if (node != null && node.NodeType == LibraryTreeNodeType.Folder)
+                {
+                    project.IsChild = true;
+                    ((Folder)node.NodeObject).Projects.Add(project);
+                    parentPath = node.FullPath;
+                }
+
+                m_SelectedNodePath = parentPath + m_TreeView.PathSeparator + project.Name;
                 this.RefreshTreeNodes();
             }
         }
 
+        /// <summary>
+        /// A new scenario goes into the selected project or project folder, or beside the
+        /// selected scenario.
+        /// </summary>
         private void NewScenarioClick(Command c)
         {
             Project project = this.GetSelectedProject();
-            string name = project.Scenarios.GetNextScenarioName(Resources.CORE_FORMS_NEW_SCENARIO, false, null);
+            ScenarioCollection target = this.GetScenarioCollection(this.SelectedNode);
+            string name = target.GetNextScenarioName(Resources.CORE_FORMS_NEW_SCENARIO, false, null);
 
-            using (ItemNameForm form = new ItemNameForm())
+            if (!AskItemName(Resources.CORE_FORMS_NEW_SCENARIO, ref name, n => target.GetScenario(n) != null))
             {
-                form.Initialize(Resources.CORE_FORMS_NEW_SCENARIO, name, 256, n => project.Scenarios.GetScenario(n) != null);
-
-                if (form.ShowDialog(this) != DialogResult.OK)
-                {
-                    return;
-                }
-
-                name = form.ItemName;
+                return;
             }
 
             using (new HourGlass())
             {
                 Scenario scenario = m_Library.CreateScenario(name, null, null, project);
+                m_Library.Scenarios.Add(scenario);
+                target.Add(scenario);
+
                 this.RefreshTreeNodes();
                 this.SelectScenario(scenario.Id);
+            }
+        }
+
+        private bool AskItemName(string title, ref string name, Func<string, bool> nameExists)
+        {
+            using (ItemNameForm form = new ItemNameForm())
+            {
+                form.Initialize(title, name, 256, nameExists);
+
+                if (form.ShowDialog(this) != DialogResult.OK)
+                {
+                    return false;
+                }
+
+                name = form.ItemName;
+                return true;
             }
         }
 
@@ -428,39 +544,354 @@ namespace PelbeRex.Core.Forms
 
         private void DeleteUpdate(Command c)
         {
-            LibraryTreeNode node = this.SelectedNode;
+            List<LibraryTreeNode> nodes = this.SelectedNodes;
 
-            c.IsEnabled = (node != null &&
-                (node.NodeType & (LibraryTreeNodeType.Project | LibraryTreeNodeType.Scenario | LibraryTreeNodeType.Result)) != 0 &&
-                !m_Library.IsReadOnly && !this.Session.IsPipelineActive);
+            c.IsEnabled = (nodes.Count > 0 && this.CanChangeLibrary());
+
+            foreach (LibraryTreeNode node in nodes)
+            {
+                if ((node.NodeType & (LibraryTreeNodeType.Folder | LibraryTreeNodeType.Project | LibraryTreeNodeType.Scenario |
+                    LibraryTreeNodeType.Result | LibraryTreeNodeType.Dependency)) == 0)
+                {
+                    c.IsEnabled = false;
+                }
+            }
         }
 
+        /// <summary>
+        /// Deletes the selected folders (with what they hold), projects, scenarios and results; a
+        /// selected dependency is removed from its scenario's dependencies.
+        /// </summary>
         private void DeleteClick(Command c)
         {
-            LibraryTreeNode node = this.SelectedNode;
+            List<LibraryTreeNode> nodes = this.SelectedNodes;
+            string message = (nodes.Count == 1) ? "Are you sure you want to delete '{0}'?" : "Are you sure you want to delete the {1} selected items?";
 
-            if (CoreFormsShared.ApplicationMessageBox("Are you sure you want to delete '{0}'?", MessageBoxButtons.YesNo, node.Text) != DialogResult.Yes)
+            if (CoreFormsShared.ApplicationMessageBox(message, MessageBoxButtons.YesNo, nodes[0].Text, nodes.Count) != DialogResult.Yes)
             {
                 return;
             }
 
             using (new HourGlass())
             {
-                if (node.NodeType == LibraryTreeNodeType.Project)
+                foreach (LibraryTreeNode node in nodes)
                 {
-                    ((Project)node.NodeObject).Delete();
-                }
-                else
-                {
-                    Scenario s = (Scenario)node.NodeObject;
-                    s.Project.Results.Remove(s);
-                    s.Delete();
+                    if (node.NodeType == LibraryTreeNodeType.Folder)
+                    {
+                        ((Folder)node.NodeObject).Delete();
+                    }
+                    else if (node.NodeType == LibraryTreeNodeType.Project)
+                    {
+                        ((Project)node.NodeObject).Delete();
+                    }
+                    else if (node.NodeType == LibraryTreeNodeType.Dependency)
+                    {
+                        Scenario owner = (Scenario)((LibraryTreeNode)node.Parent.Parent).NodeObject;
+                        owner.Dependencies.Remove((Scenario)node.NodeObject);
+                    }
+                    else
+                    {
+                        Scenario s = (Scenario)node.NodeObject;
+                        s.Project.Results.Remove(s);
+                        s.Delete();
+                    }
                 }
 
-                m_SelectedNodePath = (node.Parent != null) ? node.Parent.FullPath : null;
+                m_SelectedNodePath = (nodes[0].Parent != null) ? nodes[0].Parent.FullPath : null;
                 this.RefreshTreeNodes();
             }
         }
+
+        private void ReadOnlyUpdate(Command c)
+        {
+            LibraryTreeNode node = this.SelectedNode;
+
+            c.IsEnabled = (node != null && this.CanChangeLibrary() &&
+                (node.NodeType & (LibraryTreeNodeType.Folder | LibraryTreeNodeType.Project | LibraryTreeNodeType.Scenario)) != 0);
+            c.IsChecked = (c.IsEnabled && ((LibraryObject)node.NodeObject).IsReadOnly);
+        }
+
+        /// <summary>
+        /// Turns the read-only property of the selected folders, projects and scenarios on or off
+        /// (as the first of them is not); a folder or project passes it to what it holds.
+        /// </summary>
+        private void ReadOnlyClick(Command c)
+        {
+            bool value = !((LibraryObject)this.SelectedNode.NodeObject).IsReadOnly;
+
+            foreach (LibraryTreeNode node in this.SelectedNodes)
+            {
+                if (node.NodeObject is Folder)
+                {
+                    ((Folder)node.NodeObject).SetIsReadOnly(value, true);
+                }
+                else if (node.NodeObject is Project)
+                {
+                    ((Project)node.NodeObject).SetIsReadOnly(value, true);
+                }
+                else if (node.NodeType == LibraryTreeNodeType.Scenario)
+                {
+                    ((Scenario)node.NodeObject).IsReadOnly = value;
+                }
+            }
+
+            LibraryObject item = (LibraryObject)this.SelectedNode.NodeObject;
+            m_SelectedNodePath = this.SelectedNode.Parent.FullPath + m_TreeView.PathSeparator +
+                GetNodeText(item, (item is Scenario) ? ((Scenario)item).DisplayName : item.Name);
+            this.RefreshTreeNodes();
+        }
+
+        #endregion
+
+        #region Copy and paste
+
+        /// <summary>
+        /// Folders, projects or scenarios can be copied, several of one kind at a time.
+        /// </summary>
+        private void CopyUpdate(Command c)
+        {
+            List<LibraryTreeNode> nodes = this.SelectedNodes;
+
+            c.IsEnabled = (nodes.Count > 0 && !this.Session.IsPipelineActive);
+
+            foreach (LibraryTreeNode node in nodes)
+            {
+                if (node.NodeType != nodes[0].NodeType ||
+                    (node.NodeType & (LibraryTreeNodeType.Folder | LibraryTreeNodeType.Project | LibraryTreeNodeType.Scenario)) == 0)
+                {
+                    c.IsEnabled = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Puts the library file and the ids of the selected items on the clipboard.
+        /// </summary>
+        private void CopyClick(Command c)
+        {
+            LibraryExplorerDropData data = new LibraryExplorerDropData();
+            data.LibraryFileName = m_Library.Connection.ConnectionString;
+            data.NodeType = this.SelectedNodes[0].NodeType;
+
+            foreach (LibraryTreeNode node in this.SelectedNodes)
+            {
+                data.Ids.Add(((LibraryObject)node.NodeObject).Id);
+            }
+
+            try
+            {
+                DataObject o = new DataObject();
+                o.SetData(CoreFormsConstants.CLIPBOARD_FORMAT_LIBRARY_EXPLORER, data);
+                Clipboard.SetDataObject(o, true);
+            }
+            catch (Exception ex)
+            {
+                CoreFormsShared.ExceptionMessageBox(Resources.CORE_FORMS_CLIPBOARD_ERROR, ex);
+            }
+        }
+
+        private void PasteUpdate(Command c)
+        {
+            LibraryTreeNode node = this.SelectedNode;
+
+            c.IsEnabled = (node != null && this.CanChangeLibrary() &&
+                (node.NodeType & (LibraryTreeNodeType.Library | LibraryTreeNodeType.Folder | LibraryTreeNodeType.Project | LibraryTreeNodeType.Scenario)) != 0 &&
+                GetClipboardData() != null);
+        }
+
+        /// <summary>
+        /// Pastes copies of the items on the clipboard under the selected node: scenarios into a
+        /// project or a project's folder (beside a selected scenario); projects into the library or
+        /// a folder outside projects; folders where folders of their kind can be. Items from
+        /// another library are read from its file, and copied scenarios then keep no dependencies.
+        /// </summary>
+        private void PasteClick(Command c)
+        {
+            LibraryExplorerDropData data = GetClipboardData();
+            LibraryTreeNode node = this.SelectedNode;
+            bool sameLibrary = string.Equals(Path.GetFullPath(data.LibraryFileName), Path.GetFullPath(m_Library.Connection.ConnectionString), StringComparison.OrdinalIgnoreCase);
+            Library source = null;
+
+            try
+            {
+                using (new HourGlass())
+                {
+                    source = sameLibrary ? m_Library : Library.Open(new DataStoreConnection("SQLite", data.LibraryFileName), this.Session);
+                    string pastedName = null;
+
+                    foreach (int id in data.Ids)
+                    {
+                        if (data.NodeType == LibraryTreeNodeType.Scenario)
+                        {
+                            pastedName = this.PasteScenario(source.Scenarios[id], node, !sameLibrary);
+                        }
+                        else if (data.NodeType == LibraryTreeNodeType.Project)
+                        {
+                            pastedName = this.PasteProject(source.Projects[id], node);
+                        }
+                        else
+                        {
+                            pastedName = this.PasteFolder(source.Folders[id], node, sameLibrary);
+                        }
+
+                        if (pastedName == null)
+                        {
+                            return;
+                        }
+                    }
+
+                    m_SelectedNodePath = (node.NodeType == LibraryTreeNodeType.Scenario ? node.Parent.FullPath : node.FullPath) +
+                        m_TreeView.PathSeparator + pastedName;
+
+                    m_TreeView.ExpandedNodes[node.FullPath] = true;
+                    this.RefreshTreeNodes();
+                }
+            }
+            catch (Exception ex)
+            {
+                CoreFormsShared.ExceptionMessageBox(Resources.CORE_FORMS_PASTE_CLIPBOARD_DATA_EXCEPTION, ex);
+                this.RefreshTreeNodes();
+            }
+            finally
+            {
+                if (source != null && !sameLibrary)
+                {
+                    source.Dispose();
+                }
+            }
+        }
+
+        private string PasteScenario(Scenario scenario, LibraryTreeNode node, bool flatten)
+        {
+            Project project = GetProjectOfNode(node);
+
+            if (project == null)
+            {
+                CoreFormsShared.ErrorMessageBox(Resources.CORE_FORMS_TARGET_NODE_INVALID_FOR_SCENARIO_COPY);
+                return null;
+            }
+
+            ScenarioCollection target = this.GetScenarioCollection(node);
+            string name = target.GetNextScenarioName(scenario.Name, true, scenario.Id);
+            Scenario copy = m_Library.CopyScenario(scenario, name, project, flatten);
+
+            m_Library.Scenarios.Add(copy);
+
+            if (!target.Contains(copy))
+            {
+                target.Add(copy);
+            }
+
+            return copy.DisplayName;
+        }
+
+        private string PasteProject(Project project, LibraryTreeNode node)
+        {
+            if (node.NodeType != LibraryTreeNodeType.Library && (node.NodeType != LibraryTreeNodeType.Folder || GetProjectOfNode(node) != null))
+            {
+                CoreFormsShared.ErrorMessageBox("A project can be pasted into the library or into a folder that is not inside a project.");
+                return null;
+            }
+
+            string name = m_Library.Projects.GetNextProjectName(project.Name, false, project.Library == m_Library, project.Id);
+            CopyOption options = CopyOption.CopyFolders | CopyOption.CopyProjects | CopyOption.CopyScenarios | CopyOption.CopyChildren;
+            NewItemTracker tracker = new NewItemTracker();
+            Project copy = m_Library.CopyProjectInternal(project, name, options, tracker);
+
+            this.FinishCopy(options, tracker);
+            m_Library.Projects.Add(copy);
+            m_Library.SetSimpleMode(false);
+
+            if (node.NodeType == LibraryTreeNodeType.Folder)
+            {
+                copy.IsChild = true;
+                ((Folder)node.NodeObject).Projects.Add(copy);
+            }
+
+            return copy.Name;
+        }
+
+        private string PasteFolder(Folder folder, LibraryTreeNode node, bool sameLibrary)
+        {
+            Project sourceProject = CoreShared.GetParentProjectForFolder(folder);
+            Project targetProject = GetProjectOfNode(node);
+
+            // A project's folder stays in that project; other folders stay outside projects.
+            bool valid = (sourceProject == null) ?
+                (node.NodeType == LibraryTreeNodeType.Library || (node.NodeType == LibraryTreeNodeType.Folder && targetProject == null)) :
+                (sameLibrary && targetProject == sourceProject && (node.NodeType & (LibraryTreeNodeType.Project | LibraryTreeNodeType.Folder)) != 0);
+
+            if (!valid)
+            {
+                CoreFormsShared.ErrorMessageBox("A folder can be pasted only where folders of its kind can be: into its own project, or outside projects.");
+                return null;
+            }
+
+            for (TreeNode n = node; n != null; n = n.Parent)
+            {
+                if (((LibraryTreeNode)n).NodeObject == folder)
+                {
+                    CoreFormsShared.ErrorMessageBox(Resources.CORE_FORMS_NODE_CONTAINS_SELECTION);
+                    return null;
+                }
+            }
+
+            FolderCollection target = GetFolderCollection(node);
+            string name = target.GetNextFolderName(folder.Name, false, sameLibrary, folder.Id);
+            CopyOption options = CopyOption.CopyFolders | CopyOption.CopyProjects | CopyOption.CopyScenarios | CopyOption.CopyChildren;
+            NewItemTracker tracker = new NewItemTracker();
+            Folder copy = m_Library.CopyFolderInternal(folder, name, options, tracker);
+
+            this.FinishCopy(options, tracker);
+            m_Library.Folders.Add(copy);
+
+            if (node.NodeType != LibraryTreeNodeType.Library)
+            {
+                copy.IsChild = true;
+                target.Add(copy);
+            }
+
+            return copy.Name;
+        }
+
+        /// <summary>
+        /// Links the copies' dependencies to the copied scenarios and copies the projects' charts,
+        /// maps and images, as the console's copy does.
+        /// </summary>
+        private void FinishCopy(CopyOption options, NewItemTracker tracker)
+        {
+            Library.ResolveDependenciesAfterCopy(options, tracker);
+
+            using (PelbeRex.Core.Session.CreateTransactionScope())
+            {
+                using (DataStore store = m_Library.CreateDataStore())
+                {
+                    m_Library.OnProjectCopied(tracker, store);
+                }
+            }
+        }
+
+        private static LibraryExplorerDropData GetClipboardData()
+        {
+            try
+            {
+                IDataObject o = Clipboard.GetDataObject();
+
+                if (o != null && o.GetDataPresent(CoreFormsConstants.CLIPBOARD_FORMAT_LIBRARY_EXPLORER))
+                {
+                    return o.GetData(CoreFormsConstants.CLIPBOARD_FORMAT_LIBRARY_EXPLORER) as LibraryExplorerDropData;
+                }
+            }
+            catch (ExternalException)
+            {
+            }
+
+            return null;
+        }
+
+        #endregion
+
+        #region Run commands
 
         private void RunUpdate(Command c)
         {
@@ -492,9 +923,22 @@ namespace PelbeRex.Core.Forms
 
             try
             {
-                foreach (Scenario s in scenarios)
+                // Each pipeline gets the scenario's stages, as the console's run builds them.
+                using (DataStore store = m_Library.CreateDataStore())
                 {
-                    runner.Pipelines.Add(new Pipeline(s, runner));
+                    foreach (Scenario s in scenarios)
+                    {
+                        Pipeline pipeline = new Pipeline(s, store, runner);
+
+                        foreach (int stageId in CoreShared.GetPipelineStageIds(s, store))
+                        {
+                            PipelineStage stage = new PipelineStage(pipeline);
+                            stage.InitFromStage(stageId, store);
+                            pipeline.Stages.Add(stage);
+                        }
+
+                        runner.Pipelines.Add(pipeline);
+                    }
                 }
 
                 runner.Validate();
@@ -623,9 +1067,82 @@ namespace PelbeRex.Core.Forms
             m_TreeView.ContextMenuStrip = this.ContextMenuStrip;
         }
 
+        private LibraryTreeNode CreateFolderNode(Folder folder)
+        {
+            LibraryTreeNode node = CreateNode(GetNodeText(folder, folder.Name), LibraryTreeNodeType.Folder, folder, Resources.ClosedFolder16x16);
+            node.NodeImageOpt = Resources.OpenFolder16x16;
+
+            foreach (Folder f in folder.Folders)
+            {
+                if (!f.IsDeleted)
+                {
+                    node.Nodes.Add(this.CreateFolderNode(f));
+                }
+            }
+
+            foreach (Project p in folder.Projects)
+            {
+                if (!p.IsDeleted)
+                {
+                    node.Nodes.Add(this.CreateProjectNode(p));
+                }
+            }
+
+            this.AddScenarioNodes(node, folder.Scenarios);
+
+            return node;
+        }
+
+        private LibraryTreeNode CreateProjectNode(Project project)
+        {
+            LibraryTreeNode node = CreateNode(GetNodeText(project, project.Name), LibraryTreeNodeType.Project, project, Resources.Project16x16);
+
+            foreach (Folder f in project.Folders)
+            {
+                if (!f.IsDeleted)
+                {
+                    node.Nodes.Add(this.CreateFolderNode(f));
+                }
+            }
+
+            this.AddScenarioNodes(node, project.Scenarios);
+
+            return node;
+        }
+
+        private void AddScenarioNodes(LibraryTreeNode parent, ScenarioCollection scenarios)
+        {
+            foreach (Scenario scenario in scenarios)
+            {
+                if (!scenario.IsResult && !scenario.IsDeleted)
+                {
+                    parent.Nodes.Add(this.CreateScenarioNode(scenario));
+                }
+            }
+        }
+
         private LibraryTreeNode CreateScenarioNode(Scenario scenario)
         {
-            LibraryTreeNode node = CreateNode(scenario.DisplayName, LibraryTreeNodeType.Scenario, scenario, Resources.Scenario16x16);
+            LibraryTreeNode node = CreateNode(GetNodeText(scenario, scenario.DisplayName), LibraryTreeNodeType.Scenario, scenario, Resources.Scenario16x16);
+
+            if (scenario.Dependencies.Count > 0)
+            {
+                string folderName = scenario.MergeDependencies ?
+                    CoreFormsConstants.LIBRARY_EXPLORER_DEPENDENCIES_MERGED_FOLDER_NAME :
+                    CoreFormsConstants.LIBRARY_EXPLORER_DEPENDENCIES_FOLDER_NAME;
+
+                LibraryTreeNode dependenciesNode = CreateNode(folderName, LibraryTreeNodeType.DependencyFolder, null, Resources.ClosedFolder16x16);
+                dependenciesNode.NodeImageOpt = Resources.OpenFolder16x16;
+                node.Nodes.Add(dependenciesNode);
+
+                foreach (Scenario dependency in scenario.Dependencies)
+                {
+                    if (!dependency.IsDeleted)
+                    {
+                        dependenciesNode.Nodes.Add(CreateNode(dependency.DisplayName, LibraryTreeNodeType.Dependency, dependency, Resources.Scenario16x16));
+                    }
+                }
+            }
 
             if (scenario.Results.Count > 0)
             {
@@ -635,6 +1152,11 @@ namespace PelbeRex.Core.Forms
 
                 foreach (Scenario result in scenario.Results)
                 {
+                    if (result.IsDeleted)
+                    {
+                        continue;
+                    }
+
                     LibraryTreeNode r = CreateNode(result.DisplayName, LibraryTreeNodeType.Result, result, Resources.ScenarioResult16x16);
                     r.IsBold = result.IsActive;
                     resultsNode.Nodes.Add(r);
@@ -642,6 +1164,11 @@ namespace PelbeRex.Core.Forms
             }
 
             return node;
+        }
+
+        private static string GetNodeText(LibraryObject item, string text)
+        {
+            return item.IsReadOnly ? text + Resources.CORE_FORMS_READ_ONLY_SUFFIX : text;
         }
 
         private static LibraryTreeNode CreateNode(string text, LibraryTreeNodeType nodeType, object nodeObject, Image image)
@@ -658,6 +1185,52 @@ namespace PelbeRex.Core.Forms
         {
             LibraryTreeNode node = (this.SelectedNode == null) ? null : GetNodeOrParentNode(this.SelectedNode, LibraryTreeNodeType.Project);
             return (node == null) ? null : (Project)node.NodeObject;
+        }
+
+        /// <summary>
+        /// Gets the project the node is in (null for the library and folders outside projects).
+        /// </summary>
+        private static Project GetProjectOfNode(LibraryTreeNode node)
+        {
+            LibraryTreeNode p = GetNodeOrParentNode(node, LibraryTreeNodeType.Project);
+            return (p == null) ? null : (Project)p.NodeObject;
+        }
+
+        /// <summary>
+        /// Gets the folders of the library, folder or project of the node.
+        /// </summary>
+        private FolderCollection GetFolderCollection(LibraryTreeNode node)
+        {
+            if (node.NodeObject is Folder)
+            {
+                return ((Folder)node.NodeObject).Folders;
+            }
+
+            if (node.NodeObject is Project)
+            {
+                return ((Project)node.NodeObject).Folders;
+            }
+
+            return m_Library.Folders;
+        }
+
+        /// <summary>
+        /// Gets the scenarios that a scenario made at the node joins: those of the selected project
+        /// or folder, or of the selected scenario's parent.
+        /// </summary>
+        private ScenarioCollection GetScenarioCollection(LibraryTreeNode node)
+        {
+            if (node.NodeType == LibraryTreeNodeType.Scenario)
+            {
+                node = (LibraryTreeNode)node.Parent;
+            }
+
+            if (node.NodeObject is Folder)
+            {
+                return ((Folder)node.NodeObject).Scenarios;
+            }
+
+            return GetProjectOfNode(node).Scenarios;
         }
 
         private Scenario GetSelectedResult()
@@ -792,7 +1365,7 @@ namespace PelbeRex.Core.Forms
             {
                 Scenario s = n.NodeObject as Scenario;
 
-                if (s != null && s.Id == id)
+                if (s != null && s.Id == id && (n.NodeType & (LibraryTreeNodeType.Scenario | LibraryTreeNodeType.Result)) != 0)
                 {
                     return n;
                 }

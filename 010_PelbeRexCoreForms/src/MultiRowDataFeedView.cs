@@ -41,6 +41,7 @@ namespace PelbeRex.Core.Forms
             m_Grid.UserDeletedRow += this.Grid_UserDeletedRow;
             m_Grid.DefaultValuesNeeded += this.Grid_DefaultValuesNeeded;
 
+            this.Dock = DockStyle.Fill;
             this.Controls.Add(m_Grid);
         }
 

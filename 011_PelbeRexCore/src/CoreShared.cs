@@ -2194,11 +2194,11 @@ namespace PelbeRex.Core
 
         /// <summary>
         /// Applies the custom system settings that come from the environment: a system data folder
-        /// named by PELBEREX_SYSTEM_DATA takes the place of the standard one.
+        /// named by --sysdata on the command line, or else by PELBEREX_SYSTEM_DATA, takes the place of the standard one.
         /// </summary>
         internal static void SetCustomSystemEnvironment()
         {
-            string sysData = Environment.GetEnvironmentVariable(SYSTEM_DATA_ENVIRONMENT_VARIABLE);
+            string sysData = new CommandLineParser(Environment.GetCommandLineArgs()).GetArgument(CoreConstants.CMDLINE_ARG_SYSDATA) ?? Environment.GetEnvironmentVariable(SYSTEM_DATA_ENVIRONMENT_VARIABLE);
 
             if (!string.IsNullOrWhiteSpace(sysData))
             {
@@ -2310,10 +2310,27 @@ namespace PelbeRex.Core
             return PelbeRex.Process.VersionUtils.GetAbbreviatedSystemVersionString();
         }
 
-        // The license decides whether several model runs may go on at once.
+        // The license decides whether several model runs may go on at once; without that right a
+        // run may start only while no other model run holds the run lock.
         internal static bool CanDoMultipleModelRuns()
         {
-            return PelbeRex.Process.Auth.AuthState.GetLicenseAllowMultipleModelRuns();
+            if (PelbeRex.Process.Auth.AuthState.GetLicenseAllowMultipleModelRuns())
+            {
+                return true;
+            }
+
+            try
+            {
+                using (new PelbeRex.Process.ModelRunLocker(false))
+                {
+                }
+
+                return true;
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
 
         /// <summary>

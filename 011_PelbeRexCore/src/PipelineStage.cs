@@ -586,7 +586,7 @@ namespace PelbeRex.Core
             if (CoreShared.IsRunningOnMono)
             {
                 processInfo.FileName = "mono";
-                processInfo.Arguments = string.Format("{0} {1}", consolePath, processArgs);
+                processInfo.Arguments = string.Format("\"{0}\" {1}", consolePath, processArgs);
             }
             else
             {

@@ -5,7 +5,10 @@
 // usage: PackageIndexServer.exe <port> [folder]
 //   GET /index.xml        <packages><package name version [displayName] [description] location/>...</packages>
 //   GET /<file>.ssimpkg   the package file, for PackageManager.InstallFromWeb
+//   GET /<file>.ssim      a template library, for the Studio's new library from an online template
 // The index is built anew on each request from the package.xml inside each .ssimpkg (a zip).
+// A library file <package name>.<template name>.ssim in the folder is listed as an onlineLibrary
+// of that package (its picture: <package name>.<template name>.png, when there is one).
 
 using System;
 using System.IO;
@@ -76,13 +79,15 @@ namespace PackageIndexServer
                 }
                 else
                 {
-                    // Only a plain file name ending in .ssimpkg is served, and only from the folder.
+                    // Only a plain file name ending in .ssimpkg, .ssim or .png is served, and only from the folder.
                     string fileName = path.TrimStart('/');
                     string fullName = Path.Combine(folder, fileName);
 
                     if (fileName.Length > 0
                      && fileName == Path.GetFileName(fileName)
-                     && fileName.EndsWith(".ssimpkg", StringComparison.OrdinalIgnoreCase)
+                     && (fileName.EndsWith(".ssimpkg", StringComparison.OrdinalIgnoreCase)
+                      || fileName.EndsWith(".ssim", StringComparison.OrdinalIgnoreCase)
+                      || fileName.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
                      && File.Exists(fullName))
                     {
                         response.ContentType = "application/octet-stream";
@@ -163,10 +168,35 @@ namespace PackageIndexServer
                 }
 
                 package.Add(new XAttribute("location", baseUrl + Uri.EscapeDataString(Path.GetFileName(file))));
+                AddOnlineLibraries(package, folder, baseUrl);
                 packages.Add(package);
             }
 
             return new XDocument(packages).ToString();
+        }
+
+        /// <summary>
+        /// One onlineLibrary element for each template library of the package in the folder.
+        /// </summary>
+        private static void AddOnlineLibraries(XElement package, string folder, string baseUrl)
+        {
+            string prefix = (string)package.Attribute("name") + ".";
+            string[] files = Directory.GetFiles(folder, prefix + "*.ssim");
+
+            Array.Sort(files, StringComparer.Ordinal);
+
+            foreach (string file in files)
+            {
+                string fileName = Path.GetFileName(file);
+                string name = Path.GetFileNameWithoutExtension(fileName).Substring(prefix.Length);
+
+                package.Add(new XElement("onlineLibrary",
+                    new XAttribute("name", name),
+                    new XAttribute("displayName", name),
+                    new XAttribute("description", "Template library " + name + " of " + (string)package.Attribute("name")),
+                    new XAttribute("libraryLocation", baseUrl + Uri.EscapeDataString(fileName)),
+                    new XAttribute("imageLocation", baseUrl + Uri.EscapeDataString(Path.ChangeExtension(fileName, ".png")))));
+            }
         }
 
         /// <summary>

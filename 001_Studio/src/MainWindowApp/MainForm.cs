@@ -2308,7 +2308,7 @@ namespace MainWindowApp
             }
             else
             {
-                // A 3.x or later library whose major.minor compares below the running version is
+                // A 3.x or later library whose major.minor is above the running version's is
                 // refused. Upgrading is left to package updates.
                 if (VersionUtils.CompareMajorMinorToSystemMajorMinor(
                     info.MajorVersion, info.MinorVersion) < 0)

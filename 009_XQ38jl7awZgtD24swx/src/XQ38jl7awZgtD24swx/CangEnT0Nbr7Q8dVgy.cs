@@ -550,8 +550,8 @@ partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
             targetProject = CoreShared.GetParentProjectForFolder(folder);
             // A folder that is not inside a project gets a copy of the source project to hold the
             // scenario.
-            if (targetProject == null) { targetProject = CopyProjectForTarget(scenario.Project, targetLibrary, folder); }
-            targetCollection = targetProject.Scenarios;
+            targetCollection = folder.Scenarios;
+            if (targetProject == null) { targetProject = CopyProjectForTarget(scenario.Project, targetLibrary, folder); targetCollection = targetProject.Scenarios; }
         }
         else if (GetArgument("tpid") != null)
         {
