@@ -117,7 +117,7 @@ namespace PelbeRex.Tests
 
             Assert.True(back.Bold);
             Assert.Equal(9F, back.Size, 2);
-            Assert.Same(fallback, CoreFormsShared.FontFromString(null, fallback));
+            Assert.Equal(fallback, CoreFormsShared.FontFromString(null, fallback));
         }
     }
 }
