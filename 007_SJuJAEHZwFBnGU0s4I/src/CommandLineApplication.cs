@@ -1028,7 +1028,7 @@ class CommandLineApplication : PelbeRexConsole
         {
             String isPublish = item.IsPublish ? "Yes" : "No";
             String isReadOnly = item.IsReadOnly ? "Yes" : "No";
-            // Any chart type other than LineChart is reported as "Column".
+            // Any chart type other than Line is reported as "Column".
             String chartType = item.ChartType == ChartType.Line ? "Line" : "Column";
             output.Add(new String[] { Convert.ToString(item.Id), item.Name, isPublish, isReadOnly, chartType });
         }

@@ -7,8 +7,8 @@ namespace PelbeRex.Core.Forms
     {
 
         /// <summary>
-        /// Starts as Cancel so closing the dialog by any route other than Append or Overwrite
-        /// reports Cancel.
+        /// Starts as None so closing the dialog by any route other than Append or Overwrite
+        /// reports None.
         /// </summary>
         private DataTransferMethod m_TransferMethod = DataTransferMethod.None;
 

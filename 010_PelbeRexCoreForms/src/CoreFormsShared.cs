@@ -546,9 +546,12 @@ namespace PelbeRex.Core.Forms
 
         public static void SetSplitterDistance(SplitContainer container, int distance)
         {
-            // The distance must lie between the two panels' minimum sizes of the current size.
+            // The distance is a percentage of the container's size (callers pass 20 or 25); it
+            // must lie between the two panels' minimum sizes of the current size.
             int size = (container.Orientation == Orientation.Vertical) ? container.Width : container.Height;
             int max = size - container.Panel2MinSize - container.SplitterWidth;
+
+            distance = size * distance / 100;
 
             if (distance >= container.Panel1MinSize && distance <= max)
             {

@@ -40,6 +40,9 @@ namespace PelbeRex.Core.Forms
             m_TreeView.NodeMouseDoubleClick += this.TreeView_NodeMouseDoubleClick;
 
             this.Controls.Add(m_TreeView);
+
+            // The session explorer adds the explorer to its controls (or a split panel) as it is.
+            this.Dock = DockStyle.Fill;
         }
 
         #region Properties

@@ -1754,17 +1754,9 @@ namespace PelbeRex.Core
                     continue;
                 }
 
-                string where = string.Format(CultureInfo.InvariantCulture, "[ScenarioId]={0}", scenario.Id);
-
-                if (ds.Columns.Contains(CoreConstants.TRANSFORMER_ID_COLUMN_NAME))
-                {
-                    where += (transformerId == null) ?
-                        " AND ([TransformerId] IS NULL)" :
-                        string.Format(CultureInfo.InvariantCulture, " AND ([TransformerId]={0})", transformerId.Value);
-                }
-
-                object value = store.ExecuteScalar(string.Format(CultureInfo.InvariantCulture,
-                    "SELECT {0}([{1}]) FROM [{2}] WHERE {3}", aggregate, columnName, ds.Name, where));
+                object value = ExecuteScenarioScalar(store, string.Format(CultureInfo.InvariantCulture,
+                    "SELECT {0}([{1}]) FROM [{2}]", aggregate, columnName, ds.Name), scenario.Id,
+                    ds.Columns.Contains(CoreConstants.TRANSFORMER_ID_COLUMN_NAME), transformerId);
 
                 if (value != null && value != DBNull.Value)
                 {
@@ -1829,19 +1821,37 @@ namespace PelbeRex.Core
                 return false;
             }
 
-            string where = string.Format(CultureInfo.InvariantCulture, "[ScenarioId]={0}", scenario.Id);
-
-            if (ds.Columns.Contains(CoreConstants.TRANSFORMER_ID_COLUMN_NAME))
-            {
-                where += (descriptor.TransformerId == null) ?
-                    " AND ([TransformerId] IS NULL)" :
-                    string.Format(CultureInfo.InvariantCulture, " AND ([TransformerId]={0})", descriptor.TransformerId.Value);
-            }
-
-            object value = store.ExecuteScalar(string.Format(CultureInfo.InvariantCulture,
-                "SELECT COUNT(*) FROM [{0}] WHERE {1}", ds.Name, where));
+            object value = ExecuteScenarioScalar(store, string.Format(CultureInfo.InvariantCulture,
+                "SELECT COUNT(*) FROM [{0}]", ds.Name), scenario.Id,
+                ds.Columns.Contains(CoreConstants.TRANSFORMER_ID_COLUMN_NAME), descriptor.TransformerId);
 
             return Convert.ToInt32(value, CultureInfo.InvariantCulture) > 0;
+        }
+
+        // Runs a query over one scenario's rows (and one transformer's, where the sheet records it),
+        // with the ids as parameters.
+        private static object ExecuteScenarioScalar(DataStore store, string select, int scenarioId, bool byTransformer, int? transformerId)
+        {
+            using (DbCommand command = store.CreateCommand())
+            {
+                command.Connection = store.DatabaseConnection;
+                command.CommandText = select + " WHERE [ScenarioId]=@sid";
+                DbParameter sid = store.CreateParameter();
+                sid.ParameterName = "@sid";
+                sid.Value = scenarioId;
+                command.Parameters.Add(sid);
+
+                if (byTransformer)
+                {
+                    command.CommandText += (transformerId == null) ? " AND ([TransformerId] IS NULL)" : " AND ([TransformerId]=@tid)";
+                    DbParameter tid = store.CreateParameter();
+                    tid.ParameterName = "@tid";
+                    tid.Value = (object)transformerId ?? DBNull.Value;
+                    command.Parameters.Add(tid);
+                }
+
+                return command.ExecuteScalar();
+            }
         }
 
         // True when the transformer writes an output sheet that records the transformer id.

@@ -13,6 +13,11 @@ namespace PelbeRex.Core
     {
         #region Backing Fields
 
+        // The change messages of added transformers, stage names and stage values.
+        private static readonly string EsxfBu0FPo = "EsxfBu0FPo";
+        private static readonly string UpcfIXHXru = "UpcfIXHXru";
+        private static readonly string aM2f6AblrL = "aM2f6AblrL";
+
         private EventHandler<LibraryEventArgs> VAFfsLfknL;
         private EventHandler<LibraryEventArgs> PJZfZfnIcX;
         private EventHandler<FolderEventArgs> hVFfbsXmSf;

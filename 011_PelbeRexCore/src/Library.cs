@@ -101,6 +101,51 @@ namespace PelbeRex.Core
         /// </event>
         internal event EventHandler<ProjectEventArgs> ProjectBeforeRuntime;
 
+        /// <event cref="Library.FolderBeforeAdd">
+        /// Occurs before a folder is added.
+        /// </event>
+        internal event EventHandler<FolderEventArgs> FolderBeforeAdd;
+
+        /// <event cref="Library.FolderBeforeDelete">
+        /// Occurs before a folder is deleted.
+        /// </event>
+        internal event EventHandler<FolderEventArgs> FolderBeforeDelete;
+
+        /// <event cref="Library.ProjectBeforeAdd">
+        /// Occurs before a project is added from .ssim or API.
+        /// </event>
+        public event EventHandler<ProjectEventArgs> ProjectBeforeAdd;
+
+        /// <event cref="Library.ProjectBeforeDelete">
+        /// Occurs before a project is deleted.
+        /// </event>
+        public event EventHandler<ProjectEventArgs> ProjectBeforeDelete;
+
+        /// <event cref="Library.ScenarioBeforeAdd">
+        /// Occurs before a scenario is added from .ssim or API.
+        /// </event>
+        internal event EventHandler<ScenarioEventArgs> ScenarioBeforeAdd;
+
+        /// <event cref="Library.ScenarioBeforeDelete">
+        /// Occurs before a scenario is deleted.
+        /// </event>
+        internal event EventHandler<ScenarioEventArgs> ScenarioBeforeDelete;
+
+        /// <event cref="Library.AfterSave">
+        /// Occurs after the library is saved.
+        /// </event>
+        internal event EventHandler<LibraryEventArgs> AfterSave;
+
+        /// <event cref="Library.BeforeSave">
+        /// Occurs before the library is saved.
+        /// </event>
+        internal event EventHandler<EventArgs> BeforeSave;
+
+        /// <event cref="Library.Compact">
+        /// Occurs after a library is compacted.
+        /// </event>
+        internal event EventHandler<LibraryEventArgs> Compact;
+
         #endregion
 
         #region Backup Utility Functions
@@ -731,9 +776,9 @@ namespace PelbeRex.Core
             // unchanged project is not marked as edited.
             if (hasChanged)
             {
-                transformerSheet.Changes.Add(new ChangeRecord(this, AddedTransformersMessage));
-                stageNameSheet.Changes.Add(new ChangeRecord(this, AddedStageNamesMessage));
-                stageValueSheet.Changes.Add(new ChangeRecord(this, AddedStageValuesMessage));
+                transformerSheet.Changes.Add(new ChangeRecord(this, EsxfBu0FPo));
+                stageNameSheet.Changes.Add(new ChangeRecord(this, UpcfIXHXru));
+                stageValueSheet.Changes.Add(new ChangeRecord(this, aM2f6AblrL));
             }
         }
 

@@ -301,7 +301,7 @@ namespace PelbeRex.Core
 
         public override int GetRowCount(DataSheet dataSheet)
         {
-            // Multiple-scope sheets are counted whole; Project and Scenario scopes are limited to
+            // Library-scope sheets are counted whole; Project and Scenario scopes are limited to
             // the owning project or scenario id.
             if (dataSheet.DataScope == DataScope.Library)
             {

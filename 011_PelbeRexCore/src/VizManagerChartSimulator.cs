@@ -689,7 +689,7 @@ namespace PelbeRex.Core
 
         private bool ShouldCalculateErrorBar(Scenario scenario, int? transformerId, DataStore store)
         {
-            // NoEdit means no error bars are wanted. Percentile bars also need a minimum
+            // None means no error bars are wanted. Percentile bars also need a minimum
             // percentile, and both min/max and percentile bars need iterations to exist, both
             // chart-wide and for this scenario.
             if (m_ErrorBarType == ErrorBarType.None)

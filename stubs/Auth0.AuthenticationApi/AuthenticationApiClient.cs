@@ -14,10 +14,7 @@ namespace Auth0.AuthenticationApi
     {
         public AuthenticationApiClient(Uri baseUri, object connection)
         {
-            this.BaseUri = baseUri;
         }
-
-        public Uri BaseUri { get; }
 
         public Task<DeviceCodeResponse> StartDeviceFlowAsync(DeviceCodeRequest request)
         {
@@ -25,6 +22,8 @@ namespace Auth0.AuthenticationApi
                 string.Format("The client '{0}' may not sign in.", request.ClientId));
         }
 
+        // A saved sign-in is refused for good only on invalid_grant (AuthState falls back to the
+        // saved state on other errors): keep this answer.
         public Task<AccessTokenResponse> GetTokenAsync(RefreshTokenRequest request)
         {
             return Refuse<AccessTokenResponse>(HttpStatusCode.Forbidden, "invalid_grant", "Unknown or invalid refresh token.");

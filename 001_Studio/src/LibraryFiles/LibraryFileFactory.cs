@@ -53,8 +53,7 @@ namespace osiBGVsJDqMFSZbFKHg
         /// </summary>
         internal static string MJYrING9oc(string fileName)
         {
-            return string.Format(CultureInfo.InvariantCulture, "PelbeRex Studio {0} - {1}",
-                VersionUtils.GetHumanReadableSystemVersionString(), Path.GetFullPath(fileName));
+            return Path.GetFullPath(fileName);
         }
 
         /// <summary>

@@ -1014,7 +1014,7 @@ namespace MainWindowApp
                 if (pipeline.ResultScenario != null)
                 {
                     // Only pipelines whose result scenario actually started are included.
-                    // NotStarted ones are skipped.
+                    // None (not started) ones are skipped.
                     if (pipeline.ResultScenario.RunStatus != RunStatus.None)
                     {
                         resultScenarios.Add(pipeline.ResultScenario);
@@ -2778,7 +2778,7 @@ namespace MainWindowApp
 
         private void ReportLibraryStatus()
         {
-            // Error, Incomplete and package warnings are checked in that order, and only the first
+            // GeneralFailure, PackageFailed and package warnings are checked in that order, and only the first
             // that applies is reported.
             if (m_Library.Status == LibraryStatus.GeneralFailure)
             {

@@ -436,7 +436,7 @@ partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
         if (targetRoot) { targetCollection = copyLibrary.Folders; }
 
         if (name == null) { name = folder.Name; }
-        // Folder copies always include children and references; only flattening is optional.
+        // Folder copies always include children; only flattening is optional.
         CopyOption folderCopyOption = CopyOption.CopyFolders | CopyOption.CopyProjects | CopyOption.CopyScenarios | CopyOption.CopyChildren;
         if (flatten) { folderCopyOption |= CopyOption.FlattenDependencies; }
         NewItemTracker tracker = new NewItemTracker();

@@ -395,23 +395,23 @@ namespace uarTJMpyhsjGZeHv4w
             {
                 LicenseValidationStatus status = AuthState.ValidateAuthState();
 
-                if (status == LicenseValidationStatus.Auth_FetchError)
+                if (status == LicenseValidationStatus.UnknownError)
                 {
                     CoreShared.ThrowInvalidOperationException(PelbeRex.Core.Properties.Resources.CORE_AUTH_FETCH_ERROR);
                 }
-                else if (status == LicenseValidationStatus.Auth_NotSignedIn)
+                else if (status == LicenseValidationStatus.NotSignedIn)
                 {
                     CoreShared.ThrowInvalidOperationException(PelbeRex.Core.Properties.Resources.CORE_AUTH_NOT_SIGNED_IN);
                 }
-                else if (status == LicenseValidationStatus.Auth_AccessDisabled)
+                else if (status == LicenseValidationStatus.AccountDisabled)
                 {
                     CoreShared.ThrowInvalidOperationException(PelbeRex.Core.Properties.Resources.CORE_AUTH_ACCOUNT_DISABLED);
                 }
-                else if (status == LicenseValidationStatus.Auth_OfflineGracePeriodSurpassed)
+                else if (status == LicenseValidationStatus.OfflineGracePeriodCheckFailed)
                 {
                     CoreShared.ThrowInvalidOperationException(PelbeRex.Core.Properties.Resources.CORE_AUTH_OFFLINE_GRACE_PERIOD_SURPASSED);
                 }
-                else if(status == LicenseValidationStatus.Auth_LicenseExpired)
+                else if(status == LicenseValidationStatus.AccountExpired)
                 {
                     CoreShared.ThrowInvalidOperationException(String.Format(PelbeRex.Core.Properties.Resources.CORE_AUTH_ACCOUNT_EXPIRED, AuthState.IsTrialLicense() ? "trial" : "license"));
                 }
@@ -445,7 +445,7 @@ namespace uarTJMpyhsjGZeHv4w
 
             LicenseValidationStatus status = Licensing.ValidateLicense();
 
-            if (status == LicenseValidationStatus.Auth_LicenseExpired)
+            if (status == LicenseValidationStatus.Expired)
             {
                 CoreShared.ThrowInvalidOperationException(String.Format(PelbeRex.Core.Properties.Resources.CORE_AUTH_ACCOUNT_EXPIRED, "license"));
             }
@@ -453,7 +453,7 @@ namespace uarTJMpyhsjGZeHv4w
             {
                 CoreShared.ThrowInvalidOperationException(PelbeRex.Core.Properties.Resources.CORE_AUTH_MACHINE_CODE_INVALID);
             }
-            else if (status == LicenseValidationStatus.OK)
+            else if (status == LicenseValidationStatus.Valid)
             {
                 int maximumDays = Licensing.GetMaximumDays();
                 int daysConsumed = Licensing.GetDaysConsumed();
