@@ -1,7 +1,6 @@
-// Stand-in: Parquet (Parquet.Net is served for net8+ only). The members CoreShared calls, reading
-// flat Parquet files (see ParquetFile.cs).
+// Stand-in: Parquet (Parquet.Net is served for net8+ only). Only the members CoreShared calls, reading
+// flat Parquet files through the plain reader in ParquetFile.cs.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 
@@ -31,7 +30,7 @@ namespace Parquet.Schema
 
         public DataField[] GetDataFields()
         {
-            return (DataField[])m_Fields.Clone();
+            return m_Fields;
         }
     }
 }
@@ -40,13 +39,10 @@ namespace Parquet.Data
 {
     public class DataColumn
     {
-        internal DataColumn(Parquet.Schema.DataField field, Array data)
+        internal DataColumn(Array data)
         {
-            Field = field;
             Data = data;
         }
-
-        public Parquet.Schema.DataField Field { get; }
 
         public Array Data { get; }
     }
@@ -65,7 +61,7 @@ namespace Parquet
 
         public static Task<ParquetReader> CreateAsync(string filePath)
         {
-            return Task.Run(() => new ParquetReader(new ParquetFile(File.OpenRead(filePath))));
+            return Task.FromResult(new ParquetReader(new ParquetFile(File.OpenRead(filePath))));
         }
 
         public Parquet.Schema.ParquetSchema Schema
@@ -102,7 +98,7 @@ namespace Parquet
 
         public Task<Parquet.Data.DataColumn> ReadColumnAsync(Parquet.Schema.DataField field)
         {
-            return Task.Run(() => new Parquet.Data.DataColumn(field, m_File.ReadColumn(m_RowGroup, field.Index)));
+            return Task.FromResult(new Parquet.Data.DataColumn(m_File.ReadColumn(m_RowGroup, field.Index)));
         }
 
         public void Dispose()

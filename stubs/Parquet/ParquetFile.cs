@@ -1,18 +1,19 @@
-// Stand-in: a reader of flat Parquet files (see ParquetApi.cs). It reads the footer (Thrift
-// compact protocol), then a column chunk's pages: PLAIN and dictionary encodings, data pages v1 and
-// v2, uncompressed, Snappy, gzip or Zstandard. Columns hold the physical values, with strings,
-// dates and timestamps converted; optional columns give nullable values.
+// Stand-in: a plain reader of flat Parquet files (see ParquetApi.cs), for what CoreShared reads.
+// It reads the footer (Thrift compact protocol), then a column chunk's dictionary pages and data
+// pages v1: PLAIN and dictionary encodings, uncompressed or Snappy, physical types BOOLEAN, INT32,
+// INT64, FLOAT, DOUBLE and BYTE_ARRAY (UTF-8 strings, else bytes); optional columns give null where
+// a value is missing. Anything else (data pages v2, INT96, FIXED_LEN_BYTE_ARRAY, decimals, dates,
+// times, timestamps, other codecs or encodings) throws NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Text;
 
 namespace Parquet
 {
     internal sealed class ParquetFile : IDisposable
     {
-        private const int TypeBoolean = 0, TypeInt32 = 1, TypeInt64 = 2, TypeInt96 = 3, TypeFloat = 4, TypeDouble = 5, TypeByteArray = 6, TypeFixedLenByteArray = 7;
+        private const int TypeBoolean = 0, TypeInt32 = 1, TypeInt64 = 2, TypeFloat = 4, TypeDouble = 5, TypeByteArray = 6;
 
         private readonly Stream m_Stream;
         private readonly List<Column> m_Columns = new List<Column>();
@@ -58,12 +59,8 @@ namespace Parquet
         {
             public string Name;
             public int Type;
-            public int TypeLength;
             public bool Optional;
-            public int ConvertedType = -1;
-            public int LogicalType = -1;
-            public bool TimestampMillis;
-            public bool TimestampNanos;
+            public bool IsString;
         }
 
         private class Chunk
@@ -80,7 +77,7 @@ namespace Parquet
         {
             byte[] tail = ReadAt(m_Stream.Length - 8, 8);
 
-            if (m_Stream.Length < 12 || Encoding.ASCII.GetString(tail, 4, 4) != "PAR1")
+            if (Encoding.ASCII.GetString(tail, 4, 4) != "PAR1")
             {
                 throw new IOException("Not a parquet file.");
             }
@@ -104,26 +101,29 @@ namespace Parquet
                 var column = new Column();
                 column.Name = Encoding.UTF8.GetString((byte[])element[4]);
                 column.Type = (int)Get(element, 1, 0L);
-                column.TypeLength = (int)Get(element, 2, 0L);
                 column.Optional = Get(element, 3, 0L) == 1;
-                column.ConvertedType = (int)Get(element, 6, -1L);
 
-                object logical;
+                // Converted type (field 6): UTF8 (0); DECIMAL, DATE, TIME_* and TIMESTAMP_* (5 to 10).
+                // Logical type (field 10, a union): STRING (1); DECIMAL, DATE, TIME, TIMESTAMP (5 to 8).
+                long converted = Get(element, 6, -1L);
+                long logical = -1;
+                object union;
 
-                if (element.TryGetValue(10, out logical))
+                if (element.TryGetValue(10, out union))
                 {
-                    foreach (var pair in (Dictionary<short, object>)logical)
+                    foreach (short key in ((Dictionary<short, object>)union).Keys)
                     {
-                        column.LogicalType = pair.Key;
-
-                        // TIMESTAMP(isAdjustedToUTC, unit): unit is MILLIS(1), MICROS(2) or NANOS(3).
-                        if (pair.Key == 8)
-                        {
-                            var unit = (Dictionary<short, object>)((Dictionary<short, object>)pair.Value)[2];
-                            column.TimestampMillis = unit.ContainsKey(1);
-                            column.TimestampNanos = unit.ContainsKey(3);
-                        }
+                        logical = key;
                     }
+                }
+
+                column.IsString = converted == 0 || logical == 1;
+
+                if (column.Type == 3 || column.Type == 7 || (converted >= 5 && converted <= 10) || (logical >= 5 && logical <= 8))
+                {
+                    throw new NotSupportedException(string.Format(
+                        "The parquet column '{0}' is not supported: INT96, FIXED_LEN_BYTE_ARRAY, decimal, date, time and timestamp columns are not read.",
+                        column.Name));
                 }
 
                 m_Columns.Add(column);
@@ -167,23 +167,19 @@ namespace Parquet
             }
 
             var buffer = new byte[count];
+            m_Stream.Position = position;
+            int read = 0;
 
-            lock (m_Stream)
+            while (read < count)
             {
-                m_Stream.Position = position;
-                int read = 0;
+                int n = m_Stream.Read(buffer, read, count - read);
 
-                while (read < count)
+                if (n == 0)
                 {
-                    int n = m_Stream.Read(buffer, read, count - read);
-
-                    if (n == 0)
-                    {
-                        throw new EndOfStreamException();
-                    }
-
-                    read += n;
+                    throw new EndOfStreamException();
                 }
+
+                read += n;
             }
 
             return buffer;
@@ -209,71 +205,42 @@ namespace Parquet
                 int pageType = (int)Get(header, 1, 0L);
                 int uncompressedSize = (int)Get(header, 2, 0L);
                 int compressedSize = (int)Get(header, 3, 0L);
-                int pageStart = pos;
+                byte[] page = Decompress(chunk.Codec, data, pos, compressedSize, uncompressedSize);
                 pos += compressedSize;
 
                 if (pageType == 2)
                 {
                     // Dictionary page: PLAIN values.
                     var dh = (Dictionary<short, object>)header[7];
-                    byte[] page = Decompress(chunk.Codec, data, pageStart, compressedSize, uncompressedSize);
-                    int offset = 0;
-                    dictionary = ReadPlain(column, page, ref offset, (int)Get(dh, 1, 0L));
+                    dictionary = ReadPlain(column, page, 0, (int)Get(dh, 1, 0L));
                 }
                 else if (pageType == 0)
                 {
                     var ph = (Dictionary<short, object>)header[5];
-                    int count = (int)Get(ph, 1, 0L);
-                    int encoding = (int)Get(ph, 2, 0L);
-                    byte[] page = Decompress(chunk.Codec, data, pageStart, compressedSize, uncompressedSize);
-                    int offset = 0;
-                    int[] defLevels = null;
-
-                    if (column.Optional)
-                    {
-                        int length = BitConverter.ToInt32(page, offset);
-                        offset += 4;
-                        defLevels = DecodeHybrid(page, offset, length, 1, count);
-                        offset += length;
-                    }
-
-                    ReadPageValues(column, page, offset, page.Length, encoding, count, defLevels, dictionary, values);
+                    ReadDataPage(column, page, (int)Get(ph, 1, 0L), (int)Get(ph, 2, 0L), dictionary, values);
                 }
-                else if (pageType == 3)
+                else
                 {
-                    var ph = (Dictionary<short, object>)header[8];
-                    int count = (int)Get(ph, 1, 0L);
-                    int encoding = (int)Get(ph, 4, 0L);
-                    int defLength = (int)Get(ph, 5, 0L);
-                    int repLength = (int)Get(ph, 6, 0L);
-                    bool compressed = !ph.ContainsKey(7) || (bool)ph[7];
-                    int[] defLevels = null;
-
-                    // Levels are never compressed in v2 pages; the values that follow may be.
-                    if (column.Optional)
-                    {
-                        defLevels = DecodeHybrid(data, pageStart + repLength, defLength, 1, count);
-                    }
-
-                    int valuesStart = pageStart + repLength + defLength;
-                    int valuesLength = compressedSize - repLength - defLength;
-                    byte[] page = compressed
-                        ? Decompress(chunk.Codec, data, valuesStart, valuesLength, uncompressedSize - repLength - defLength)
-                        : Slice(data, valuesStart, valuesLength);
-
-                    ReadPageValues(column, page, 0, page.Length, encoding, count, defLevels, dictionary, values);
+                    throw new NotSupportedException("The parquet page type is not supported (only data pages v1 and dictionary pages are read): " + pageType);
                 }
             }
 
-            return ToArray(column, values);
+            return values.ToArray();
         }
 
-        private void ReadPageValues(Column column, byte[] page, int offset, int end, int encoding, int count, int[] defLevels, List<object> dictionary, List<object> values)
+        // A data page v1: for an optional column, the definition levels (4-byte length, then
+        // hybrid-encoded with bit width 1), then the values that are present.
+        private static void ReadDataPage(Column column, byte[] page, int count, int encoding, List<object> dictionary, List<object> values)
         {
+            int offset = 0;
             int present = count;
+            int[] defLevels = null;
 
-            if (defLevels != null)
+            if (column.Optional)
             {
+                int length = BitConverter.ToInt32(page, 0);
+                defLevels = DecodeHybrid(page, 4, length, 1, count);
+                offset = 4 + length;
                 present = 0;
 
                 foreach (int level in defLevels)
@@ -286,7 +253,7 @@ namespace Parquet
 
             if (encoding == 0)
             {
-                read = ReadPlain(column, page, ref offset, present);
+                read = ReadPlain(column, page, offset, present);
             }
             else if (encoding == 2 || encoding == 8)
             {
@@ -297,7 +264,7 @@ namespace Parquet
                 }
 
                 int bitWidth = page[offset];
-                int[] indices = DecodeHybrid(page, offset + 1, end - offset - 1, bitWidth, present);
+                int[] indices = DecodeHybrid(page, offset + 1, page.Length - offset - 1, bitWidth, present);
                 read = new List<object>(present);
 
                 foreach (int index in indices)
@@ -305,20 +272,9 @@ namespace Parquet
                     read.Add(dictionary[index]);
                 }
             }
-            else if (encoding == 3 && column.Type == TypeBoolean)
-            {
-                int length = BitConverter.ToInt32(page, offset);
-                int[] bits = DecodeHybrid(page, offset + 4, length, 1, present);
-                read = new List<object>(present);
-
-                foreach (int bit in bits)
-                {
-                    read.Add(bit != 0);
-                }
-            }
             else
             {
-                throw new NotSupportedException("The parquet encoding is not supported: " + encoding);
+                throw new NotSupportedException("The parquet encoding is not supported (only PLAIN and dictionary encodings are read): " + encoding);
             }
 
             int next = 0;
@@ -329,7 +285,7 @@ namespace Parquet
             }
         }
 
-        private static List<object> ReadPlain(Column column, byte[] page, ref int offset, int count)
+        private static List<object> ReadPlain(Column column, byte[] page, int offset, int count)
         {
             var result = new List<object>(count);
 
@@ -341,18 +297,12 @@ namespace Parquet
                         result.Add((page[offset + i / 8] & (1 << (i % 8))) != 0);
                         break;
                     case TypeInt32:
-                        result.Add(ConvertInt32(column, BitConverter.ToInt32(page, offset)));
+                        result.Add(BitConverter.ToInt32(page, offset));
                         offset += 4;
                         break;
                     case TypeInt64:
-                        result.Add(ConvertInt64(column, BitConverter.ToInt64(page, offset)));
+                        result.Add(BitConverter.ToInt64(page, offset));
                         offset += 8;
-                        break;
-                    case TypeInt96:
-                        long nanos = BitConverter.ToInt64(page, offset);
-                        int julianDay = BitConverter.ToInt32(page, offset + 8);
-                        result.Add(new DateTime(1970, 1, 1).AddDays(julianDay - 2440588).AddTicks(nanos / 100));
-                        offset += 12;
                         break;
                     case TypeFloat:
                         result.Add(BitConverter.ToSingle(page, offset));
@@ -364,100 +314,13 @@ namespace Parquet
                         break;
                     case TypeByteArray:
                         int length = BitConverter.ToInt32(page, offset);
-                        result.Add(ConvertBytes(column, Slice(page, offset + 4, length)));
+                        result.Add(column.IsString ? (object)Encoding.UTF8.GetString(page, offset + 4, length) : Slice(page, offset + 4, length));
                         offset += 4 + length;
                         break;
-                    case TypeFixedLenByteArray:
-                        result.Add(ConvertBytes(column, Slice(page, offset, column.TypeLength)));
-                        offset += column.TypeLength;
-                        break;
-                    default:
-                        throw new NotSupportedException("The parquet type is not supported: " + column.Type);
                 }
-            }
-
-            if (column.Type == TypeBoolean)
-            {
-                offset += (count + 7) / 8;
             }
 
             return result;
-        }
-
-        // DATE (converted type 6, logical type 6): days since 1970-01-01.
-        private static object ConvertInt32(Column column, int value)
-        {
-            if (column.ConvertedType == 6 || column.LogicalType == 6)
-            {
-                return new DateTime(1970, 1, 1).AddDays(value);
-            }
-
-            return value;
-        }
-
-        // TIMESTAMP_MILLIS (9), TIMESTAMP_MICROS (10) or the TIMESTAMP logical type (8).
-        private static object ConvertInt64(Column column, long value)
-        {
-            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
-            if (column.ConvertedType == 9 || (column.LogicalType == 8 && column.TimestampMillis))
-            {
-                return epoch.AddMilliseconds(value);
-            }
-            else if (column.LogicalType == 8 && column.TimestampNanos)
-            {
-                return epoch.AddTicks(value / 100);
-            }
-            else if (column.ConvertedType == 10 || column.LogicalType == 8)
-            {
-                return epoch.AddTicks(value * 10);
-            }
-
-            return value;
-        }
-
-        // UTF8 (converted type 0), ENUM (4), JSON (19) or the STRING (1), ENUM (4), JSON (7) logical types.
-        private static object ConvertBytes(Column column, byte[] value)
-        {
-            if (column.ConvertedType == 0 || column.ConvertedType == 4 || column.ConvertedType == 19 ||
-                column.LogicalType == 1 || column.LogicalType == 4 || column.LogicalType == 7)
-            {
-                return Encoding.UTF8.GetString(value);
-            }
-
-            return value;
-        }
-
-        private static Array ToArray(Column column, List<object> values)
-        {
-            Type type = null;
-
-            foreach (object value in values)
-            {
-                if (value != null)
-                {
-                    type = value.GetType();
-                    break;
-                }
-            }
-
-            if (type == null)
-            {
-                type = typeof(object);
-            }
-            else if (column.Optional && type.IsValueType)
-            {
-                type = typeof(Nullable<>).MakeGenericType(type);
-            }
-
-            Array array = Array.CreateInstance(type, values.Count);
-
-            for (int i = 0; i < values.Count; i++)
-            {
-                array.SetValue(values[i], i);
-            }
-
-            return array;
         }
 
         // RLE / bit-packing hybrid: runs of one repeated value, or groups of 8 bit-packed values.
@@ -543,47 +406,21 @@ namespace Parquet
             return result;
         }
 
-        // Codecs: UNCOMPRESSED (0), SNAPPY (1), GZIP (2), ZSTD (6).
+        // Codecs: UNCOMPRESSED (0) and SNAPPY (1).
         private static byte[] Decompress(int codec, byte[] data, int offset, int length, int uncompressedLength)
         {
-            switch (codec)
+            if (codec == 0)
             {
-                case 0:
-                    return Slice(data, offset, length);
-                case 1:
-                    var snappy = new byte[uncompressedLength];
-                    Snappier.Snappy.Decompress(new ReadOnlySpan<byte>(data, offset, length), snappy);
-                    return snappy;
-                case 2:
-                    var gzip = new byte[uncompressedLength];
-
-                    using (var stream = new GZipStream(new MemoryStream(data, offset, length), CompressionMode.Decompress))
-                    {
-                        int read = 0;
-
-                        while (read < uncompressedLength)
-                        {
-                            int n = stream.Read(gzip, read, uncompressedLength - read);
-
-                            if (n == 0) break;
-
-                            read += n;
-                        }
-                    }
-
-                    return gzip;
-                case 6:
-                    var zstd = new byte[uncompressedLength];
-
-                    using (var decompressor = new ZstdSharp.Decompressor())
-                    {
-                        decompressor.Unwrap(data, offset, length, zstd, 0, uncompressedLength);
-                    }
-
-                    return zstd;
-                default:
-                    throw new NotSupportedException("The parquet compression codec is not supported: " + codec);
+                return Slice(data, offset, length);
             }
+            else if (codec == 1)
+            {
+                var result = new byte[uncompressedLength];
+                Snappier.Snappy.Decompress(new ReadOnlySpan<byte>(data, offset, length), result);
+                return result;
+            }
+
+            throw new NotSupportedException("The parquet compression codec is not supported (only uncompressed and Snappy are read): " + codec);
         }
 
         // --- Thrift compact protocol --------------------------------------------------------------
@@ -670,22 +507,6 @@ namespace Parquet
                         }
 
                         return list;
-                    case 11:
-                        int mapSize = (int)ReadVarint(m_Data, ref m_Pos);
-                        var map = new List<object>();
-
-                        if (mapSize > 0)
-                        {
-                            byte types = m_Data[m_Pos++];
-
-                            for (int i = 0; i < mapSize; i++)
-                            {
-                                map.Add(ReadValue(types >> 4));
-                                map.Add(ReadValue(types & 0x0f));
-                            }
-                        }
-
-                        return map;
                     case 12:
                         return ReadStruct();
                     default:
