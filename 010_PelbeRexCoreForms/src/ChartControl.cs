@@ -30,6 +30,13 @@ namespace PelbeRex.Core.Forms
             m_Chart.Dock = DockStyle.Fill;
             m_Chart.BackColor = Color.White;
 
+            // The series colours, handed out in turn by GetNextColor.
+            foreach (Color c in new[] { Color.SteelBlue, Color.DarkOrange, Color.ForestGreen, Color.Firebrick, Color.MediumPurple,
+                Color.SaddleBrown, Color.HotPink, Color.Gray, Color.Olive, Color.DarkCyan })
+            {
+                m_Palette.AddColor(c);
+            }
+
             this.ChartTitleFont = new Font("Microsoft Sans Serif", 11F, FontStyle.Bold);
             this.PanelTitleFont = new Font("Microsoft Sans Serif", 9F, FontStyle.Bold);
             this.Controls.Add(m_Chart);
