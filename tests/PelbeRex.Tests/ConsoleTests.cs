@@ -1,9 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Xunit;
+using static PelbeRex.Tests.TestPaths;
+using static PelbeRex.Tests.TestPrograms;
 
 namespace PelbeRex.Tests
 {
@@ -19,20 +19,11 @@ namespace PelbeRex.Tests
 
             foreach (string version in new[] { "1.0.0", "1.1.0" })
             {
-                string folder = Path.Combine(work, "testpkg-" + version);
-                Directory.CreateDirectory(folder);
-
-                foreach (string file in Directory.GetFiles(ConsoleTests.TestPackageFolder()))
-                {
-                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-                }
-
-                string xml = Path.Combine(folder, "package.xml");
-                File.WriteAllText(xml, File.ReadAllText(xml).Replace("version=\"1.0.0\"", "version=\"" + version + "\""));
+                string folder = CopyTestPackage(work, "testpkg-" + version, version);
                 string file2 = Path.Combine(work, "testpkg-" + version + ".ssimpkg");
 
-                ConsoleTests.Check(ConsoleTests.Start("PelbeRex.PackageManager.exe", string.Format("--create=\"{0}\" --file=\"{1}\"", folder, file2), work, null));
-                ConsoleTests.Check(ConsoleTests.Start("PelbeRex.PackageManager.exe", string.Format("--sysdata=\"{0}\" --finstall=\"{1}\"", SysData, file2), work, null));
+                Ok(ConsoleTests.Start("PelbeRex.PackageManager.exe", string.Format("--create=\"{0}\" --file=\"{1}\"", folder, file2), work, null));
+                Ok(ConsoleTests.Start("PelbeRex.PackageManager.exe", string.Format("--sysdata=\"{0}\" --finstall=\"{1}\"", SysData, file2), work, null));
             }
         }
     }
@@ -43,13 +34,6 @@ namespace PelbeRex.Tests
     // (stdin is not a terminal here).
     public class ConsoleTests : IClassFixture<ConsoleFixture>
     {
-        internal sealed class Result
-        {
-            public int ExitCode;
-            public string Out;
-            public string Error;
-        }
-
         private const string L = "--lib=lib.ssim ";
         private readonly string m_SysData;
         private readonly string m_Work = TestPaths.NewTempFolder();
@@ -59,60 +43,11 @@ namespace PelbeRex.Tests
             m_SysData = fixture.SysData;
         }
 
-        internal static string TestPackageFolder()
-        {
-            for (DirectoryInfo d = new DirectoryInfo(TestPaths.BinFolder); d != null; d = d.Parent)
-            {
-                string folder = Path.Combine(d.FullName, "tests", "data", "testpkg");
-
-                if (Directory.Exists(folder))
-                {
-                    return folder;
-                }
-            }
-
-            throw new DirectoryNotFoundException("tests/data/testpkg");
-        }
-
+        // A program of the build folder with PELBEREX_SYSTEM_DATA set to sysData (or taken out),
+        // its input closed and three minutes to end.
         internal static Result Start(string exeName, string arguments, string workingFolder, string sysData)
         {
-            string exe = Path.Combine(TestPaths.BinFolder, exeName);
-            bool mono = Type.GetType("Mono.Runtime") != null;
-
-            ProcessStartInfo psi = mono ? new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) : new ProcessStartInfo(exe, arguments);
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true;
-            psi.RedirectStandardInput = true;
-            psi.WorkingDirectory = workingFolder;
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            psi.EnvironmentVariables.Remove("PELBEREX_SYSTEM_DATA");
-
-            if (sysData != null)
-            {
-                psi.EnvironmentVariables["PELBEREX_SYSTEM_DATA"] = sysData;
-            }
-
-            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
-            {
-                p.StandardInput.Close();
-                Task<string> error = p.StandardError.ReadToEndAsync();
-                Task<string> output = p.StandardOutput.ReadToEndAsync();
-
-                if (!p.WaitForExit(180000))
-                {
-                    p.Kill();
-                    throw new TimeoutException(arguments);
-                }
-
-                return new Result { ExitCode = p.ExitCode, Out = output.Result.Replace("\r", "").Trim(), Error = error.Result.Replace("\r", "").Trim() };
-            }
-        }
-
-        internal static Result Check(Result r)
-        {
-            Assert.True(r.ExitCode == 0, r.Error);
-            return r;
+            return TestPrograms.Start(exeName, arguments, workingFolder, true, 180000, "MONO_IOMAP", "all", SystemData, sysData);
         }
 
         private Result Run(string arguments)

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using PelbeRex.Core;
 using Xunit;
+using static PelbeRex.Tests.TestPaths;
+using static PelbeRex.Tests.TestPrograms;
 
 namespace PelbeRex.Tests
 {
@@ -18,89 +18,29 @@ namespace PelbeRex.Tests
     [Collection("AuthState")]
     public class ExcelTests
     {
-        private static bool IsMono => Type.GetType("Mono.Runtime") != null;
-
         // Core finds core.package.xml beside the entry assembly: as in RunTests, the console
         // program is made the entry assembly of the test domain.
         public ExcelTests()
         {
-            if (System.Reflection.Assembly.GetEntryAssembly() == null)
-            {
-                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(TestPaths.BinFolder, "PelbeRex.Console.exe"), new[] { "--version" });
-            }
-        }
-
-        private static int Run(string exeName, string arguments, string work, out string output, out string error)
-        {
-            string exe = Path.Combine(TestPaths.BinFolder, exeName);
-
-            ProcessStartInfo psi = IsMono
-                ? new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments)
-                : new ProcessStartInfo(exe, arguments);
-
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true;
-            psi.WorkingDirectory = work;
-            psi.EnvironmentVariables["PELBEREX_SYSTEM_DATA"] = Path.Combine(work, "sysdata");
-
-            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
-            {
-                Task<string> err = p.StandardError.ReadToEndAsync();
-                output = p.StandardOutput.ReadToEnd().Trim().Replace("\r", "");
-                p.WaitForExit();
-                error = err.Result.Trim();
-                return p.ExitCode;
-            }
-        }
-
-        private static string ConsoleOk(string arguments, string work)
-        {
-            string output;
-            string error;
-            Assert.True(Run("PelbeRex.Console.exe", arguments, work, out output, out error) == 0, arguments + " -> " + error + output);
-            return output;
+            MakeConsoleEntryAssembly();
         }
 
         // A library with the test package, one project and two scenarios; the first scenario's
         // Numbers sheet holds the given CSV rows.
         private static string CreateLibrary(string work, string numbersCsv)
         {
-            string folder = Path.Combine(work, "testpkg");
-            Directory.CreateDirectory(folder);
-
-            for (DirectoryInfo d = new DirectoryInfo(TestPaths.BinFolder); d != null; d = d.Parent)
-            {
-                string source = Path.Combine(d.FullName, "tests", "data", "testpkg");
-
-                if (Directory.Exists(source))
-                {
-                    foreach (string file in Directory.GetFiles(source))
-                    {
-                        File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-                    }
-
-                    break;
-                }
-            }
-
-            string output;
-            string error;
-            string sysData = string.Format("--sysdata=\"{0}\"", Path.Combine(work, "sysdata"));
-            string packageFile = Path.Combine(work, "testpkg.ssimpkg");
-            Assert.Equal(0, Run("PelbeRex.PackageManager.exe", string.Format("{0} --create=\"{1}\" --file=\"{2}\"", sysData, folder, packageFile), work, out output, out error));
-            Assert.Equal(0, Run("PelbeRex.PackageManager.exe", string.Format("{0} --finstall=\"{1}\"", sysData, packageFile), work, out output, out error));
+            InstallPackage(work, CopyTestPackage(work, "testpkg"), "testpkg.ssimpkg");
 
             string lib = Path.Combine(work, "test.ssim");
-            ConsoleOk(string.Format("--create --library --name=\"{0}\"", lib), work);
-            ConsoleOk(string.Format("--add --package --lib=\"{0}\" --pkg=testpkg", lib), work);
-            ConsoleOk(string.Format("--create --project --lib=\"{0}\" --name=P", lib), work);
-            ConsoleOk(string.Format("--create --scenario --lib=\"{0}\" --tpid=1 --name=S1", lib), work);
-            ConsoleOk(string.Format("--create --scenario --lib=\"{0}\" --tpid=1 --name=S2", lib), work);
+            ConsoleOk(string.Format("--create --library --name=\"{0}\"", lib), work, true);
+            ConsoleOk(string.Format("--add --package --lib=\"{0}\" --pkg=testpkg", lib), work, true);
+            ConsoleOk(string.Format("--create --project --lib=\"{0}\" --name=P", lib), work, true);
+            ConsoleOk(string.Format("--create --scenario --lib=\"{0}\" --tpid=1 --name=S1", lib), work, true);
+            ConsoleOk(string.Format("--create --scenario --lib=\"{0}\" --tpid=1 --name=S2", lib), work, true);
 
             string numbers = Path.Combine(work, "numbers.csv");
             File.WriteAllText(numbers, numbersCsv);
-            ConsoleOk(string.Format("--import --lib=\"{0}\" --sheet=testpkg_Numbers --file=\"{1}\" --sid=1", lib, numbers), work);
+            ConsoleOk(string.Format("--import --lib=\"{0}\" --sheet=testpkg_Numbers --file=\"{1}\" --sid=1", lib, numbers), work, true);
 
             return lib;
         }
@@ -112,12 +52,10 @@ namespace PelbeRex.Tests
             string lib = CreateLibrary(work, "Value,Doubled\n1,2\n");
             string xlsx = Path.Combine(work, "numbers.xlsx");
 
-            string output;
-            string error;
-            int exitCode = Run("PelbeRex.Console.exe", string.Format("--export --lib=\"{0}\" --sheet=testpkg_Numbers --file=\"{1}\" --sid=1", lib, xlsx), work, out output, out error);
+            Result r = Run("PelbeRex.Console.exe", string.Format("--export --lib=\"{0}\" --sheet=testpkg_Numbers --file=\"{1}\" --sid=1", lib, xlsx), work);
 
-            Assert.NotEqual(0, exitCode);
-            Assert.Equal("Excel is not installed on this machine. Please install it and then try again.", error);
+            Assert.NotEqual(0, r.ExitCode);
+            Assert.Equal("Excel is not installed on this machine. Please install it and then try again.", r.Error);
             Assert.False(File.Exists(xlsx));
         }
 
@@ -154,7 +92,7 @@ namespace PelbeRex.Tests
             }
 
             string csv = Path.Combine(work, "s2.csv");
-            ConsoleOk(string.Format("--export --lib=\"{0}\" --sheet=testpkg_Numbers --file=\"{1}\" --sid=2", lib, csv), work);
+            ConsoleOk(string.Format("--export --lib=\"{0}\" --sheet=testpkg_Numbers --file=\"{1}\" --sid=2", lib, csv), work, true);
             Assert.Equal(new[] { "Value,Doubled", "-2,", "0.001,7", "1.5,3" }, File.ReadAllText(csv).Replace("\r", "").Trim().Split('\n'));
         }
     }

@@ -1,9 +1,9 @@
 using System;
 using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
-using System.Threading.Tasks;
 using Xunit;
+using static PelbeRex.Tests.TestPaths;
+using static PelbeRex.Tests.TestPrograms;
 
 namespace PelbeRex.Tests
 {
@@ -14,51 +14,6 @@ namespace PelbeRex.Tests
     // the rows with SQLite directly, then lets the console open the library.
     public class LibraryTests
     {
-        private sealed class Result
-        {
-            public int ExitCode;
-            public string Out;
-            public string Error;
-        }
-
-        private static bool IsMono => Type.GetType("Mono.Runtime") != null;
-
-        private static Result Run(string exeName, string arguments, string work)
-        {
-            string exe = Path.Combine(TestPaths.BinFolder, exeName);
-
-            ProcessStartInfo psi = IsMono
-                ? new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments)
-                : new ProcessStartInfo(exe, arguments);
-
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true;
-            psi.WorkingDirectory = work;
-            psi.EnvironmentVariables["PELBEREX_SYSTEM_DATA"] = Path.Combine(work, "sysdata");
-
-            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
-            {
-                Task<string> error = p.StandardError.ReadToEndAsync();
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-
-                return new Result { ExitCode = p.ExitCode, Out = output.Trim().Replace("\r", ""), Error = error.Result.Trim() };
-            }
-        }
-
-        private static Result Console(string arguments, string work)
-        {
-            return Run("PelbeRex.Console.exe", arguments, work);
-        }
-
-        private static string ConsoleOk(string arguments, string work)
-        {
-            Result r = Console(arguments, work);
-            Assert.True(r.ExitCode == 0, arguments + " -> " + r.Error);
-            return r.Out;
-        }
-
         // A library with one project (id 1) and the named scenarios (ids 1, 2, ...) in it.
         private static string CreateLibrary(string work, params string[] scenarios)
         {
@@ -156,7 +111,7 @@ namespace PelbeRex.Tests
             Assert.Equal(0, Count(lib, "SELECT count(*) FROM core_Pipeline WHERE ScenarioId = 1"));
             Assert.Equal(1, Count(lib, "SELECT count(*) FROM core_Pipeline WHERE ScenarioId = 2"));
 
-            Result again = Console(string.Format("--delete --scenario --lib=\"{0}\" --sid=1 --force", lib), work);
+            Result again = TestPrograms.Console(string.Format("--delete --scenario --lib=\"{0}\" --sid=1 --force", lib), work);
             Assert.NotEqual(0, again.ExitCode);
             Assert.Equal("The scenario does not exist: 1", again.Error);
         }
@@ -200,7 +155,7 @@ namespace PelbeRex.Tests
             string newer = Path.Combine(work, "newer.ssim");
             File.Copy(lib, newer);
             Sql(newer, string.Format("UPDATE core_Package SET Version = '{0}.{1}.0' WHERE Name = 'core'", running.Major, running.Minor + 1));
-            Result r = Console(string.Format("--list --projects --lib=\"{0}\"", newer), work);
+            Result r = TestPrograms.Console(string.Format("--list --projects --lib=\"{0}\"", newer), work);
             Assert.NotEqual(0, r.ExitCode);
             Assert.Equal(string.Format(PelbeRex.Core.Properties.Resources.CORE_LIBRARY_VERSION_NOT_SUFFICIENT, running.Major, running.Minor + 1), r.Error);
 
@@ -208,12 +163,12 @@ namespace PelbeRex.Tests
             string old = Path.Combine(work, "old.ssim");
             File.Copy(lib, old);
             Sql(old, "DROP TABLE core_PelbeRex", "CREATE TABLE core_BasePackage(Name TEXT)", "CREATE TABLE core_Schema(SchemaVersion INTEGER)", "INSERT INTO core_Schema VALUES(99)");
-            r = Console(string.Format("--list --projects --lib=\"{0}\"", old), work);
+            r = TestPrograms.Console(string.Format("--list --projects --lib=\"{0}\"", old), work);
             Assert.NotEqual(0, r.ExitCode);
             Assert.Equal(PelbeRex.Core.Properties.Resources.CORE_LIBRARY_TOO_OLD_FOR_V3PLUS, r.Error);
 
             Sql(old, "UPDATE core_Schema SET SchemaVersion = 100");
-            r = Console(string.Format("--list --projects --lib=\"{0}\"", old), work);
+            r = TestPrograms.Console(string.Format("--list --projects --lib=\"{0}\"", old), work);
             Assert.NotEqual(0, r.ExitCode);
             Assert.Equal("The library has unapplied updates. Use the --update command and then try again.", r.Error);
 
@@ -229,18 +184,7 @@ namespace PelbeRex.Tests
 
             // The test package, made from a copy (--create writes into the folder) and installed in
             // the temporary system data folder.
-            string folder = Path.Combine(work, "testpkg");
-            Directory.CreateDirectory(folder);
-
-            foreach (string file in Directory.GetFiles(TestPackageFolder()))
-            {
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-            }
-
-            string sysData = string.Format("--sysdata=\"{0}\"", Path.Combine(work, "sysdata"));
-            string packageFile = Path.Combine(work, "x.ssimpkg");
-            Assert.Equal(0, Run("PelbeRex.PackageManager.exe", string.Format("{0} --create=\"{1}\" --file=\"{2}\"", sysData, folder, packageFile), work).ExitCode);
-            Assert.Equal(0, Run("PelbeRex.PackageManager.exe", string.Format("{0} --finstall=\"{1}\"", sysData, packageFile), work).ExitCode);
+            InstallPackage(work, CopyTestPackage(work, "testpkg"), "x.ssimpkg");
 
             const string packageTables = "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name LIKE 'testpkg!_%' ESCAPE '!'";
             Assert.Equal(0, Count(lib, packageTables));
@@ -257,19 +201,5 @@ namespace PelbeRex.Tests
             Assert.Equal(new[] { "1,1,Base case" }, ListScenarios(lib, work));
         }
 
-        private static string TestPackageFolder()
-        {
-            for (DirectoryInfo d = new DirectoryInfo(TestPaths.BinFolder); d != null; d = d.Parent)
-            {
-                string folder = Path.Combine(d.FullName, "tests", "data", "testpkg");
-
-                if (Directory.Exists(folder))
-                {
-                    return folder;
-                }
-            }
-
-            throw new DirectoryNotFoundException("tests/data/testpkg");
-        }
     }
 }

@@ -1,13 +1,14 @@
 using System;
 using System.Data;
 using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using OSGeo.GDAL;
 using PelbeRex.Core;
 using Xunit;
+using static PelbeRex.Tests.TestPaths;
+using static PelbeRex.Tests.TestPrograms;
 
 namespace PelbeRex.Tests
 {
@@ -143,22 +144,8 @@ namespace PelbeRex.Tests
 
         private void Console(string arguments)
         {
-            string exe = Path.Combine(TestPaths.BinFolder, "PelbeRex.Console.exe");
-            string args = string.Format("\"{0}\" --multiband {1} --lib=\"{2}\" --sid={3}", exe, arguments, m_Library, m_ResultId);
-            ProcessStartInfo psi = new ProcessStartInfo("mono", args);
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = psi.RedirectStandardError = true;
-            psi.WorkingDirectory = m_Work;
-            psi.EnvironmentVariables["PELBEREX_SYSTEM_DATA"] = Path.Combine(m_Work, "sysdata");
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-
-            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
-            {
-                Task<string> error = p.StandardError.ReadToEndAsync();
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, arguments + " -> " + error.Result);
-            }
+            string args = string.Format("--multiband {0} --lib=\"{1}\" --sid={2}", arguments, m_Library, m_ResultId);
+            Ok(Start("PelbeRex.Console.exe", args, m_Work, false, Timeout.Infinite, SystemData, Path.Combine(m_Work, "sysdata"), "MONO_IOMAP", "all"), arguments);
         }
 
         private string DataFolder => Path.Combine(m_Library + ".data", "Scenario-" + m_ResultId, "testpkg_OutputRaster");

@@ -1,10 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
+using System.Threading;
 using Xunit;
+using static PelbeRex.Tests.TestPaths;
+using static PelbeRex.Tests.TestPrograms;
 
 namespace PelbeRex.Tests
 {
@@ -14,95 +14,20 @@ namespace PelbeRex.Tests
     // from the package index stand-in, started by the test on a free port of 127.0.0.1.
     public class PackageManagerTests
     {
-        private sealed class Result
-        {
-            public int ExitCode;
-            public string Out;
-            public string Error;
-        }
-
-        private static bool IsMono => Type.GetType("Mono.Runtime") != null;
-
-        private static ProcessStartInfo StartInfo(string exeName, string arguments, string workingFolder)
-        {
-            string exe = Path.Combine(TestPaths.BinFolder, exeName);
-
-            ProcessStartInfo psi = IsMono
-                ? new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments)
-                : new ProcessStartInfo(exe, arguments);
-
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true;
-            psi.WorkingDirectory = workingFolder;
-
-            return psi;
-        }
-
         private static Result Run(string arguments, string workingFolder, string indexUrl = null)
         {
-            ProcessStartInfo psi = StartInfo("PelbeRex.PackageManager.exe", arguments, workingFolder);
-
-            psi.EnvironmentVariables.Remove("PELBEREX_PACKAGE_INDEX_URL");
-
-            if (indexUrl != null)
-            {
-                psi.EnvironmentVariables["PELBEREX_PACKAGE_INDEX_URL"] = indexUrl;
-            }
-
-            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
-            {
-                Task<string> error = p.StandardError.ReadToEndAsync();
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-
-                return new Result { ExitCode = p.ExitCode, Out = output.Trim(), Error = error.Result.Trim() };
-            }
+            return Start("PelbeRex.PackageManager.exe", arguments, workingFolder, false, Timeout.Infinite, "PELBEREX_PACKAGE_INDEX_URL", indexUrl);
         }
 
         private static Result RunOk(string arguments, string workingFolder, string indexUrl = null)
         {
-            Result r = Run(arguments, workingFolder, indexUrl);
-            Assert.True(r.ExitCode == 0, arguments + " -> " + r.Error);
-            return r;
-        }
-
-        private static string TestPackageFolder()
-        {
-            for (DirectoryInfo d = new DirectoryInfo(TestPaths.BinFolder); d != null; d = d.Parent)
-            {
-                string folder = Path.Combine(d.FullName, "tests", "data", "testpkg");
-
-                if (Directory.Exists(folder))
-                {
-                    return folder;
-                }
-            }
-
-            throw new DirectoryNotFoundException("tests/data/testpkg");
-        }
-
-        // A copy of the test package, since --create writes a .metadata file into the folder.
-        private static string CopyTestPackage(string work, string version = "1.0.0")
-        {
-            string folder = Path.Combine(work, "testpkg-" + version);
-            Directory.CreateDirectory(folder);
-
-            foreach (string file in Directory.GetFiles(TestPackageFolder()))
-            {
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-            }
-
-            string packageXml = Path.Combine(folder, "package.xml");
-            File.WriteAllText(packageXml, File.ReadAllText(packageXml).Replace("version=\"1.0.0\"", "version=\"" + version + "\""));
-
-            return folder;
+            return Ok(Run(arguments, workingFolder, indexUrl), arguments);
         }
 
         private static string CreatePackageFile(string work, string fileName)
         {
             string packageFile = Path.Combine(work, fileName);
-            RunOk(string.Format("--create=\"{0}\" --file=\"{1}\"", CopyTestPackage(work), packageFile), work);
+            RunOk(string.Format("--create=\"{0}\" --file=\"{1}\"", CopyTestPackage(work, "testpkg-1.0.0", "1.0.0"), packageFile), work);
             Assert.True(File.Exists(packageFile));
             return packageFile;
         }
@@ -112,20 +37,11 @@ namespace PelbeRex.Tests
             return string.Format("--sysdata=\"{0}\"", Path.Combine(work, "sysdata"));
         }
 
-        private static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         [Fact]
         public void CreateAndShowMetadata()
         {
             string work = TestPaths.NewTempFolder();
-            string folder = CopyTestPackage(work);
+            string folder = CopyTestPackage(work, "testpkg-1.0.0", "1.0.0");
 
             RunOk(string.Format("--create=\"{0}\"", folder), work);
             string packageFile = Path.Combine(work, "testpkg-1.0.0.ssimpkg");
@@ -167,7 +83,7 @@ namespace PelbeRex.Tests
         public void InstallFromFolderRefersToIt()
         {
             string work = TestPaths.NewTempFolder();
-            string folder = CopyTestPackage(work, "1.1.0");
+            string folder = CopyTestPackage(work, "testpkg-1.1.0", "1.1.0");
 
             RunOk(SysData(work) + string.Format(" --xinstall=\"{0}\"", folder), work);
 
@@ -182,7 +98,7 @@ namespace PelbeRex.Tests
             string packageFile = CreatePackageFile(work, "testpkg.ssimpkg");
 
             RunOk(SysData(work) + string.Format(" --finstall=\"{0}\"", packageFile), work);
-            RunOk(SysData(work) + string.Format(" --xinstall=\"{0}\"", CopyTestPackage(work, "1.1.0")), work);
+            RunOk(SysData(work) + string.Format(" --xinstall=\"{0}\"", CopyTestPackage(work, "testpkg-1.1.0", "1.1.0")), work);
 
             RunOk(SysData(work) + " --remove=testpkg --version=1.0.0", work);
             string output = RunOk(SysData(work) + " --installed --csv", work).Out;

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using PelbeRex.Core;
 using Xunit;
 using TaskStatus = PelbeRex.Core.TaskStatus;
+using static PelbeRex.Tests.TestPaths;
+using static PelbeRex.Tests.TestPrograms;
 
 namespace PelbeRex.Tests
 {
@@ -22,82 +22,10 @@ namespace PelbeRex.Tests
     [Collection("AuthState")]
     public class RunTests
     {
-        private sealed class Result
-        {
-            public int ExitCode;
-            public string Out;
-            public string Error;
-        }
-
-        private static bool IsMono => Type.GetType("Mono.Runtime") != null;
-
-        // Core reads core.package.xml and names the program folder beside the entry assembly. The
-        // test domain has none, so the console program is made its entry assembly, as in the
-        // console's own process, by running its Main once in this domain (--version, which only
-        // prints the version).
+        // Core reads core.package.xml beside the entry assembly (see MakeConsoleEntryAssembly).
         public RunTests()
         {
-            if (System.Reflection.Assembly.GetEntryAssembly() == null)
-            {
-                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(TestPaths.BinFolder, "PelbeRex.Console.exe"), new[] { "--version" });
-            }
-        }
-
-        private static Result Run(string exeName, string arguments, string work)
-        {
-            string exe = Path.Combine(TestPaths.BinFolder, exeName);
-
-            ProcessStartInfo psi = IsMono
-                ? new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments)
-                : new ProcessStartInfo(exe, arguments);
-
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true;
-            psi.WorkingDirectory = work;
-            psi.EnvironmentVariables["PELBEREX_SYSTEM_DATA"] = Path.Combine(work, "sysdata");
-
-            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
-            {
-                Task<string> error = p.StandardError.ReadToEndAsync();
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-
-                return new Result { ExitCode = p.ExitCode, Out = output.Trim().Replace("\r", ""), Error = error.Result.Trim() };
-            }
-        }
-
-        private static Result Console(string arguments, string work)
-        {
-            return Run("PelbeRex.Console.exe", arguments, work);
-        }
-
-        private static Result ConsoleOk(string arguments, string work)
-        {
-            Result r = Console(arguments, work);
-            Assert.True(r.ExitCode == 0, arguments + " -> " + r.Error + r.Out);
-            return r;
-        }
-
-        // A folder of the source tree (tests/data/<name>, stubs/<name>), found from the build folder.
-        private static string SourceFolder(string parent, string name)
-        {
-            for (DirectoryInfo d = new DirectoryInfo(TestPaths.BinFolder); d != null; d = d.Parent)
-            {
-                string folder = Path.Combine(d.FullName, parent, name);
-
-                if (Directory.Exists(folder))
-                {
-                    return folder;
-                }
-            }
-
-            throw new DirectoryNotFoundException(Path.Combine(parent, name));
-        }
-
-        private static string TestDataFolder(string name)
-        {
-            return SourceFolder(Path.Combine("tests", "data"), name);
+            MakeConsoleEntryAssembly();
         }
 
         // A library with the test package, one project, and one scenario (Id 1) whose Numbers sheet
@@ -110,13 +38,7 @@ namespace PelbeRex.Tests
         // With conda, the package's transformer names a conda environment file (condaEnv).
         private static string CreateLibrary(string work, bool conda, params string[] values)
         {
-            string folder = Path.Combine(work, "testpkg");
-            Directory.CreateDirectory(folder);
-
-            foreach (string file in Directory.GetFiles(TestDataFolder("testpkg")))
-            {
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-            }
+            string folder = CopyTestPackage(work, "testpkg");
 
             if (conda)
             {
@@ -125,15 +47,12 @@ namespace PelbeRex.Tests
                 File.WriteAllText(Path.Combine(folder, "testpkg.yml"), "name: testpkg\ndependencies:\n  - python=3\n");
             }
 
-            string sysData = string.Format("--sysdata=\"{0}\"", Path.Combine(work, "sysdata"));
-            string packageFile = Path.Combine(work, "testpkg.ssimpkg");
-            Assert.Equal(0, Run("PelbeRex.PackageManager.exe", string.Format("{0} --create=\"{1}\" --file=\"{2}\"", sysData, folder, packageFile), work).ExitCode);
-            Assert.Equal(0, Run("PelbeRex.PackageManager.exe", string.Format("{0} --finstall=\"{1}\"", sysData, packageFile), work).ExitCode);
+            InstallPackage(work, folder, "testpkg.ssimpkg");
 
             string lib = Path.Combine(work, "test.ssim");
-            ConsoleOk(string.Format("--create --library --name=\"{0}\"", lib), work);
-            ConsoleOk(string.Format("--add --package --lib=\"{0}\" --pkg=testpkg", lib), work);
-            Assert.Equal("Project Id is: 1", ConsoleOk(string.Format("--create --project --lib=\"{0}\" --name=P", lib), work).Out);
+            ConsoleOk(string.Format("--create --library --name=\"{0}\"", lib), work, true);
+            ConsoleOk(string.Format("--add --package --lib=\"{0}\" --pkg=testpkg", lib), work, true);
+            Assert.Equal("Project Id is: 1", ConsoleOk(string.Format("--create --project --lib=\"{0}\" --name=P", lib), work, true));
             // A new library's maximum is the number of processors less one; the licence's default allows 4.
             Import(work, lib, "core_Multiprocessing", "EnableMultiprocessing,MaximumJobs\nNo,2\n");
             Assert.Equal(1, AddScenario(work, lib, "S", values));
@@ -143,7 +62,7 @@ namespace PelbeRex.Tests
 
         private static int AddScenario(string work, string lib, string name, params string[] values)
         {
-            string id = ConsoleOk(string.Format("--create --scenario --lib=\"{0}\" --tpid=1 --name={1}", lib, name), work).Out.Replace("Scenario Id is: ", "");
+            string id = ConsoleOk(string.Format("--create --scenario --lib=\"{0}\" --tpid=1 --name={1}", lib, name), work, true).Replace("Scenario Id is: ", "");
 
             Import(work, lib, "testpkg_Numbers", "Value,Doubled\n" + string.Join("", values.Select(v => v + ",\n")), "--sid=" + id);
             Import(work, lib, "core_Pipeline", "StageNameId,RunOrder\nDouble the values,1\n", "--sid=" + id);
@@ -155,7 +74,7 @@ namespace PelbeRex.Tests
         {
             string file = Path.Combine(work, sheet + ".csv");
             File.WriteAllText(file, csv);
-            ConsoleOk(string.Format("--import --lib=\"{0}\" --sheet={1} --file=\"{2}\" {3}", lib, sheet, file, target), work);
+            ConsoleOk(string.Format("--import --lib=\"{0}\" --sheet={1} --file=\"{2}\" {3}", lib, sheet, file, target), work, true);
         }
 
         // A library opened as the console opens it, with the system data folder its Main sets
@@ -227,7 +146,7 @@ namespace PelbeRex.Tests
         private static string Export(string work, string lib, int scenarioId)
         {
             string file = Path.Combine(work, "export-" + scenarioId + ".csv");
-            ConsoleOk(string.Format("--export --lib=\"{0}\" --sheet=testpkg_Numbers --file=\"{1}\" --sid={2}", lib, file, scenarioId), work);
+            ConsoleOk(string.Format("--export --lib=\"{0}\" --sheet=testpkg_Numbers --file=\"{1}\" --sid={2}", lib, file, scenarioId), work, true);
             return File.ReadAllText(file).Replace("\r", "");
         }
 
@@ -237,13 +156,13 @@ namespace PelbeRex.Tests
             string work = TestPaths.NewTempFolder();
             string lib = CreateLibrary(work, "1");
 
-            Result r = Console(string.Format("--run --lib=\"{0}\" --sid=1", lib), work);
+            Result r = TestPrograms.Console(string.Format("--run --lib=\"{0}\" --sid=1", lib), work);
             Assert.NotEqual(0, r.ExitCode);
             Assert.Equal("You are not signed in.", r.Error);
-            Assert.Equal("You are not signed in.", Console(string.Format("--split --lib=\"{0}\" --sid=1", lib), work).Error);
+            Assert.Equal("You are not signed in.", TestPrograms.Console(string.Format("--split --lib=\"{0}\" --sid=1", lib), work).Error);
             File.WriteAllText(Path.Combine(work, "Jobs.xml"), "<Description/>");
-            Assert.Equal("You are not signed in.", Console(string.Format("--merge --cfg=\"{0}\"", Path.Combine(work, "Jobs.xml")), work).Error);
-            Assert.DoesNotContain("Yes", ConsoleOk(string.Format("--list --scenarios --lib=\"{0}\" --csv", lib), work).Out.Split('\n').Skip(1).Select(l => l.Split(',')[7]));
+            Assert.Equal("You are not signed in.", TestPrograms.Console(string.Format("--merge --cfg=\"{0}\"", Path.Combine(work, "Jobs.xml")), work).Error);
+            Assert.DoesNotContain("Yes", ConsoleOk(string.Format("--list --scenarios --lib=\"{0}\" --csv", lib), work, true).Split('\n').Skip(1).Select(l => l.Split(',')[7]));
         }
 
         [Fact]
@@ -260,11 +179,11 @@ namespace PelbeRex.Tests
             Assert.Equal("Value,Doubled\n1,2\n2.5,5\n10,20\n", Export(work, lib, resultId));
             Assert.Equal("Value,Doubled\n1,\n2.5,\n10,\n", Export(work, lib, 1));
 
-            string[] scenarios = ConsoleOk(string.Format("--list --scenarios --lib=\"{0}\" --csv", lib), work).Out.Split('\n');
+            string[] scenarios = ConsoleOk(string.Format("--list --scenarios --lib=\"{0}\" --csv", lib), work, true).Split('\n');
             Assert.Equal(3, scenarios.Length);
             Assert.StartsWith(resultId + ",1,1,S (", scenarios[2]);
             Assert.Equal("Yes", scenarios[2].Split(',')[7]);
-            Assert.Contains("Doubling 3 values", ConsoleOk(string.Format("--list --runlog --lib=\"{0}\" --sid={1}", lib, resultId), work).Out);
+            Assert.Contains("Doubling 3 values", ConsoleOk(string.Format("--list --runlog --lib=\"{0}\" --sid={1}", lib, resultId), work, true));
         }
 
         [Fact]
@@ -396,19 +315,19 @@ namespace PelbeRex.Tests
                 File.Copy(file, target);
             }
 
-            Assert.Equal("No conda configuration yet.", ConsoleOk("--conda --config", work).Out);
-            Assert.Equal("You must install conda manually when running under Mono.", Console("--conda --install", work).Error);
+            Assert.Equal("No conda configuration yet.", ConsoleOk("--conda --config", work, true));
+            Assert.Equal("You must install conda manually when running under Mono.", TestPrograms.Console("--conda --install", work).Error);
             Assert.Equal("No conda installation found. Install conda using --install or set the path to your conda installation using --path=name.",
-                Console("--conda --createenv --pkg=testpkg --ver=1.0.0", work).Error);
+                TestPrograms.Console("--conda --createenv --pkg=testpkg --ver=1.0.0", work).Error);
 
-            Assert.Equal("Conda path successfully set.", ConsoleOk(string.Format("--conda --path=\"{0}\"", conda), work).Out);
-            Assert.Equal("Conda path is currently: " + conda, ConsoleOk("--conda --config", work).Out);
+            Assert.Equal("Conda path successfully set.", ConsoleOk(string.Format("--conda --path=\"{0}\"", conda), work, true));
+            Assert.Equal("Conda path is currently: " + conda, ConsoleOk("--conda --config", work, true));
 
-            Assert.StartsWith("Creating conda environment.", ConsoleOk("--conda --createenv --pkg=testpkg --ver=1.0.0", work).Out);
+            Assert.StartsWith("Creating conda environment.", ConsoleOk("--conda --createenv --pkg=testpkg --ver=1.0.0", work, true));
             string environment = Path.Combine(conda, "envs", "testpkg-1", "testpkg");
             Assert.True(File.Exists(Path.Combine(environment, "bin", "python3")));
             Assert.Equal("The conda environment for package 'testpkg' either already exists or this package does not use conda environments.",
-                ConsoleOk("--conda --createenv --pkg=testpkg --ver=1.0.0", work).Out);
+                ConsoleOk("--conda --createenv --pkg=testpkg --ver=1.0.0", work, true));
 
             Import(work, lib, "core_Option", "UseConda\nYes\n");
             Pipeline pipeline = RunBehindSignIn(work, lib, 1).Single();
@@ -416,9 +335,9 @@ namespace PelbeRex.Tests
             Assert.Contains("Conda environment: testpkg.yml-1", pipeline.ResultScenario.RunLog);
             Assert.Equal("Value,Doubled\n4,8\n", Export(work, lib, pipeline.ResultScenario.Id));
 
-            Assert.Equal("Conda path successfully removed.", ConsoleOk("--conda --clear", work).Out);
-            Assert.StartsWith("Conda path is currently: ", ConsoleOk("--conda --config", work).Out);
-            Assert.NotEqual("Conda path is currently: " + conda, ConsoleOk("--conda --config", work).Out);
+            Assert.Equal("Conda path successfully removed.", ConsoleOk("--conda --clear", work, true));
+            Assert.StartsWith("Conda path is currently: ", ConsoleOk("--conda --config", work, true));
+            Assert.NotEqual("Conda path is currently: " + conda, ConsoleOk("--conda --config", work, true));
         }
 
         // Stages run in the pipeline's run order, whatever the order of its rows; each stage runs

@@ -12,6 +12,8 @@ using MainWindowApp;
 using PelbeRex.Core;
 using PelbeRex.Core.Forms;
 using Xunit;
+using static PelbeRex.Tests.TestPaths;
+using static PelbeRex.Tests.TestPrograms;
 
 namespace PelbeRex.Tests
 {
@@ -32,7 +34,7 @@ namespace PelbeRex.Tests
         // program is made the entry assembly of the test domain.
         public StudioLibraryTests()
         {
-            if (Assembly.GetEntryAssembly() == null) { AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(TestPaths.BinFolder, "PelbeRex.Console.exe"), new[] { "--version" }); }
+            MakeConsoleEntryAssembly();
         }
 
         private static void OnUi(Action<MainForm> body)
@@ -267,11 +269,7 @@ namespace PelbeRex.Tests
 
         private static void PackageFile(string work, string packageFile)
         {
-            DirectoryInfo d = new DirectoryInfo(TestPaths.BinFolder);
-            while (!Directory.Exists(Path.Combine(d.FullName, "tests", "data", "testpkg"))) { d = d.Parent; }
-            string copy = Path.Combine(work, "testpkg");
-            Directory.CreateDirectory(copy);
-            foreach (string file in Directory.GetFiles(Path.Combine(d.FullName, "tests", "data", "testpkg"))) { File.Copy(file, Path.Combine(copy, Path.GetFileName(file))); }
+            string copy = CopyTestPackage(work, "testpkg");
             using (Proc p = Proc.Start(Mono("PelbeRex.PackageManager.exe", "--create=\"" + copy + "\" --file=\"" + packageFile + "\"", work)))
             { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
             Assert.True(File.Exists(packageFile));

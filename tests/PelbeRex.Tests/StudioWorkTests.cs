@@ -29,10 +29,7 @@ namespace PelbeRex.Tests
 
         public StudioWorkTests()
         {
-            if (Assembly.GetEntryAssembly() == null)
-            {
-                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(TestPaths.BinFolder, "PelbeRex.Console.exe"), new[] { "--version" });
-            }
+            TestPrograms.MakeConsoleEntryAssembly();
         }
 
         private static string Tool(string exe, string args, string work)

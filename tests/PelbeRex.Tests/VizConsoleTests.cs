@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using OSGeo.GDAL;
 using PelbeRex.Core;
 using Xunit;
+using static PelbeRex.Tests.TestPaths;
+using static PelbeRex.Tests.TestPrograms;
 
 namespace PelbeRex.Tests
 {
@@ -48,13 +49,6 @@ namespace PelbeRex.Tests
             }
         }
 
-        private sealed class Result
-        {
-            public int ExitCode;
-            public string Out;
-            public string Error;
-        }
-
         private readonly Fixture m_Fixture;
 
         public VizConsoleTests(Fixture fixture)
@@ -62,50 +56,15 @@ namespace PelbeRex.Tests
             m_Fixture = fixture;
         }
 
-        private static string TestPackageFolder()
-        {
-            for (DirectoryInfo d = new DirectoryInfo(TestPaths.BinFolder); d != null; d = d.Parent)
-            {
-                string folder = Path.Combine(d.FullName, "tests", "data", "testpkg");
-
-                if (Directory.Exists(folder))
-                {
-                    return folder;
-                }
-            }
-
-            throw new DirectoryNotFoundException("tests/data/testpkg");
-        }
-
         private Result Run(string arguments)
         {
-            string exe = Path.Combine(TestPaths.BinFolder, "PelbeRex.VizConsole.exe");
-            bool isMono = Type.GetType("Mono.Runtime") != null;
             string args = string.Format("{0} --lib=\"{1}\"", arguments, m_Fixture.Library);
-
-            ProcessStartInfo psi = isMono ? new ProcessStartInfo("mono", "\"" + exe + "\" " + args) : new ProcessStartInfo(exe, args);
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.RedirectStandardError = true;
-            psi.WorkingDirectory = m_Fixture.Work;
-            psi.EnvironmentVariables["PELBEREX_SYSTEM_DATA"] = Path.Combine(m_Fixture.Work, "sysdata");
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-
-            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
-            {
-                Task<string> error = p.StandardError.ReadToEndAsync();
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-
-                return new Result { ExitCode = p.ExitCode, Out = output.Replace("\r", "").Trim(), Error = error.Result.Trim() };
-            }
+            return Start("PelbeRex.VizConsole.exe", args, m_Fixture.Work, false, Timeout.Infinite, SystemData, Path.Combine(m_Fixture.Work, "sysdata"), "MONO_IOMAP", "all");
         }
 
         private string RunOk(string arguments)
         {
-            Result r = Run(arguments);
-            Assert.True(r.ExitCode == 0, arguments + " -> " + r.Error);
-            return r.Out;
+            return Ok(Run(arguments), arguments).Out;
         }
 
         // "Chart Id is: 4" gives 4.
