@@ -315,19 +315,23 @@ namespace PelbeRex.Tests
                 File.Copy(file, target);
             }
 
+            // --createenv in the form of the help's example, on the test package.
+            string createEnvironment = ConsoleOk("--conda --help", work, true).Split('\n').Select(line => line.Trim())
+                .Single(line => line.StartsWith("--conda --createenv")).Replace("helloworldConda", "testpkg");
+
             Assert.Equal("No conda configuration yet.", ConsoleOk("--conda --config", work, true));
             Assert.Equal("You must install conda manually when running under Mono.", TestPrograms.Console("--conda --install", work).Error);
             Assert.Equal("No conda installation found. Install conda using --install or set the path to your conda installation using --path=name.",
-                TestPrograms.Console("--conda --createenv --pkg=testpkg --ver=1.0.0", work).Error);
+                TestPrograms.Console(createEnvironment, work).Error);
 
             Assert.Equal("Conda path successfully set.", ConsoleOk(string.Format("--conda --path=\"{0}\"", conda), work, true));
             Assert.Equal("Conda path is currently: " + conda, ConsoleOk("--conda --config", work, true));
 
-            Assert.StartsWith("Creating conda environment.", ConsoleOk("--conda --createenv --pkg=testpkg --ver=1.0.0", work, true));
+            Assert.StartsWith("Creating conda environment.", ConsoleOk(createEnvironment, work, true));
             string environment = Path.Combine(conda, "envs", "testpkg-1", "testpkg");
             Assert.True(File.Exists(Path.Combine(environment, "bin", "python3")));
             Assert.Equal("The conda environment for package 'testpkg' either already exists or this package does not use conda environments.",
-                ConsoleOk("--conda --createenv --pkg=testpkg --ver=1.0.0", work, true));
+                ConsoleOk(createEnvironment, work, true));
 
             Import(work, lib, "core_Option", "UseConda\nYes\n");
             Pipeline pipeline = RunBehindSignIn(work, lib, 1).Single();

@@ -372,12 +372,12 @@ partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
         Console.WriteLine("  --config         List the conda configuration.");
         Console.WriteLine("  --clear          Removes the path to the conda installation.");
         Console.WriteLine("  --pkg=name       The name of the PelbeRex package.");
-        Console.WriteLine("  --version=value  The version of the PelbeRex package.");
+        Console.WriteLine("  --ver=value      The version of the PelbeRex package.");
         Console.WriteLine();
         Console.WriteLine("Examples:");
         Console.WriteLine("  --conda --install --path=\"c:\\Users\\Administrator\\PelbeRex\\Conda\"");
         Console.WriteLine("  --conda --path=\"c:\\miniconda3\"");
-        Console.WriteLine("  --conda --createenv --pkg=helloworldConda --version=1.0.0");
+        Console.WriteLine("  --conda --createenv --pkg=helloworldConda --ver=1.0.0");
         Console.WriteLine("  --conda --config");
         Console.WriteLine("  --conda --clear");
     }
