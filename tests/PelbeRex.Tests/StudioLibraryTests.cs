@@ -37,7 +37,9 @@ namespace PelbeRex.Tests
             MakeConsoleEntryAssembly();
         }
 
-        private static void OnUi(Action<MainForm> body)
+        // shown: the window is shown and painted as a user sees it; Mono's flag that Shown was
+        // raised is set first, so that OnShown and its sign-in check do not run.
+        private static void OnUi(Action<MainForm> body, bool shown = false)
         {
             Exception error = null;
             List<string> seen = new List<string>();
@@ -52,6 +54,12 @@ namespace PelbeRex.Tests
                     form = new MainForm();
                     IntPtr h = form.Handle;
                     MainForm f = form;
+                    if (shown)
+                    {
+                        typeof(Form).GetField("shown_raised", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, true);
+                        form.Opacity = 1;
+                        form.Show();
+                    }
                     timer.Tick += (s, e) => AnswerDialogs(f);
                     timer.Start();
                     bool done = false;
@@ -429,15 +437,17 @@ namespace PelbeRex.Tests
                 Scenario s = f.GetLibrary().Scenarios.First();
                 Select(f, "lib\\Definitions\\" + s.DisplayName);
                 Explorer(f, "ssim_edit_scenario");
+                Application.DoEvents();
                 TabControl tabs = (TabControl)Call(f, "GetTabControl");
+                Assert.True(tabs.Visible);
                 Assert.Equal(1, tabs.TabCount);
-                ScenarioPropertiesControl props = Field<ScenarioPropertiesControl>(Find<GeneralControl>(tabs).Single(), "m_scenarioPropertiesControl");
+                ScenarioPropertiesControl props = Field<ScenarioPropertiesControl>(Find<GeneralControl>(tabs.TabPages[0]).Single(), "m_scenarioPropertiesControl");
                 Assert.Contains(s.Id.ToString(), Find<TextBox>(props).Select(t => t.Text));
 
                 Explorer(f, "ssim_setreadonly");
                 Assert.True(s.IsReadOnly);
                 Assert.EndsWith("[Read Only]", Tree(f).SelectedNode.Text);
-            });
+            }, true);
         }
 
         [Fact]
@@ -472,12 +482,21 @@ namespace PelbeRex.Tests
                 Handler(f, "OnExecuteCloseWindow");
                 Assert.Equal(1, tabs.TabCount);
                 Handler(f, "OnExecuteEditProject");
-                Handler(f, "OnExecuteDetachWindow");
+
+                // Window > Detach, with the focus in the tabs.
+                Application.DoEvents();
+                tabs.SelectedTab.Controls[0].Focus();
+                Application.DoEvents();
+                Command detach = Command.FindCommand("ssim_detach_window", Field<CommandCollection>(f, "m_MenuCommands"));
+                detach.OnUpdate();
+                Assert.True(detach.IsEnabled);
+                detach.OnExecute();
                 Assert.Single(Field<System.Collections.ICollection>(f, "m_DetachedForms").Cast<Form>());
                 Handler(f, "OnExecuteCloseAllWindows");
                 Assert.Null(Call(f, "GetTabControl"));
                 Assert.Empty(Field<System.Collections.ICollection>(f, "m_DetachedForms"));
-            });
+                Assert.False(f.IsDisposed);
+            }, true);
         }
 
         [Fact]

@@ -270,11 +270,12 @@ namespace ClosableTabs
         protected override void OnPaint(PaintEventArgs e)
         {
             e.Graphics.FillRectangle(backgroundBrush, Bounds);
+            // With no pages there is no strip to draw, and GetTabRect(0) would throw.
+            if (TabPages.Count == 0) { return; }
 
             using (Pen borderPen = new Pen(CoreFormsConstants.COLOR_CONTAINER_BORDER))
             {
-                // Uses tab 0's height for the line under the strip; with no pages, GetTabRect(0)
-                // throws.
+                // Uses tab 0's height for the line under the strip.
                 Rectangle refTabRectangle = GetTabRect(0);
                 e.Graphics.DrawLine(borderPen, Bounds.Left, Bounds.Top + refTabRectangle.Height + 1, Bounds.Right, Bounds.Top + refTabRectangle.Height + 1);
             }
