@@ -22,6 +22,7 @@ namespace PelbeRex.Core.Forms
         private DataSheet m_DataSheet;
         private DataTable m_BoundData;
         private bool m_RowEditPending;
+        private bool m_Importing;
 
         public MultiRowDataFeedView()
         {
@@ -37,6 +38,7 @@ namespace PelbeRex.Core.Forms
             m_Grid.DataError += this.Grid_DataError;
             m_Grid.CellValueChanged += this.Grid_CellValueChanged;
             m_Grid.RowValidated += this.Grid_RowValidated;
+            m_Grid.CellEndEdit += this.Grid_CellEndEdit;
             m_Grid.UserDeletingRow += this.Grid_UserDeletingRow;
             m_Grid.UserDeletedRow += this.Grid_UserDeletedRow;
             m_Grid.DefaultValuesNeeded += this.Grid_DefaultValuesNeeded;
@@ -198,14 +200,41 @@ namespace PelbeRex.Core.Forms
 
             m_BoundData = data;
             m_BoundData.TableNewRow += this.Data_TableNewRow;
-            m_Grid.DataSource = new DataView(data, m_DataSheet.CreateFilterSpec(), m_DataSheet.CreateSortSpec(), DataViewRowState.CurrentRows);
+
+            // Rows show in the sheet's sort order as bound, numbered in its sort-on-demand column,
+            // and keep their places while they are edited: a row that moved would leave the grid's
+            // current cell stale.
+            m_DataSheet.UpdateSystemColumns();
+            int position = 0;
+
+            foreach (DataRowView r in new DataView(data, null, m_DataSheet.CreateSortSpec(), DataViewRowState.CurrentRows))
+            {
+                bool unchanged = (r.Row.RowState == DataRowState.Unchanged);
+                r.Row[CoreConstants.SORT_ON_DEMAND_COLUMN_NAME] = position++;
+
+                // The number alone is no edit to save.
+                if (unchanged)
+                {
+                    r.Row.AcceptChanges();
+                }
+            }
+
+            m_Grid.DataSource = new DataView(data, m_DataSheet.CreateFilterSpec(), CoreConstants.SORT_ON_DEMAND_COLUMN_NAME, DataViewRowState.CurrentRows);
         }
 
         /// <summary>
-        /// A row the grid adds gets its key at once, so it can be committed to the table.
+        /// A row the grid adds shows last and gets its key at once, so it can be committed to the
+        /// table. An import gives its rows their keys itself, inside its own transaction.
         /// </summary>
         private void Data_TableNewRow(object sender, DataTableNewRowEventArgs e)
         {
+            if (m_Importing)
+            {
+                return;
+            }
+
+            e.Row[CoreConstants.SORT_ON_DEMAND_COLUMN_NAME] = int.MaxValue;
+
             if (m_DataSheet.CanValidate && m_DataSheet.PrimaryKeyColumn != null && e.Row[m_DataSheet.PrimaryKeyColumn.Name] == DBNull.Value)
             {
                 e.Row[m_DataSheet.PrimaryKeyColumn.Name] = this.Library.GetNextSequenceId();
@@ -232,17 +261,49 @@ namespace PelbeRex.Core.Forms
         }
 
         /// <summary>
+        /// Ends an edit still in progress in the grid and commits its row, as leaving the row does.
+        /// </summary>
+        public void EndGridEdit()
+        {
+            if (m_Grid.CurrentCell != null && m_Grid.EndEdit())
+            {
+                this.CommitRowEdit(m_Grid.CurrentCell.RowIndex);
+            }
+        }
+
+        private void Grid_RowValidated(object sender, DataGridViewCellEventArgs e)
+        {
+            this.CommitRowEdit(e.RowIndex);
+        }
+
+        /// <summary>
+        /// A finished cell edit commits its row too, once the grid has finished its own work (the
+        /// grid under Mono raises no RowValidated); a view that is closing commits it at once.
+        /// </summary>
+        private void Grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+        {
+            if (this.IsHandleCreated)
+            {
+                this.BeginInvoke((MethodInvoker)(() => this.CommitRowEdit(e.RowIndex)));
+            }
+            else
+            {
+                this.CommitRowEdit(e.RowIndex);
+            }
+        }
+
+        /// <summary>
         /// A finished row edit is committed: a new row gets its key and system columns, and the
         /// data sheet reports the added or modified rows.
         /// </summary>
-        private void Grid_RowValidated(object sender, DataGridViewCellEventArgs e)
+        private void CommitRowEdit(int rowIndex)
         {
-            if (!m_RowEditPending || e.RowIndex < 0 || e.RowIndex >= m_Grid.Rows.Count)
+            if (!m_RowEditPending || rowIndex < 0 || rowIndex >= m_Grid.Rows.Count)
             {
                 return;
             }
 
-            DataRowView drv = m_Grid.Rows[e.RowIndex].DataBoundItem as DataRowView;
+            DataRowView drv = m_Grid.Rows[rowIndex].DataBoundItem as DataRowView;
 
             if (drv == null)
             {
@@ -412,6 +473,7 @@ namespace PelbeRex.Core.Forms
                 try
                 {
                     DataProvider provider = this.Library.CreateDataProvider(meta);
+                    m_Importing = true;
                     provider.Import(fileName, m_DataSheet, method);
                 }
                 catch (DataTranslateException ex)
@@ -421,6 +483,10 @@ namespace PelbeRex.Core.Forms
                 catch (Exception ex)
                 {
                     CoreFormsShared.ExceptionMessageBox(Resources.CORE_FORMS_ERROR_IMPORT_DATA_EXCEPTION, ex);
+                }
+                finally
+                {
+                    m_Importing = false;
                 }
 
                 this.BindData();

@@ -37,8 +37,7 @@ namespace PelbeRex.Tests
             MakeConsoleEntryAssembly();
         }
 
-        // shown: the window is shown and painted as a user sees it; Mono's flag that Shown was
-        // raised is set first, so that OnShown and its sign-in check do not run.
+        // shown: the window is shown and painted as a user sees it (ShowBehindSignIn).
         private static void OnUi(Action<MainForm> body, bool shown = false)
         {
             Exception error = null;
@@ -54,12 +53,7 @@ namespace PelbeRex.Tests
                     form = new MainForm();
                     IntPtr h = form.Handle;
                     MainForm f = form;
-                    if (shown)
-                    {
-                        typeof(Form).GetField("shown_raised", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, true);
-                        form.Opacity = 1;
-                        form.Show();
-                    }
+                    if (shown) { ShowBehindSignIn(form); }
                     timer.Tick += (s, e) => AnswerDialogs(f);
                     timer.Start();
                     bool done = false;

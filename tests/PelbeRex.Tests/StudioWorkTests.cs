@@ -16,10 +16,10 @@ using Xunit;
 
 namespace PelbeRex.Tests
 {
-    // The Studio's jobs on a library with the test package, behind the sign-in check (MainForm made,
-    // never shown, so OnShown's check never runs), through MainForm's handlers and the views' own
-    // commands on an STA thread. A view is shown as a user does it: its tab detached into a window.
-    // Modal dialogs are answered from a timer, each answer from the message loop.
+    // The Studio's jobs on a library with the test package, behind the sign-in check (MainForm made
+    // and shown without raising Shown, so OnShown's check never runs), through MainForm's handlers
+    // and the views' own commands on an STA thread. A view is shown as a user does it: its tab
+    // detached into a window. Modal dialogs are answered from a timer, each from the message loop.
     [Collection("AuthState")]
     public class StudioWorkTests
     {
@@ -92,6 +92,7 @@ namespace PelbeRex.Tests
                     form = new MainForm();
                     IntPtr h = form.Handle;
                     MainForm f = form;
+                    TestPrograms.ShowBehindSignIn(form);
                     timer.Tick += (s, e) => AnswerDialogs(f);
                     timer.Start();
                     Assert.True((bool)Call(form, "OpenLibrary", lib, false));
@@ -213,6 +214,20 @@ namespace PelbeRex.Tests
             return view.GridControl.Rows.Cast<DataGridViewRow>().Where(r => r.DataBoundItem is DataRowView).Select(r => Convert.ToDouble(r.Cells["Value"].Value)).OrderBy(v => v).ToList();
         }
 
+        // The cell that shows oldText made current, edited in its editing control, and left by
+        // moving to another row or kept in edit.
+        private static void Edit(MultiRowDataFeedView view, string column, string oldText, string text, bool moveToAnotherRow)
+        {
+            DataGridView grid = view.GridControl;
+            int row = grid.Rows.Cast<DataGridViewRow>().Single(r => Equals(r.Cells[column].FormattedValue, oldText)).Index;
+            grid.Focus();
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            Assert.True(grid.BeginEdit(true));
+            grid.EditingControl.Text = text;
+            if (moveToAnotherRow) { grid.CurrentCell = grid.Rows[row == 0 ? 1 : 0].Cells[column]; }
+            Pump();
+        }
+
         private static IEnumerable<double> Values(Scenario scenario, string column)
         {
             return scenario.GetDataSheet("testpkg_Numbers").GetData().Rows.Cast<DataRow>()
@@ -233,7 +248,15 @@ namespace PelbeRex.Tests
                 Form project = Detach(form);
                 Assert.True(Find<DataFeedExplorer>(project).First().ActivateDataFeed("testpkg_Stratum"));
                 Pump();
-                Assert.Equal("testpkg_Stratum", Find<MultiRowDataFeedView>(project).Single(v => v.Visible).DataFeed.Name);
+                MultiRowDataFeedView strata = Find<MultiRowDataFeedView>(project).Single(v => v.Visible);
+                Assert.Equal("testpkg_Stratum", strata.DataFeed.Name);
+                File.WriteAllText(Path.Combine(work, "strata.csv"), "Name\nNorth\nSouth\nEast\n");
+                Answers.Enqueue(FileName(Path.Combine(work, "strata.csv"), "Open"));
+                Exec(strata, "ssim_import");
+                Drain();
+                Edit(strata, "Name", "North", "West", true);
+                Handler(form, "OnExecuteSave");
+                Assert.Equal("Name\nEast\nSouth\nWest", Tool("PelbeRex.Console.exe", "--export --lib=test.ssim --sheet=testpkg_Stratum --pid=1", work).Replace("\r", "").Trim());
 
                 explorer.SelectScenario(1);
                 explorer.EditScenario(lib.Scenarios[1]);
@@ -249,16 +272,15 @@ namespace PelbeRex.Tests
                 Drain();
                 Assert.Equal("Value,Doubled\n1,\n2.5,", File.ReadAllText(export).Replace("\r", "").Trim());
 
-                // An edit in the grid, committed by leaving the row, then saved.
-                List<DataGridViewRow> rows = view.GridControl.Rows.Cast<DataGridViewRow>().Where(r => r.DataBoundItem is DataRowView).ToList();
-                DataGridViewCell cell = rows[0].Cells["Value"];
-                double old = Convert.ToDouble(cell.Value);
-                cell.Value = 70.0;
-                view.GridControl.CurrentCell = null;
-                Pump();
+                // Edits of existing rows as a user makes them: one that moves the row in the sort,
+                // committed by moving to another row, and one still in the cell when Save is pressed.
+                Edit(view, "Value", "1.0000", "7.5", true);
+                Assert.True(lib.HasChanges());
+                Edit(view, "Value", "2.5000", "3.25", false);
                 Handler(form, "OnExecuteSave");
                 Assert.False(lib.HasChanges());
-                Assert.Equal(new[] { 1.0, 2.5, 70 }.Where(v => v != old), Values(lib.Scenarios[1], "Value"));
+                Assert.Equal("Value,Doubled\n3.25,\n7.5,", Tool("PelbeRex.Console.exe", "--export --lib=test.ssim --sheet=testpkg_Numbers --sid=1", work).Replace("\r", "").Trim());
+
                 string import = Path.Combine(work, "import.csv");
                 File.WriteAllText(import, "Value,Doubled\n7,\n8,\n9,\n");
                 Answers.Enqueue(FileName(import, "Open"));

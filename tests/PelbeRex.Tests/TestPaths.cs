@@ -95,6 +95,15 @@ namespace PelbeRex.Tests
 
         public static bool IsMono => Type.GetType("Mono.Runtime") != null;
 
+        // The Studio's main window shown and painted as a user sees it, behind the sign-in check:
+        // Mono's flag that Shown was raised is set first, so that OnShown and its check do not run.
+        public static void ShowBehindSignIn(System.Windows.Forms.Form form)
+        {
+            typeof(System.Windows.Forms.Form).GetField("shown_raised", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, true);
+            form.Opacity = 1;
+            form.Show();
+        }
+
         public static ProcessStartInfo StartInfo(string exeName, string arguments, string workingFolder)
         {
             string exe = Path.Combine(TestPaths.BinFolder, exeName);

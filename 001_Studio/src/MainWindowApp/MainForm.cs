@@ -1501,6 +1501,16 @@ namespace MainWindowApp
 
         private void OnExecuteSave(Command cmd)
         {
+            // A data sheet cell still being edited, in any window, is ended first so that its
+            // value is among the changes.
+            foreach (Form form in Application.OpenForms)
+            {
+                for (Control c = form.ActiveControl; c != null; c = (c as ContainerControl)?.ActiveControl)
+                {
+                    (c as MultiRowDataFeedView)?.EndGridEdit();
+                }
+            }
+
             // Save does nothing when there are no changes, although the command is enabled
             // whenever a library is loaded.
             if (m_Library.HasChanges())
