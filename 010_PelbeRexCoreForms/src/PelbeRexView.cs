@@ -58,9 +58,10 @@ namespace PelbeRex.Core.Forms
         }
 
         /// <summary>
-        /// Gets or sets the small image shown beside the view's title.
+        /// Gets or sets the small image shown beside the view's title; a view that sets none
+        /// shows a blank one.
         /// </summary>
-        public Image Image16x16 { get; set; }
+        public Image Image16x16 { get; set; } = Properties.Resources.Blank16x16;
 
         /// <summary>
         /// Sets the session, library, project and scenario for the view. A missing library or

@@ -388,6 +388,7 @@ namespace PelbeRex.Tests
                 Find<ToolStrip>(chartHost).First().Items.Cast<ToolStripItem>().First(x => x.Text == "View Data").PerformClick();
                 Pump();
                 Control data = Find<Control>(form).Last(c => c.GetType().Name == "ViewDataControl");
+                Assert.True(((Control)Call(form, "GetTabControl")).Visible);
                 Assert.Equal(3, Find<DataGridView>(data).Single().Rows.Count);
 
                 foreach (string kind in new[] { "Map", "Image" })
