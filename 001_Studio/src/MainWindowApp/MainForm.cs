@@ -1503,7 +1503,7 @@ namespace MainWindowApp
         {
             // A data sheet cell still being edited, in any window, is ended first so that its
             // value is among the changes.
-            foreach (Form form in Application.OpenForms)
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
                 for (Control c = form.ActiveControl; c != null; c = (c as ContainerControl)?.ActiveControl)
                 {
