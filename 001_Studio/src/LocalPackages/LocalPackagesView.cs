@@ -155,6 +155,7 @@ namespace LocalPackages
         this.ActiveControl = m_DataGridViewPackages;
         m_DataGridViewPackages.Focus();
 
+        m_DataGridViewPackages.CellPainting -= CellPaintingHandler;
         m_DataGridViewPackages.CellPainting += CellPaintingHandler;
       }
     }
