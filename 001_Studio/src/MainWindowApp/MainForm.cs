@@ -4667,7 +4667,7 @@ namespace MainWindowApp
                         {
                             Item.Image = ProfileAvatar.CreateCircle(AuthState.GetUsernameInitial(), 16, 16, null);
                         }
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 catch
                 {
