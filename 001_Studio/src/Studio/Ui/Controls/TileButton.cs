@@ -126,7 +126,10 @@ namespace Studio.Ui.Controls
                 {
                     using (Stream stream = client.OpenRead(item.ImageLocation))
                     {
-                        return Image.FromStream(stream);
+                        using (Image image = Image.FromStream(stream))
+                        {
+                            return new Bitmap(image);
+                        }
                     }
                 }
             }
