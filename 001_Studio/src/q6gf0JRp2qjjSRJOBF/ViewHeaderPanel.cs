@@ -91,11 +91,12 @@ namespace q6gf0JRp2qjjSRJOBF
 
             using (Pen p = new Pen(CoreFormsConstants.COLOR_CONTAINER_BORDER))
             {
-                // Borders run along the clip rectangle's left, top and right sides, with no bottom
-                // line, so a partial repaint draws them at the clip edges.
-                e.Graphics.DrawLine(p, e.ClipRectangle.Left, e.ClipRectangle.Top, e.ClipRectangle.Left, e.ClipRectangle.Bottom - 1);
-                e.Graphics.DrawLine(p, e.ClipRectangle.Left, e.ClipRectangle.Top, e.ClipRectangle.Right - 1, e.ClipRectangle.Top);
-                e.Graphics.DrawLine(p, e.ClipRectangle.Right - 1, e.ClipRectangle.Top, e.ClipRectangle.Right - 1, e.ClipRectangle.Bottom - 1);
+                // Borders run along the panel's left, top and right sides, with no bottom
+                // line.
+                Rectangle cr = ClientRectangle;
+                e.Graphics.DrawLine(p, cr.Left, cr.Top, cr.Left, cr.Bottom - 1);
+                e.Graphics.DrawLine(p, cr.Left, cr.Top, cr.Right - 1, cr.Top);
+                e.Graphics.DrawLine(p, cr.Right - 1, cr.Top, cr.Right - 1, cr.Bottom - 1);
             }
         }
     }
