@@ -622,8 +622,8 @@ namespace PelbeRex.Apex.Forms
 
             int half = adjustedLanesBetweenShapes / 2;
             int mid = coordinateBoundsMinor + (interCellDelta * half);
-            int min = mid - ((half - 1) * interCellDelta);
-            int max = mid + ((half - 1) * interCellDelta);
+            int min = mid - (Math.Max(half - 1, 0) * interCellDelta);
+            int max = mid + (Math.Max(half - 1, 0) * interCellDelta);
 
             for (int i = min; i <= max; i += interCellDelta)
             {
