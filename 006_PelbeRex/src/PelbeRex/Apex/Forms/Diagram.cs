@@ -671,8 +671,9 @@ namespace PelbeRex.Apex.Forms
                 // Create a drag rectangle around the mouse position
                 Size dragSize = SystemInformation.DragSize;
                 this.m_mouseClickRectangle = new Rectangle(
-                    new Point(Convert.ToInt32(e.X - (dragSize.Width / 2.0)),
-                    Convert.ToInt32(e.Y - (dragSize.Height / 2.0))), dragSize);
+                    new Point(Convert.ToInt32(this.m_startMousePoint.X - (dragSize.Width / 2.0 / this.m_Zoom)),
+                    Convert.ToInt32(this.m_startMousePoint.Y - (dragSize.Height / 2.0 / this.m_Zoom))),
+                    new Size(Convert.ToInt32(dragSize.Width / this.m_Zoom), Convert.ToInt32(dragSize.Height / this.m_Zoom)));
 
                 DiagramMouseEventArgs eventArgs = new DiagramMouseEventArgs(this.m_hitDiagramShape);
                 OnShapeClicked(eventArgs);
