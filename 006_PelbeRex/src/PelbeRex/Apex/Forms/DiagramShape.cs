@@ -440,18 +440,21 @@ namespace PelbeRex.Apex.Forms
 
         internal static void CopyProperties(DiagramShape d, DiagramShape e)
         {
-            // Text, the selected text colours, the background colours and the selection state are
-            // not copied; TitleHeight is set twice.
+            // The selection state is not copied.
+            e.TitleBarText = d.TitleBarText;
             e.Bounds = d.Bounds;
             e.BorderColor = d.BorderColor;
             e.BackgroundColor = d.BackgroundColor;
+            e.SelectedBackgroundColor = d.SelectedBackgroundColor;
             e.TitleAlignment = d.TitleAlignment;
             e.TitleHeight = d.TitleHeight;
             e.TitleBackgroundColor = d.TitleBackgroundColor;
             e.TitleSelectedBackgroundColor = d.TitleSelectedBackgroundColor;
-            e.TitleHeight = d.TitleHeight;
+            e.TitleTextColor = d.TitleTextColor;
+            e.TitleSelectedTextColor = d.TitleSelectedTextColor;
             e.ItemHeight = d.ItemHeight;
             e.ItemSeparatorPenColor = d.ItemSeparatorPenColor;
+            e.DrawItemSeparators = d.DrawItemSeparators;
         }
 
         #endregion
