@@ -279,9 +279,10 @@ namespace PelbeRex.Excel
 
                         string rangeName = Utilities.CreateExcelRangeName(validationTable.Name);
 
-                        // Ordinal is 0-based and worksheet columns are 1-based, hence + 1. The
-                        // named range starts at row 2 to skip the header.
-                        int col = validationTable.DataSource.Columns[validationTable.DisplayMember].Ordinal + 1;
+                        // The offset among the written columns is 0-based and worksheet columns
+                        // are 1-based, hence + 1. The named range starts at row 2 to skip the
+                        // header.
+                        int col = AdapterProcessor.FindColumnOffset(transferAdapter, validationTable.DisplayMember) + 1;
                         // Example: 4 list rows give rows 2 to 5. An empty list is still given row
                         // 2 so the named range covers at least one cell.
                         int rows = validationTable.DataSource.Rows.Count + 1;
@@ -1265,12 +1266,12 @@ namespace PelbeRex.Excel
             WriteTransferWorkbookAdjustAlignmentForColumns(transferAdapter);
             WriteTransferWorkbookCenterHeaders(transferAdapter);
             WriteTransferWorkbookApplyAutofilter(transferAdapter);
-            WriteTransferWorkbookApplyWorksheetProtection(transferAdapter);
             WriteTransferWorkbookAutofitColumns(transferAdapter);
             WriteTransferWorkbookApplyColumnWidth(transferAdapter);
             WriteTransferWorkbookApplyFreezePanes(transferAdapter);
             WriteTransferWorkbookHideWorksheetAsNeeded(transferAdapter);
             WriteTransferWorkbookApplyColumnStyles(transferAdapter);
+            WriteTransferWorkbookApplyWorksheetProtection(transferAdapter);
         }
 
         private static void ReadTransferWorkbookReadLinkedData(TransferAdapter transferAdapter, Excel.Workbook transferWorkbook)
@@ -1284,7 +1285,10 @@ namespace PelbeRex.Excel
             Excel.Range data = tableObject.DataBodyRange;
             ReadTransferWorkbookReadData(transferAdapter, data);
 
-            Marshal.ReleaseComObject(data);
+            if (data != null)
+            {
+                Marshal.ReleaseComObject(data);
+            }
             Marshal.ReleaseComObject(tableObject);
         }
 
