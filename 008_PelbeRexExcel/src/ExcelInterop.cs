@@ -189,7 +189,7 @@ namespace PelbeRex.Excel
         /// <returns>True if the worksheet exists, otherwise false</returns>
         internal static bool WorksheetExists(string worksheetName, Workbook workbook)
         {
-            Sheets sheets = workbook.Sheets;
+            Sheets sheets = workbook.Worksheets;
             try
             {
                 // The comparison is ordinal and case-sensitive, while Excel sheet names are
@@ -444,7 +444,7 @@ namespace PelbeRex.Excel
         /// <returns>A ListObject object</returns>
         internal static ListObject GetTableObject(string tableName, Workbook workbook)
         {
-            Sheets sheets = workbook.Sheets;
+            Sheets sheets = workbook.Worksheets;
             try
             {
                 foreach (Worksheet wkst in sheets)
