@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using PelbeRex.Analytics;
 using PelbeRex.Core;
 using PelbeRex.Process;
@@ -837,7 +838,8 @@ namespace PelbeRexConsoleApp
 				if (commandType == "UPDATE")
 				{
 					//Extract table name and WHERE clause
-					int setIndex = sqlUpper.IndexOf("SET");
+					Match setMatch = Regex.Match(sqlUpper, @"\sSET\s");
+					int setIndex = setMatch.Success ? setMatch.Index : -1;
 					if (setIndex == -1) return null;
 
 					int whereIndex = sqlUpper.IndexOf("WHERE", setIndex);
@@ -862,10 +864,10 @@ namespace PelbeRexConsoleApp
 					if (fromIndex == -1) return null;
 
 					// The 4 skips "FROM". For "DELETE FROM t WHERE x=1" the remainder is "t WHERE
-					// x=1", which gives "SELECT DISTINCT ScenarioId t WHERE x=1".
+					// x=1", which gives "SELECT DISTINCT ScenarioId FROM t WHERE x=1".
 					string remainingPart = trimmedSql.Substring(fromIndex + 4).Trim();
 					
-					return string.Format("SELECT DISTINCT ScenarioId {0}", remainingPart);
+					return string.Format("SELECT DISTINCT ScenarioId FROM {0}", remainingPart);
 				}
 			}
 			catch
