@@ -711,7 +711,7 @@ namespace XQ38jl7awZgtD24swx
                     // text. Single quotes are doubled so the text stays inside the SQL literal;
                     // for example, O'Brien becomes 'O''Brien'. A stored value with no matching row
                     // yields NULL.
-                    sb.AppendFormat("WHEN {0} THEN '{1}' ", r[valTableValueMember], r[valTableDisplayMember].ToString().Replace("'", "''"));
+                    sb.AppendFormat("WHEN {0} = {1} THEN '{2}' ", col.Name, r[valTableValueMember], r[valTableDisplayMember].ToString().Replace("'", "''"));
                 }
 
                 sb.AppendFormat("END AS {0}", col.Name);
@@ -726,7 +726,7 @@ namespace XQ38jl7awZgtD24swx
 
                 sb.AppendFormat("CASE WHEN {0} IS NULL THEN NULL ", col.Name);
                 // Only 0 maps to "No". Every other non-null value maps to "Yes".
-                sb.AppendFormat("WHEN 0 THEN '{0}' ", "No");
+                sb.AppendFormat("WHEN {0} = 0 THEN '{1}' ", col.Name, "No");
                 sb.AppendFormat("ELSE '{0}' ", "Yes");
                 sb.AppendFormat("END AS {0}", col.Name);
 
