@@ -138,16 +138,16 @@ namespace PelbeRex.Core.Forms
 		/// <param name="e"></param>
 		protected override void OnUserDeletingRow(DataGridViewRowCancelEventArgs e)
 		{
-			// This runs before the base deleting handlers, so listeners of the deleted-row event
-			// still find the row in the grid.
-			if (this.Rows.Count == 2)
+			// This runs after the base deleting handlers but before the row is removed, so
+			// listeners of the deleted-row event still find the row in the grid.
+			base.OnUserDeletingRow(e);
+			if (!e.Cancel && this.AllowUserToAddRows && this.Rows.Count == 2)
 			{
 				//Code to invoke the OnUserDeletedRow when deleting the final record in the grid
 				//By default, OnUserDeletedRow is not triggered in this situation?
 
 				this.OnUserDeletedRow(new DataGridViewRowEventArgs(e.Row));
 			}
-			base.OnUserDeletingRow(e);
 		}
 
 		/// <summary>
