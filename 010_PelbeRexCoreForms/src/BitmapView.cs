@@ -227,8 +227,10 @@ namespace PelbeRex.Core.Forms
         /// <param name="fileName">File to load from.</param>
         public void LoadFrom(string fileName)
         {
-            // The previous bitmap is replaced without being disposed.
+            // The previous bitmap is released once the new one has loaded.
+            Bitmap previous = Bitmap;
             Bitmap = CoreFormsShared.LoadBitmapNoLock(fileName);
+            previous?.Dispose();
             Invalidate();
         }
 
