@@ -501,7 +501,10 @@ namespace PelbeRex.Core.Forms
         private void DatePickerSingleDate_KeyDown(object sender, KeyEventArgs e)
         {
             // Prevent spacebar from toggling calendar display
-            e.SuppressKeyPress = true;
+            if (e.KeyCode == Keys.Space)
+            {
+                e.SuppressKeyPress = true;
+            }
         }
 
         /// <summary>
@@ -512,7 +515,10 @@ namespace PelbeRex.Core.Forms
         private void DatePicker1_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             // Prevent Spacebar from toggling calendar display
-            e.SuppressKeyPress = true;
+            if (e.KeyCode == Keys.Space)
+            {
+                e.SuppressKeyPress = true;
+            }
         }
 
         /// <summary>
@@ -523,7 +529,10 @@ namespace PelbeRex.Core.Forms
         private void DatePicker2_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             // Prevent Spacebar from toggling calendar display
-            e.SuppressKeyPress = true;
+            if (e.KeyCode == Keys.Space)
+            {
+                e.SuppressKeyPress = true;
+            }
         }
 
         /// <summary>
