@@ -144,7 +144,7 @@ namespace PelbeRex.Core.Forms
             // ButtonYes
             //
             this.ButtonYes.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            this.ButtonYes.DialogResult = DialogResult.Yes;
+            this.ButtonYes.DialogResult = DialogResult.None;
             this.ButtonYes.Location = new Point(380, 176);
             this.ButtonYes.Name = "ButtonYes";
             this.ButtonYes.Size = new Size(75, 23);
