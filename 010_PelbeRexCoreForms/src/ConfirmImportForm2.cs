@@ -28,12 +28,12 @@ namespace PelbeRex.Core.Forms
         }
 
         /// <summary>
-        /// The Merge button reports Overwrite, so callers cannot tell it apart from
+        /// The Merge button reports Merge, so callers can tell it apart from
         /// ConfirmImportForm3's Overwrite.
         /// </summary>
         private void ButtonMerge_Click(object c, System.EventArgs e)
         {
-            m_TransferMethod = DataTransferMethod.Overwrite;
+            m_TransferMethod = DataTransferMethod.Merge;
             // Callers should check DialogResult together with TransferMethod.
             DialogResult = DialogResult.OK;
             this.Close();
