@@ -222,8 +222,8 @@ namespace PelbeRex.Core.Forms
         internal static System.Drawing.Color COLOR_CONTAINER_BORDER = System.Drawing.Color.Gainsboro;
 
         // TabControl
-        internal static System.Drawing.Color TAB_CONTROL_SELECTED_FORE_COLOR = CoreFormsConstants.COLOR_MENU_ITEM_FOREGROUND;
-        internal static System.Drawing.Color TAB_CONTROL_DESELECTED_FORE_COLOR = CoreFormsConstants.COLOR_MENU_ITEM_FOREGROUND;
+        internal static System.Drawing.Color TAB_CONTROL_SELECTED_FORE_COLOR = System.Drawing.Color.Black;
+        internal static System.Drawing.Color TAB_CONTROL_DESELECTED_FORE_COLOR = System.Drawing.Color.Black;
         internal static System.Drawing.Color TAB_CONTROL_SELECTED_BACK_COLOR = System.Drawing.Color.White;
         internal static System.Drawing.Color TAB_CONTROL_DESELECTED_BACK_COLOR = System.Drawing.Color.FromArgb(236, 236, 236);
 
