@@ -744,9 +744,9 @@ namespace PelbeRex.Core.Forms
             {
                 if (!IsValueNullOrWhiteSpace(e.FormattedValue))
                 {
-                    // No format provider is passed, so this parse follows the current culture. A
-                    // blank value is allowed here and rejected when the row is left.
-                    if (!double.TryParse(Convert.ToString(e.FormattedValue, CultureInfo.InvariantCulture), out gridDouble))
+                    // This parse uses the invariant culture, matching how the value is read
+                    // elsewhere. A blank value is allowed here and rejected when the row is left.
+                    if (!double.TryParse(Convert.ToString(e.FormattedValue, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out gridDouble))
                     {
                         CoreFormsShared.ErrorMessageBox("The Value must be a number.");
                         e.Cancel = true;
@@ -857,10 +857,10 @@ namespace PelbeRex.Core.Forms
         private static string DataGridViewMain_Format4(string valueAsString)
         {
             // Text that does not parse, such as a partly typed value, is shown unchanged.
-            if (double.TryParse(valueAsString, NumberStyles.Any, CultureInfo.CurrentCulture, out double v))
+            if (double.TryParse(valueAsString, NumberStyles.Any, CultureInfo.InvariantCulture, out double v))
             {
                 v = Math.Round(v, 4);
-                return v.ToString("F4", CultureInfo.CurrentCulture);
+                return v.ToString("F4", CultureInfo.InvariantCulture);
             }
 
             // Cannot parse, return as-is:
