@@ -151,7 +151,7 @@ namespace PelbeRex.Core.Forms
 
             // Iterates LayoutControl, not m_controlArray. Only the controls that were placed in
             // the table are released.
-            foreach (Control c in this.LayoutControl.Controls)
+            foreach (Control c in this.GetControls())
             {
                 RasterView rasterView = c as RasterView;
 
@@ -930,7 +930,7 @@ namespace PelbeRex.Core.Forms
             // For non-library maps, values above the last key get a gray range. With the last key
             // at 30 and a maximum of 45.5, the range is (30,45.5], with legend text "45.5000" and
             // label "31+".
-            if (!isLibraryColorMap)
+            if (!isLibraryColorMap && c.Count > 0)
             {
                 double lastKeyInRange = c.Keys.Last();
 
