@@ -86,7 +86,7 @@ namespace PelbeRex.Core.Forms
 
         /// <summary>
         /// The IDE choice and its buttons are turned off while conda is enabled. This is called
-        /// only when the conda setting changes, not at load time.
+        /// only when the conda setting changes; SetOptions also keeps them off at load time.
         /// </summary>
         private void CondaSettingWasChanged(object sender, EventArgs e)
         {
@@ -162,6 +162,16 @@ namespace PelbeRex.Core.Forms
                 m_buttonDefaultIDE.Enabled = enable;
                 m_buttonBrowseIDE.Enabled = enable;
                 m_labelIDE.Enabled = enable;
+            }
+
+            // The IDE choice stays off while conda is enabled, also at load time and after
+            // EnableView.
+            if (IsCondaEnabled())
+            {
+                m_radioButtonIDE.Enabled = false;
+                m_buttonDefaultIDE.Enabled = false;
+                m_buttonBrowseIDE.Enabled = false;
+                m_labelIDE.Enabled = false;
             }
         }
 
