@@ -382,6 +382,11 @@ namespace PelbeRex.Core.Forms
 
         private void OnContextMenuOpenClick(object sender, EventArgs e)
         {
+            if (this.TreeViewMain.SelectedNode == null || this.TreeViewMain.SelectedNode.GetType() != typeof(TransformerTreeNode))
+            {
+                return;
+            }
+
             this.DoExport((TransformerTreeNode)this.TreeViewMain.SelectedNode);
         }
 
