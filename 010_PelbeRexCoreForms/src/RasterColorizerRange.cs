@@ -43,14 +43,19 @@ namespace PelbeRex.Core.Forms
         public void AddColor(RasterColorRange rcr)
         {
             m_Ranges.Add(rcr);
+            m_Sorted = false;
         }
 
         public RasterColorRange GetColorRange(double key)
         {
             m_Range.MinValue = key;
-            // The ranges are searched as they are stored. GetColorRange never sorts them, so it
-            // gives correct results only after GetColorArgb has sorted them or when they were
-            // added in order.
+            // The ranges are sorted lazily before the search, as in GetColorArgb.
+            if (! m_Sorted)
+            {
+                this.SortRanges();
+                this.m_Sorted = true;
+            }
+
             int i = m_Ranges.BinarySearch(m_Range, m_Comparer);
 
             if (i >= 0)
@@ -70,8 +75,8 @@ namespace PelbeRex.Core.Forms
                 return ColorNoDataArgb;
             }
             
-            // Ranges are sorted lazily once, and the flag is never cleared. AddColor after the
-            // first lookup can leave the list unsorted for the binary search.
+            // Ranges are sorted lazily, and AddColor clears the flag so the next lookup sorts
+            // them again.
             if (! m_Sorted)
             {
                 this.SortRanges();
