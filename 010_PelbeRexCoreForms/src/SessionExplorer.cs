@@ -78,8 +78,9 @@ namespace PelbeRex.Core.Forms
         /// <param name="library">An instance of the PelbeRex library to associate with the Session Explorer</param>
         public void ResetLibrary(Library library)
         {
-            // Events are moved to the new library by InitLibraryEvents, which first unhooks the
-            // handlers from the library held at that time.
+            // The handlers are unhooked from the old library first, and InitLibraryEvents hooks
+            // them to the new one.
+            this.DisposeLibraryEvents();
             myLibrary = library;
             myLibraryExplorer.SetLibrary(library);
             this.InitLibraryEvents();
