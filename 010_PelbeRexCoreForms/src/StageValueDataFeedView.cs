@@ -129,8 +129,9 @@ namespace PelbeRex.Core.Forms
             {
                 if (!row.IsNewRow)
                 {
-                    // Convert.ToInt32 turns a null cell into 0, so an empty RunOrder counts as 0.
-                    int next = Convert.ToInt32(row.Cells["RunOrder"].Value);
+                    // A null or database null cell counts as 0, so an empty RunOrder counts as 0.
+                    object value = row.Cells["RunOrder"].Value;
+                    int next = (value == DBNull.Value) ? 0 : Convert.ToInt32(value);
 
                     if (next > max)
                     {
