@@ -269,9 +269,15 @@ namespace PelbeRex.Core.Forms
         /// </summary>
         private void CtxMenuItemCopy_Click(object sender, EventArgs e)
         {
-            MemoryStream s = new MemoryStream();
-            m_chart.SaveImage(s, ImageFormat.Png);
-            Clipboard.SetImage(Image.FromStream(s));
+            using (MemoryStream s = new MemoryStream())
+            {
+                m_chart.SaveImage(s, ImageFormat.Png);
+                s.Position = 0;
+                // The clipboard may keep the image it is given until a paste, so it gets a copy
+                // that does not depend on the stream.
+                using (Image image = Image.FromStream(s))
+                    Clipboard.SetImage(new Bitmap(image));
+            }
         }
     }
 }
