@@ -182,24 +182,26 @@ namespace PelbeRex.Core
                 filter = sheet.CreateFilterSpec();
             }
 
-            // Add user filter specified by the user
-
-            if (filter != null && ColumnFilter != null)
-            {
-                // Example: the filter "A=1" combined with ColumnFilter "B=2" becomes "(A=1 AND
-                // B=2)".
-                filter = string.Format("({0} AND {1})", filter, ColumnFilter);
-            }
-            else if (ColumnFilter != null)
-            {
-                filter = ColumnFilter;
-            }
+            string userFilter = ColumnFilter;
 
             // Ignore the user filter if doesn't apply to this datasheet
 
-            if (filter != null && sheet.Columns.Contains(filter.Split('=')[0]) == false)
+            if (userFilter != null && sheet.Columns.Contains(userFilter.Split('=')[0]) == false)
             {
-                filter = null;
+                userFilter = null;
+            }
+
+            // Add user filter specified by the user
+
+            if (filter != null && userFilter != null)
+            {
+                // Example: the filter "A=1" combined with ColumnFilter "B=2" becomes "((A=1) AND
+                // (B=2))", so an OR inside the sheet's filter stays within it.
+                filter = string.Format("(({0}) AND ({1}))", filter, userFilter);
+            }
+            else if (userFilter != null)
+            {
+                filter = userFilter;
             }
 
             // Create the sorted view based upon the filter
