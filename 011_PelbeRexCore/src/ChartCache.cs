@@ -173,9 +173,9 @@ namespace PelbeRex.Core
                         }
                     }
 
-                    // Written using the current culture, so a double may be written with a comma
-                    // decimal separator and then break the comma-split read.
-                    sw.WriteLine("{0},{1},{2}", iter, ts, amount);
+                    // Written using the invariant culture, so a double always uses a period
+                    // decimal separator and does not break the comma-split read.
+                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", iter, ts, amount));
                 }
             }
         }
