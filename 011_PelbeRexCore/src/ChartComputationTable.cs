@@ -399,6 +399,7 @@ namespace PelbeRex.Core
                 ssMinIteration = minimumIteration.Value;
                 ssMaxIteration = maximumIteration.Value;
                 ssComputationTable.HasIterations = true;
+                ssComputationTable.ExtendedProperties["MinimumIteration"] = ssMinIteration;
             }
             else
             {
@@ -453,8 +454,10 @@ namespace PelbeRex.Core
             if (iteration.HasValue & computationTable.HasIterations)
             {
                 ssColumnName = CreateColumnName(timestep);
-                // Assumes the table starts at iteration 1. For example, iteration 4 reads row 3.
-                return computationTable.Rows[iteration.Value - 1][ssColumnName];
+                // Row index is the iteration minus the table's first iteration. For example, with a
+                // first iteration of 1, iteration 4 reads row 3.
+                int ssFirstIteration = computationTable.ExtendedProperties.ContainsKey("MinimumIteration") ? (int)computationTable.ExtendedProperties["MinimumIteration"] : 1;
+                return computationTable.Rows[iteration.Value - ssFirstIteration][ssColumnName];
             }
 
             ssColumnName = CreateColumnName(timestep);
