@@ -481,7 +481,7 @@ namespace PelbeRex.Core
             foreach (DataRow r in ds.GetData().Rows)
             {
                 // The visualization row must exist. A missing id raises InvalidOperationException.
-                if (Convert.ToInt32(r[ds.PrimaryKeyColumn.Name]) == fileVizId)
+                if (r.RowState != DataRowState.Deleted && Convert.ToInt32(r[ds.PrimaryKeyColumn.Name]) == fileVizId)
                 {
                     return GetDataBool(r["NestLabels"]);
                 }
@@ -860,13 +860,13 @@ namespace PelbeRex.Core
 
                 if (iteration != null && timestep != null)
                 {
-                    if (bandFilterColName != null)
+                    if (bandColName != null)
                     {
                         sql = String.Format(CultureInfo.InvariantCulture, "select {0},{1} from {2} where ScenarioId={3} and iteration={4} and timestep={5} and {6}={7}", varColName, bandColName, dataSheet.Name, dataSheet.Scenario.Id, iteration, timestep, bandFilterColName, itemId);
                     }
                     else
                     {
-                        // Without a band filter column, the row is matched on the first
+                        // Without a band column, the row is matched on the first
                         // datasheet-validated column instead. The item is then the whole file, not
                         // a band within it.
                         sql = String.Format(CultureInfo.InvariantCulture, "select {0} from {1} where ScenarioId={2} and iteration={3} and timestep={4} and {5}={6}", varColName, dataSheet.Name, dataSheet.Scenario.Id, iteration, timestep, multibandFilterColName, itemId);
