@@ -141,6 +141,8 @@ namespace PelbeRex.Core
 
             foreach (DataRow row in dataSheet.GetData().Rows)
             {
+                if (row.RowState == DataRowState.Deleted) continue;
+
                 try
                 {
                     var valueDistributionFrequency = (DistributionFrequency?)null;
@@ -191,6 +193,8 @@ namespace PelbeRex.Core
 
             foreach (DataRow row in dataSheet.GetData().Rows)
             {
+                if (row.RowState == DataRowState.Deleted) continue;
+
                 try
                 {
                     var distributionFrequency = (DistributionFrequency?)null;
