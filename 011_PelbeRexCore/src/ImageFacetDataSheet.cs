@@ -15,7 +15,7 @@ namespace PelbeRex.Core
             this.TransformFromDisplayValues(incomingData);
             this.ValidateIncomingData(incomingData);
 
-            Dictionary<int, bool> lookup = CoreShared.CreateFileVizIdLookupForFacetData(incomingData, this.PrimaryKeyColumn.Name);
+            Dictionary<int, bool> lookup = CoreShared.CreateFileVizIdLookupForFacetData(incomingData, "ImageId");
 
             // The finally block ends the delete batch even if a deletion throws.
             try
@@ -52,7 +52,7 @@ namespace PelbeRex.Core
         private void ValidateIncomingData(DataTable incomingData)
         {
             Dictionary<int, bool> lookup = CoreShared.CreateFileVizIdLookupForExistingVisualizations(this.Project, "core_Image");
-            Dictionary<int, bool> idLookup = CoreShared.CreateFileVizIdLookupForFacetData(incomingData, "core_ImageFacet");
+            Dictionary<int, bool> idLookup = CoreShared.CreateFileVizIdLookupForFacetData(incomingData, "ImageId");
 
             foreach (int id in idLookup.Keys)
             {
@@ -66,7 +66,7 @@ namespace PelbeRex.Core
             {
                 // The id is quoted in the filter string, so the column comparison relies on
                 // DataTable's conversion of the quoted value.
-                DataRow[] drs = incomingData.Select(string.Format("{0}='{1}'", this.PrimaryKeyColumn.Name, id));
+                DataRow[] drs = incomingData.Select(string.Format("ImageId='{0}'", id));
 
                 if (drs.Length != 3)
                 {
@@ -89,11 +89,9 @@ namespace PelbeRex.Core
 
                 foreach (DataRow dr in drs)
                 {
-                    int childId = Convert.ToInt32(dr[this.PrimaryKeyColumn.Name]);
-
-                    if (!CoreShared.CanImportFacetRecordsForFileViz(childId, this.Project, drs, "core_ImageFacet"))
+                    if (!CoreShared.CanImportFacetRecordsForFileViz(id, this.Project, drs, "core_Image"))
                     {
-                        DataRow viz = this.GetImageRow(childId);
+                        DataRow viz = this.GetImageRow(id);
                         string name = Convert.ToString(viz["Name"]);
                         CoreShared.ThrowDataException(PelbeRex.Core.Properties.Resources.CORE_ERROR_NESTING_CANNOT_IMPORT_FACET_DATA, name);
                     }
