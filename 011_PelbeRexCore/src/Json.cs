@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 
@@ -22,23 +23,28 @@ namespace PelbeRex.Core
 
             if (obj is string || obj is Enum)
             {
-                // Strings are not escaped; backslashes become forward slashes, e.g. "C:\a" becomes
-                // "C:/a", so paths stay valid JSON.
+                // Backslashes become forward slashes, e.g. "C:\a" becomes "C:/a"; quotes and
+                // control characters are escaped so the output stays valid JSON.
                 sb.Append("\"");
-                sb.Append(obj);
+                sb.Append(Escape(obj.ToString().Replace("\\", "/")));
                 sb.Append("\"");
-                return sb.ToString().Replace("\\", "/");
+                return sb.ToString();
             }
 
-            if (obj is int || obj is double || obj is bool)
+            if (obj is int || obj is long || obj is float || obj is double || obj is decimal || obj is bool)
             {
-                // Lowercasing turns True into true; doubles use the current culture's formatting.
-                sb.Append(obj);
+                // Lowercasing turns True into true; numbers use invariant culture formatting.
+                sb.Append(Convert.ToString(obj, CultureInfo.InvariantCulture));
                 string s = sb.ToString().ToLower();
                 return s;
             }
 
-            if (IsGenericList(obj))
+            if (obj is DateTime)
+            {
+                return Serialize(((DateTime)obj).ToString("o", CultureInfo.InvariantCulture));
+            }
+
+            if (IsGenericList(obj) || obj is Array)
             {
                 IList obj2 = (IList)obj;
                 int commaCountdown = obj2.Count;
@@ -63,9 +69,9 @@ namespace PelbeRex.Core
                 sb.Append("{");
                 foreach (DictionaryEntry kvp in obj2)
                 {
-                    // Keys go through Serialize, so a non-string key such as an int is written
-                    // without quotes.
-                    sb.Append(Serialize(kvp.Key));
+                    // Keys are converted to strings first, so a non-string key such as an int is
+                    // written with quotes.
+                    sb.Append(Serialize(Convert.ToString(kvp.Key, CultureInfo.InvariantCulture)));
                     sb.Append(":");
                     sb.Append(Serialize(kvp.Value));
 
@@ -78,8 +84,9 @@ namespace PelbeRex.Core
                 return sb.ToString();
             }
 
-            // Any other type is written as an object of all its public properties, recursively.
+            // Any other type is written as an object of all its public non-indexed properties, recursively.
             List<PropertyInfo> props = new List<PropertyInfo>(obj.GetType().GetProperties());
+            props.RemoveAll(p => p.GetIndexParameters().Length > 0);
             int commaCountdown1 = props.Count;
             sb.Append("{");
             foreach (PropertyInfo prop in props)
@@ -95,6 +102,27 @@ namespace PelbeRex.Core
                 }
             }
             sb.Append("}");
+            return sb.ToString();
+        }
+
+        private static string Escape(string s)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in s)
+            {
+                if (c == '"')
+                {
+                    sb.Append("\\\"");
+                }
+                else if (c < ' ')
+                {
+                    sb.Append("\\u").Append(((int)c).ToString("x4"));
+                }
+                else
+                {
+                    sb.Append(c);
+                }
+            }
             return sb.ToString();
         }
 
