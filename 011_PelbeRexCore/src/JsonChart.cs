@@ -157,29 +157,30 @@ namespace PelbeRex.Core
                 jsonChartPanels.TryGetValue(scenarioId, out List<JsonChartPanel> panels);
 
                 // Get the list of distinct list of disaggregations and iterate over it
-                IEnumerable<string> disaggregations = panels
+                var disaggregations = panels
                     .Where(panel => !string.IsNullOrEmpty(panel.DisaggregatedBy) && (panel.ChartType == ChartType.Column))
-                    .Select(panel => panel.DisaggregatedBy)
+                    .Select(panel => new { panel.DisaggregatedBy, panel.Filter })
                     .Distinct()
                     .ToList();
 
-                foreach (string disagg in disaggregations)
+                foreach (var disagg in disaggregations)
                 {
                     // For each disaggregation, list all chart panels with that disaggregation and create a new "aggregation" panel for it
-                    List<JsonChartPanel> panelListForDisagg = panels.Where(panel => panel.DisaggregatedBy == disagg).ToList();
+                    List<JsonChartPanel> panelListForDisagg = panels.Where(panel => panel.DisaggregatedBy == disagg.DisaggregatedBy && panel.Filter == disagg.Filter).ToList();
                     // The merged panel takes the id and DisaggregatedBy of the first matching
                     // panel, and its DisaggregatedBy is used as its title. With ChartType left at
                     // its default, it is not picked up again as a column panel.
-                    var newPanel = new JsonChartPanel(panelListForDisagg[0].PanelId, panelListForDisagg[0].DisaggregatedBy, null);
+                    var newPanel = new JsonChartPanel(panelListForDisagg[0].PanelId, panelListForDisagg[0].DisaggregatedBy, disagg.Filter);
 
                     // Fill in the new aggregate chart panel with all of the sub-panel data
                     newPanel.DataPoints.AddRange(
                         panelListForDisagg.SelectMany(disaggPanel =>
                         {
                             // Each sub-panel becomes one category point. The key "" carries the
-                            // sub-panel title, and only its first data point is used, so every
-                            // sub-panel needs at least one point. YMin and YMax are copied only
+                            // sub-panel title, and only its first data point is used. A
+                            // sub-panel with no points adds none. YMin and YMax are copied only
                             // when present.
+                            if (disaggPanel.DataPoints.Count == 0) { return new List<Dictionary<string, string>>(); }
                             var result = new List<Dictionary<string, string>>(1)
                             {
                                 new Dictionary<string, string>(3)
@@ -204,7 +205,7 @@ namespace PelbeRex.Core
                     );
 
                     // Remove all panels with the same disaggregation and put the new aggregate panel in place for them
-                    panels.RemoveAll(panel => panel.DisaggregatedBy == disagg);
+                    panels.RemoveAll(panel => panel.DisaggregatedBy == disagg.DisaggregatedBy && panel.Filter == disagg.Filter);
                     panels.Add(newPanel);
                 }
             }
