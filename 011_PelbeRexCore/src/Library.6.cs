@@ -1531,7 +1531,7 @@ namespace PelbeRex.Core
             // The integer is turned into a fraction so it can be compared as a decimal. For
             // example, 100 becomes 0.100, and 12 becomes 0.12.
             string schemaVersionAdjusted = string.Format("0.{0}", schemaVersion);
-            return Convert.ToDouble(schemaVersionAdjusted);
+            return Convert.ToDouble(schemaVersionAdjusted, CultureInfo.InvariantCulture);
         }
 
         internal static void InsertPackageTableRecordFor2xUpdate(DataStore store, string name, string displayName, string packageVersion)
