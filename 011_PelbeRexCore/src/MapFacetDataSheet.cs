@@ -30,7 +30,7 @@ namespace PelbeRex.Core
             // NOTES:
             // (1) Delete the facet records on the original Map first.
 
-            Dictionary<int, bool> mapIds = CoreShared.CreateFileVizIdLookupForFacetData(incomingData, PrimaryKeyColumn.Name);
+            Dictionary<int, bool> mapIds = CoreShared.CreateFileVizIdLookupForFacetData(incomingData, MapColumn.MapId.ToString());
             // Deletions are bracketed by BeginDeleteRows and EndDeleteRows. The finally block
             // ensures the end call happens even if a delete throws.
             try
@@ -74,7 +74,7 @@ namespace PelbeRex.Core
         private void ValidateFacetData(DataTable dt)
         {
             Dictionary<int, bool> mapIds = CoreShared.CreateFileVizIdLookupForExistingVisualizations(Project, "core_Map");
-            Dictionary<int, bool> importedFacets = CoreShared.CreateFileVizIdLookupForFacetData(dt, "core_MapFacet");
+            Dictionary<int, bool> importedFacets = CoreShared.CreateFileVizIdLookupForFacetData(dt, MapColumn.MapId.ToString());
 
             // Make sure the imported facet records are associated with existing maps!
 
@@ -90,7 +90,7 @@ namespace PelbeRex.Core
 
             foreach (int mapId in importedFacets.Keys)
             {
-                DataRow[] mapFacetRecords = dt.Select(string.Format("{0}='{1}'", PrimaryKeyColumn.Name, mapId));
+                DataRow[] mapFacetRecords = dt.Select(string.Format("{0}='{1}'", MapColumn.MapId, mapId));
                 // With exactly three rows required, a partial set or a duplicated row is rejected
                 // here before the uniqueness check runs.
                 if (mapFacetRecords.Length != 3) // the sheet requires 3!
@@ -116,13 +116,11 @@ namespace PelbeRex.Core
 
                 foreach (DataRow dr in mapFacetRecords)
                 {
-                    // The value passed on is the facet row's primary key, and it is also used to
-                    // look up the parent map name for the error message.
-                    int facetId = Convert.ToInt32(dr[PrimaryKeyColumn.Name]);
-
-                    if (!CoreShared.CanImportFacetRecordsForFileViz(facetId, Project, mapFacetRecords, "core_MapFacet"))
+                    // The map's own row holds the nesting setting and the name for the error
+                    // message.
+                    if (!CoreShared.CanImportFacetRecordsForFileViz(mapId, Project, mapFacetRecords, "core_Map"))
                     {
-                        string mapName = Convert.ToString(GetParentMapRecord(facetId)[MapColumn.Name.ToString()]);
+                        string mapName = Convert.ToString(GetParentMapRecord(mapId)[MapColumn.Name.ToString()]);
                         CoreShared.ThrowDataException(Resources.CORE_ERROR_NESTING_CANNOT_IMPORT_FACET_DATA, new string[] { mapName });
                     }
                 }
