@@ -118,8 +118,8 @@ namespace PelbeRex.Core
             string dir = Path.Combine(repo, name);
             if (Directory.Exists(dir))
             {
-                result = Directory.EnumerateDirectories(dir).Any(f => f.Contains(MajorMinor));
-                if (!result) result = Directory.EnumerateFiles(dir).Any(f => f.Contains(MajorMinor));
+                result = Directory.EnumerateDirectories(dir).Any(f => Path.GetFileName(f).StartsWith(MajorMinor + ".", StringComparison.Ordinal));
+                if (!result) result = Directory.EnumerateFiles(dir).Any(f => Path.GetFileName(f).StartsWith(MajorMinor + ".", StringComparison.Ordinal));
             }
 
             return result;
@@ -139,8 +139,8 @@ namespace PelbeRex.Core
             // When multiple versions of a specific package is installed, return the most recent version
             // based on alphanumeric sorting
             string path = Path.Combine(repo, name);
-            string[] pathsDir = Directory.GetDirectories(path, $"{MajorMinor}*.*");
-            string[] pathsFile = Directory.GetFiles(path, $"{MajorMinor}*.*");
+            string[] pathsDir = Directory.GetDirectories(path, $"{MajorMinor}.*");
+            string[] pathsFile = Directory.GetFiles(path, $"{MajorMinor}.*");
             string[] paths = pathsDir.Concat(pathsFile).ToArray();
             Array.Sort(paths);
 
