@@ -322,7 +322,7 @@ namespace PelbeRex.Core
         /// <summary>
         /// Only the array that matches DataType is examined. The double and float branches treat a
         /// cell as no-data only when it is within the smallest positive double of NoDataValue,
-        /// which is effectively exact equality.
+        /// which is effectively exact equality, or when both the cell and NoDataValue are NaN.
         /// </summary>
         public int GetNumberValidCells()
         {
@@ -347,7 +347,7 @@ namespace PelbeRex.Core
                 double[] dblCells = DblCells;
                 foreach (double num3 in dblCells)
                 {
-                    if (Math.Abs(num3 - m_NoDataValue) > double.Epsilon)
+                    if (double.IsNaN(m_NoDataValue) ? !double.IsNaN(num3) : Math.Abs(num3 - m_NoDataValue) > double.Epsilon)
                     {
                         num++;
                     }
@@ -361,7 +361,7 @@ namespace PelbeRex.Core
                 float[] floatCells = FloatCells;
                 foreach (float num4 in floatCells)
                 {
-                    if ((double)Math.Abs(num4 - m_NoDataValue) > 1.401298464324817E-45)
+                    if (double.IsNaN(m_NoDataValue) ? !float.IsNaN(num4) : (double)Math.Abs(num4 - m_NoDataValue) > 1.401298464324817E-45)
                     {
                         num++;
                     }
