@@ -49,9 +49,11 @@ namespace PelbeRex.Core
                 maxMemoryBytes / (1024.0 * 1024.0),
                 cpuPercent);
 
-            // TryAdd does not throw once adding has been completed, so late entries after disposal
-            // are dropped.
-            m_queue.TryAdd(line);
+            // TryAdd throws once adding has been completed or the queue is disposed (an
+            // ObjectDisposedException is an InvalidOperationException), so late entries after
+            // disposal are caught here and dropped.
+            try { m_queue.TryAdd(line); }
+            catch (InvalidOperationException) { }
         }
 
         private static string EscapeCsvDataField(string value)
