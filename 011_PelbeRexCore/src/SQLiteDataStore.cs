@@ -239,11 +239,16 @@ namespace PelbeRex.Core
 
         public override bool ColumnHasData(DataSheet dataSheet, string columnName, string whereClause)
         {
-            // The caller's where clause is placed before AND without brackets; TableHasData wraps
-            // the whole expression in brackets, so an OR inside whereClause still binds within it.
+            if (String.IsNullOrWhiteSpace(whereClause))
+            {
+                return ColumnHasData(dataSheet, columnName);
+            }
+
+            // The caller's where clause is placed in brackets before AND, so an OR inside
+            // whereClause still binds within it.
             return TableHasData(dataSheet, string.Format(
                 CultureInfo.InvariantCulture, 
-                "{0} AND [{1}] IS NOT NULL",
+                "({0}) AND [{1}] IS NOT NULL",
                 whereClause,
                 columnName));
         }
@@ -511,7 +516,7 @@ namespace PelbeRex.Core
                 {
                     sb.AppendFormat(
                         CultureInfo.InvariantCulture,
-                        "{0},", 
+                        "[{0}],", 
                         col.Name);
 
                     hasIndex = true;
