@@ -342,9 +342,16 @@ namespace PelbeRex.Core
             if (Environment.CommandLine.Contains("ppid"))
             {
                 CommandLineParser parser = new CommandLineParser(Environment.GetCommandLineArgs());
+                string ppidArgument = parser.GetArgument("ppid");
+
+                // Not a child process unless the parent process id argument is present
+                if (string.IsNullOrEmpty(ppidArgument))
+                {
+                    return;
+                }
 
                 // Check for valid parent process id
-                if (!int.TryParse(parser.GetArgument("ppid"), out int parentProcessId))
+                if (!int.TryParse(ppidArgument, out int parentProcessId))
                 {
                     CoreShared.ThrowInvalidOperationException(Resources.CORE_CHILD_PROC_CONFIG_ERROR);
                 }
