@@ -699,9 +699,9 @@ namespace PelbeRex.Core
                                     }
                                 }
 
-                                // A datasheet is added once for each multiband column it has, so
-                                // it can appear in the list more than once.
-                                ret.Add(dsp);
+                                // A datasheet is added once, however many multiband columns it
+                                // has.
+                                if (!ret.Contains(dsp)) { ret.Add(dsp); }
                             }
                         }
                     }
