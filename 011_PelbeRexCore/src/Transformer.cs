@@ -324,7 +324,7 @@ namespace PelbeRex.Core
 
         /// <summary>
         /// Each job's raster contributes only the cells where the mask equals that job's id. Cells
-        /// that match no job's id keep whatever value the output buffer already holds. The merged
+        /// that match no job's id are set to -9999. The merged
         /// file is written with no-data set to -9999.
         /// </summary>
         private void MergeIntJob(SameNameRasterJob job, PelbeRexRaster template, string[] outputCompressionOptions, SharedRasterBufferManager sharedInputBufferManager, SharedRasterBufferManager sharedOutputBufferManager)
@@ -335,6 +335,7 @@ namespace PelbeRex.Core
             p.InBuf = sharedInputBufferManager.GetSharedIntBuffer();
 
             int[] OutBuf = sharedOutputBufferManager.GetSharedIntBuffer();
+            for (int i = 0; i < OutBuf.Length; i++) OutBuf[i] = -9999;
 
             using (Driver outputRasterDriver = Gdal.GetDriverByName("GTiff"))
             {
@@ -388,6 +389,7 @@ namespace PelbeRex.Core
             p.InBuf = sharedInputBufferManager.GetSharedDoubleBuffer();
 
             double[] OutBuf = sharedOutputBufferManager.GetSharedDoubleBuffer();
+            for (int i = 0; i < OutBuf.Length; i++) OutBuf[i] = -9999d;
 
             using (Driver outputRasterDriver = Gdal.GetDriverByName("GTiff"))
             {
@@ -442,6 +444,7 @@ namespace PelbeRex.Core
             p.InBuf = sharedInputBufferManager.GetSharedFloatBuffer();
 
             float[] OutBuf = sharedOutputBufferManager.GetSharedFloatBuffer();
+            for (int i = 0; i < OutBuf.Length; i++) OutBuf[i] = -9999f;
 
             using (Driver outputRasterDriver = Gdal.GetDriverByName("GTiff"))
             {
