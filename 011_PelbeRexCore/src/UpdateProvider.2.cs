@@ -170,7 +170,7 @@ namespace PelbeRex.Core
 
             // For each kept column, names gets the bare name for the copy, and columns gets the
             // name followed by a type word. A .NET type that matches none of the tests adds only
-            // the name, so that column is created without a declared type.
+            // the name and a comma, so that column is created without a declared type.
             foreach (DataColumn c in cc)
             {
                 names.Add(string.Format("{0}", c.ColumnName));
@@ -188,6 +188,10 @@ namespace PelbeRex.Core
                 else if (c.DataType.Name.ToLower().Contains("str"))
                 {
                     columns.Add("TEXT,");
+                }
+                else
+                {
+                    columns.Add(",");
                 }
             }
 
@@ -958,9 +962,9 @@ namespace PelbeRex.Core
                 // matches exactly.
                 if (diInfo.Name == currentFolderName)
                 {
-                    // Directory.Delete without the recursive flag throws for a folder that still
-                    // has contents.
-                    Directory.Delete(Path.Combine(diInfo.Parent.FullName, currentFolderName));
+                    // Directory.Delete with the recursive flag also removes the folder's
+                    // contents.
+                    Directory.Delete(Path.Combine(diInfo.Parent.FullName, currentFolderName), true);
                 }
             }
 
