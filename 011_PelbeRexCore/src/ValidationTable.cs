@@ -424,9 +424,9 @@ namespace PelbeRex.Core
 
         private void DataSourceRowChangedHandler(object sender, DataRowChangeEventArgs args)
         {
-            // If rows were added, refresh local caches.
+            // If rows were added or rolled back, refresh local caches.
 
-            if (args.Action == DataRowAction.Add)
+            if (args.Action == DataRowAction.Add || args.Action == DataRowAction.Rollback)
             {
                 m_refreshDisplayNames = true;
                 m_refreshValues = true;
@@ -447,9 +447,9 @@ namespace PelbeRex.Core
 
         private void DataSourceColumnChangedHandler(object sender, DataColumnChangeEventArgs args)
         {
-            // Detect changes to DisplayMember.
+            // Detect changes to DisplayMember or ValueMember.
 
-            if (args.Column.ColumnName == DisplayMember && args.Row.RowState != DataRowState.Detached)
+            if ((args.Column.ColumnName == DisplayMember || args.Column.ColumnName == ValueMember) && args.Row.RowState != DataRowState.Detached)
             {
                 m_refreshDisplayNames = true;
                 m_refreshValues = true;
