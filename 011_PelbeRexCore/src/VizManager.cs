@@ -427,7 +427,7 @@ namespace PelbeRex.Core
                     //If the blank id already exists in the list, don't insert it.  This handles the situation when there are two identical
                     //display values with one being -9999 and one not.
 
-                    isBlankPresent = id == -9999;
+                    isBlankPresent |= id == -9999;
                 }
             }
 
@@ -458,7 +458,7 @@ namespace PelbeRex.Core
                     //If the blank id already exists in the list, don't insert it.  This handles the situation when there are two identical
                     //display values with one being -9999 and one not.
 
-                    isBlankPresent = id == -9999;
+                    isBlankPresent |= id == -9999;
                 }
 
                 //If we allow nulls, include an option for blanks, but only if the blank option wasn't already added in the above code.
@@ -499,7 +499,7 @@ namespace PelbeRex.Core
                     //If the blank id already exists in the list, don't insert it.  This handles the situation when there are two identical
                     //display values with one being -9999 and one not.
 
-                    isBlankPresent = id == -9999;
+                    isBlankPresent |= id == -9999;
                 }
             }
 
