@@ -144,20 +144,22 @@ namespace PelbeRex.Excel
                 filter = sheet.CreateFilterSpec();
             }
 
-            if (filter != null && ColumnFilter != null)
-            {
-                filter = string.Format("({0} AND {1})", filter, ColumnFilter);
-            }
-            else if (ColumnFilter != null)
-            {
-                filter = ColumnFilter;
-            }
+            string userFilter = ColumnFilter;
 
             // Ignore the user filter if doesn't apply to this datasheet
 
-            if (filter != null && sheet.Columns.Contains(filter.Split('=')[0]) == false)
+            if (userFilter != null && sheet.Columns.Contains(userFilter.Split('=')[0]) == false)
             {
-                filter = null;
+                userFilter = null;
+            }
+
+            if (filter != null && userFilter != null)
+            {
+                filter = string.Format("(({0}) AND ({1}))", filter, userFilter);
+            }
+            else if (userFilter != null)
+            {
+                filter = userFilter;
             }
 
             sheet.UpdateSystemColumns(data);

@@ -127,20 +127,22 @@ namespace PelbeRex.Core
                 filterSpec = dataSheet.CreateFilterSpec();
             }
 
-            if (filterSpec != null && ColumnFilter != null)
+            string userFilter = ColumnFilter;
+
+            // If the part before the first '=' is not a column of this sheet, the user filter is
+            // dropped.
+            if (userFilter != null && !dataSheet.Columns.Contains(userFilter.Split(new char[] { '=' })[0]))
             {
-                filterSpec = string.Format("({0} AND {1})", filterSpec, ColumnFilter);
-            }
-            else if (ColumnFilter != null)
-            {
-                filterSpec = ColumnFilter;
+                userFilter = null;
             }
 
-            // If the part before the first '=' is not a column of this sheet, the filter is
-            // dropped and all current rows are exported.
-            if (filterSpec != null && !dataSheet.Columns.Contains(filterSpec.Split(new char[] { '=' })[0]))
+            if (filterSpec != null && userFilter != null)
             {
-                filterSpec = null;
+                filterSpec = string.Format("(({0}) AND ({1}))", filterSpec, userFilter);
+            }
+            else if (userFilter != null)
+            {
+                filterSpec = userFilter;
             }
 
             dataSheet.UpdateSystemColumns(table);
