@@ -181,7 +181,7 @@ namespace PelbeRex.Core.Forms
                 e.Graphics.FillRectangle(brush, e.ClipRectangle);
             }
 
-            // The bottom padding of 3 gives top = 2, so the border sits 2 pixels above the clip
+            // The bottom padding of 3 gives top = 2, so the border sits 2 pixels above the panel
             // bottom, which leaves a gap next to the splitter.
             Padding padding = mySplitContainer.Panel1.Padding;
 
@@ -189,10 +189,11 @@ namespace PelbeRex.Core.Forms
             {
                 // The name top holds the inset from the bottom edge and is not a y coordinate.
                 int top = padding.Bottom - 1;
-                int left = e.ClipRectangle.Left;
-                int upperTop = e.ClipRectangle.Top;
-                int right = e.ClipRectangle.Right - 1;
-                int bottom = e.ClipRectangle.Bottom - 1 - top;
+                Rectangle cr = mySplitContainer.Panel1.ClientRectangle;
+                int left = cr.Left;
+                int upperTop = cr.Top;
+                int right = cr.Right - 1;
+                int bottom = cr.Bottom - 1 - top;
                 e.Graphics.DrawLine(pen, left, upperTop, left, bottom);
                 e.Graphics.DrawLine(pen, left, bottom, right, bottom);
                 e.Graphics.DrawLine(pen, right, bottom, right, upperTop);
@@ -200,7 +201,8 @@ namespace PelbeRex.Core.Forms
 
             // A white line is drawn over the top edge after the border, so the top of the panel
             // has no border line.
-            e.Graphics.DrawLine(Pens.White, e.ClipRectangle.Left, e.ClipRectangle.Top, e.ClipRectangle.Right - 1, e.ClipRectangle.Top);
+            Rectangle panel = mySplitContainer.Panel1.ClientRectangle;
+            e.Graphics.DrawLine(Pens.White, panel.Left, panel.Top, panel.Right - 1, panel.Top);
         }
 
         private void Panel2_Paint(object sender, PaintEventArgs e)
@@ -215,9 +217,10 @@ namespace PelbeRex.Core.Forms
             using (Pen pen = new Pen(CoreFormsConstants.COLOR_CONTAINER_BORDER))
             {
                 // The top padding of 3 gives an inset of 2; the rectangle is shrunk by 1 so its
-                // right and bottom edges stay within the clip area.
+                // right and bottom edges stay within the panel.
                 int top = padding.Top - 1;
-                Rectangle rect = new Rectangle(e.ClipRectangle.Left, e.ClipRectangle.Top + top, e.ClipRectangle.Width - 1, e.ClipRectangle.Height - 1 - top);
+                Rectangle cr = mySplitContainer.Panel2.ClientRectangle;
+                Rectangle rect = new Rectangle(cr.Left, cr.Top + top, cr.Width - 1, cr.Height - 1 - top);
                 e.Graphics.DrawRectangle(pen, rect);
             }
         }

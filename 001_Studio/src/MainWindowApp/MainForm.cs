@@ -610,13 +610,13 @@ namespace MainWindowApp
 
             if (SplitContainerMain.Panel2.Controls.Count > 0)
             {
-                Rectangle r = e.ClipRectangle;
+                Rectangle r = SplitContainerMain.Panel2.ClientRectangle;
                 Padding p = SplitContainerMain.Panel2.Padding;
 
                 ClosableTabControl tabControl = (ClosableTabControl)SplitContainerMain.Panel2.Controls[0];
 
                 // The left border sits one pixel inside the panel's left padding. With padding 2
-                // and a clip starting at x 0, the line is drawn at x 1.
+                // and a panel starting at x 0, the line is drawn at x 1.
                 int x1 = r.X + p.Left - 1;
                 int y1 = r.Y;
                 int x2 = r.Right - 1;
