@@ -83,6 +83,8 @@ namespace PelbeRex.Core.Forms
             string fileNameOnly = Path.GetFileNameWithoutExtension(fileName) + ".png";
             string folder = CoreShared.GetFileVizCacheFolder(dataSheet, mapId, true);
             string fullName = Path.Combine(folder, fileNameOnly);
+            // The previous bitmap is released once the new one has loaded.
+            Bitmap previous = Bitmap;
 
             if (File.Exists(fullName))
             {
@@ -96,6 +98,7 @@ namespace PelbeRex.Core.Forms
                 Bitmap = LoadBitmap(fileName, fullName);
             }
 
+            previous?.Dispose();
             Invalidate();
         }
 
