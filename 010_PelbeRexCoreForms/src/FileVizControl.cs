@@ -834,9 +834,9 @@ namespace PelbeRex.Core.Forms
                 {
                     double paletteValue;
 
-                    // The value is parsed with the current culture, unlike the color fields below.
-                    // Rows whose value does not parse are skipped.
-                    if (double.TryParse(values[0].ToString(), out paletteValue))
+                    // The value is parsed with the invariant culture, as the legend editor writes
+                    // it. Rows whose value does not parse are skipped.
+                    if (double.TryParse(values[0].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out paletteValue))
                     {
                         // For duplicate values, the first row read is kept.
                         if (!c.ContainsKey(paletteValue))
