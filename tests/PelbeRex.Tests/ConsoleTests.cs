@@ -129,6 +129,10 @@ namespace PelbeRex.Tests
             Fails("--create --library --name=lib.ssim", "The Library already exists. Use --force to overwrite.");
             Ok("--create --library --name=lib.ssim --force");
             Assert.Equal("", Ok(L + "--list --projects --csv --noheaders"));
+
+            // A path that only holds the letters of the child process switch starts no child.
+            Directory.CreateDirectory(P("ppid"));
+            Ok("--create --library --name=ppid/lib.ssim");
         }
 
         [Fact]
