@@ -56,15 +56,15 @@ namespace PelbeRex.Tests
             m_Fixture = fixture;
         }
 
-        private Result Run(string arguments)
+        private Result Run(string arguments, string exeName = "PelbeRex.VizConsole.exe")
         {
             string args = string.Format("{0} --lib=\"{1}\"", arguments, m_Fixture.Library);
-            return Start("PelbeRex.VizConsole.exe", args, m_Fixture.Work, false, Timeout.Infinite, SystemData, Path.Combine(m_Fixture.Work, "sysdata"), "MONO_IOMAP", "all");
+            return Start(exeName, args, m_Fixture.Work, false, Timeout.Infinite, SystemData, Path.Combine(m_Fixture.Work, "sysdata"), "MONO_IOMAP", "all");
         }
 
-        private string RunOk(string arguments)
+        private string RunOk(string arguments, string exeName = "PelbeRex.VizConsole.exe")
         {
-            return Ok(Run(arguments), arguments).Out;
+            return Ok(Run(arguments, exeName), arguments).Out;
         }
 
         // "Chart Id is: 4" gives 4.
@@ -186,6 +186,15 @@ namespace PelbeRex.Tests
             Assert.Contains("testpkg_Raster,Raster,testpkg_OutputRaster,FileName,N/A,N/A", RunOk("--map --list --variables --csv --pid=" + m_Fixture.ProjectId));
             RunOk("--map --set --variable --var=testpkg_Raster" + map);
             Assert.Equal("Variable\ntestpkg_Raster", RunOk("--map --list --criteria --csv" + map));
+
+            // The map's three facet rows, arranged anew, go in through the console's import.
+            string facets = "Rasters,0,1,1\nRasters,1,0,2\nRasters,2,0,3";
+            File.WriteAllText(Path.Combine(m_Fixture.Work, "facets.csv"), "MapId,Variable,ArrangeIn,Order\n" + facets + "\n");
+            string sheet = " --sheet=core_MapFacet --file=facets.csv --pid=" + m_Fixture.ProjectId;
+            RunOk("--import" + sheet, "PelbeRex.Console.exe");
+            RunOk("--export --force" + sheet, "PelbeRex.Console.exe");
+            Assert.Contains(facets, File.ReadAllText(Path.Combine(m_Fixture.Work, "facets.csv")).Replace("\r", ""));
+
 
             // Default: the first iteration and the last timestep (band 2 of the iteration's file),
             // one row a result scenario.
