@@ -1,4 +1,4 @@
-// Stand-in: part of the Excel interop stand-in (see README, stubs/); first kept in 010 as an embedded interop type.
+// Stand-in: part of the Excel interop stand-in (see README, stubs/); first kept in PelbeRex.Core.Forms as an embedded interop type.
 namespace Microsoft.Office.Interop.Excel
 {
     using System.Runtime.CompilerServices;

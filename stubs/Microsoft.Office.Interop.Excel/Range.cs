@@ -1,4 +1,4 @@
-// Stand-in: part of the Excel interop stand-in (see README, stubs/); first kept in 010 as an embedded interop type.
+// Stand-in: part of the Excel interop stand-in (see README, stubs/); first kept in PelbeRex.Core.Forms as an embedded interop type.
 namespace Microsoft.Office.Interop.Excel
 {
     using System.Collections;
@@ -65,7 +65,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall | MethodImplOptions.PreserveSig), DispId(6), SpecialName]
         void set_Value([In, Optional, MarshalAs(UnmanagedType.Struct)] object RangeValueDataType, [In, Optional, MarshalAs(UnmanagedType.Struct)] object p1);
-        // Members below are the stand-in's additions: what 008 calls on a range beside the embedded subset.
+        // Members below are the stand-in's additions: what PelbeRex.Excel calls on a range beside the embedded subset.
         int Row { get; }
         int Column { get; }
         int Count { get; }

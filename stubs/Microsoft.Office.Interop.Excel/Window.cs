@@ -1,4 +1,4 @@
-// Stand-in: part of the Excel interop stand-in (see README, stubs/); first kept in 010 as an embedded interop type.
+// Stand-in: part of the Excel interop stand-in (see README, stubs/); first kept in PelbeRex.Core.Forms as an embedded interop type.
 namespace Microsoft.Office.Interop.Excel
 {
     using System.Runtime.CompilerServices;
@@ -17,7 +17,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         [DispId(650)]
         bool FreezePanes { [DispId(650), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)] get; [DispId(650), MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)] set; }
-        // Stand-in's addition: 008 activates the window it shows.
+        // Stand-in's addition: PelbeRex.Excel activates the window it shows.
         void Activate();
     }
 }

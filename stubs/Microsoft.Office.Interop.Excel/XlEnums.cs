@@ -1,4 +1,4 @@
-// Stand-in: Excel's constants that 008 and 010 pass (see README, stubs/). Values are Excel's own.
+// Stand-in: Excel's constants that PelbeRex.Excel and PelbeRex.Core.Forms pass (see README, stubs/). Values are Excel's own.
 namespace Microsoft.Office.Interop.Excel
 {
     public enum XlSheetVisibility

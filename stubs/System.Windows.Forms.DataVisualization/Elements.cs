@@ -1,4 +1,4 @@
-// Stand-in: the charting types of System.Windows.Forms.DataVisualization that Core.Forms (010) uses
+// Stand-in: the charting types of System.Windows.Forms.DataVisualization that PelbeRex.Core.Forms uses
 // (see README, stubs/). Mono ships that assembly only as a shell (Chart.Titles and Legends are null,
 // adding to its collections throws NotImplementedException); this one keeps the same members and
 // draws line and column charts itself with System.Drawing (Chart.cs).

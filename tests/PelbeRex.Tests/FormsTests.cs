@@ -9,7 +9,7 @@ namespace PelbeRex.Tests
 {
     // The rules the forms library's views rest on, reached without showing a window: the command
     // framework the menus and views share, the explorer tree helpers, and the shared helpers.
-    // (Needs a ProjectReference to 010_PelbeRexCoreForms; run inside xvfb-run as the other tests.)
+    // (Needs a ProjectReference to PelbeRex.Core.Forms; run inside xvfb-run as the other tests.)
     public class FormsTests
     {
         private static CommandCollection CreateMenu(List<string> log)
