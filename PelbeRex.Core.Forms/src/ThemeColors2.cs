@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace hsKExHsr6y98PJt29Lu
+namespace PelbeRex.Core.Forms
 {
     /// <summary>
     /// The colours of the Studio's theme: a flat light grey for the window, menus and tool bars,

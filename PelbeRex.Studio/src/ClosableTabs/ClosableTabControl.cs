@@ -3,10 +3,9 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using ADhbNrsVR3BRuXAWR0B;
-using hsKExHsr6y98PJt29Lu;
+using NativeInterop;
 using Studio.Ui.Events;
-using osiBGVsJDqMFSZbFKHg;
+using LibraryFiles;
 using Studio.Ui.Tabs;
 using PelbeRex.Core.Forms;
 using PelbeRex.Studio.Properties;

@@ -1,5 +1,4 @@
 using System.Drawing;
-using hsKExHsr6y98PJt29Lu;
 using PelbeRex.Core.Forms;
 
 namespace ColorTables

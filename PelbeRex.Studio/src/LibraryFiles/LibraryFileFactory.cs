@@ -3,13 +3,13 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
-using ADhbNrsVR3BRuXAWR0B;
+using NativeInterop;
 using PelbeRex.Core;
 using PelbeRex.Core.Forms;
 using PelbeRex.Process;
 using PelbeRex.Studio.Properties;
 
-namespace osiBGVsJDqMFSZbFKHg
+namespace LibraryFiles
 {
     /// <summary>
     /// Library file helpers of the main window: the start-up file, the window title that names the

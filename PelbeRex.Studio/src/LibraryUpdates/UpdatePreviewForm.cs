@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using PelbeRex.Core;
 
-namespace NLZAIpsyUNO9lE7TVmd
+namespace LibraryUpdates
 {
     /// <summary>
     /// Lists the package updates a library needs before it can be opened; OK applies them, Cancel

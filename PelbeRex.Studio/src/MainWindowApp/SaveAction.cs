@@ -1,4 +1,4 @@
-namespace PJgxvysAcHS5WBme7Bs
+namespace MainWindowApp
 {
     /// <summary>
     /// What to do with a library's unsaved changes.

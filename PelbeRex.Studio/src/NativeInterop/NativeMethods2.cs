@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-namespace ADhbNrsVR3BRuXAWR0B
+namespace NativeInterop
 {
     /// <summary>
     /// The Win32 calls the tab strip and the library window search make.

@@ -11,7 +11,7 @@ using PelbeRex.Core.Forms;
 using PelbeRex.Apex.Forms;
 using PelbeRex.Studio.Properties;
 using Studio.Ui.Controls;
-using osiBGVsJDqMFSZbFKHg;
+using LibraryFiles;
 
 namespace NewLibraryFromTemplate
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
 
-namespace JirpBk4LTcKisu1Jjx
+namespace Settings
 {
     /// <summary>
     /// The per-user list of recently opened library files, most recent first.

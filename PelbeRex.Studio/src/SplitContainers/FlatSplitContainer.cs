@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-using hsKExHsr6y98PJt29Lu;
+using PelbeRex.Core.Forms;
 
 namespace SplitContainers
 {

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using PelbeRex.Core.Forms;
 using ViewLayout;
-using q6gf0JRp2qjjSRJOBF;
 
 namespace ViewHosting
 {

@@ -2,9 +2,8 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using PelbeRex.Core.Forms;
-using hsKExHsr6y98PJt29Lu;
 
-namespace q6gf0JRp2qjjSRJOBF
+namespace ViewHosting
 {
     /// <summary>
     /// Title strip that paints its text and background differently when active.
