@@ -1,6 +1,6 @@
 using System;
 
-namespace SJuJAEHZwFBnGU0s4I {
+namespace PelbeRex.VizConsole {
 	class Program {
 		static int Main(string[] args) {
 			try {
