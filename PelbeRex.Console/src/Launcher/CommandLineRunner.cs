@@ -21,7 +21,7 @@ namespace Launcher
                 AuthState.AddSigninHandler(AnalyticsManager.Configure);
                 // Runs the requested command from the arguments; any exception it throws falls to
                 // the handlers below and becomes exit code -1.
-                new XQ38jl7awZgtD24swx.CangEnT0Nbr7Q8dVgy(args);
+                new PelbeRexConsoleApp.ConsoleCommands(args);
             }
 
             catch (AuthException authEx)

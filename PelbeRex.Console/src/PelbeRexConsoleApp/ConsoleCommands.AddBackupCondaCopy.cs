@@ -3,12 +3,12 @@ using System.Data;
 using System.Globalization;
 using PelbeRex.Core;
 
-namespace XQ38jl7awZgtD24swx
+namespace PelbeRexConsoleApp
 {
 /// <summary>
 /// The PelbeRex Console Class
 /// </summary>
-partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
+partial class ConsoleCommands : PelbeRexConsole
 {
     #region Instance Fields
 

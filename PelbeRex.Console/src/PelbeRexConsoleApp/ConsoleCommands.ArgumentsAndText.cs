@@ -1,4 +1,4 @@
-namespace XQ38jl7awZgtD24swx
+namespace PelbeRexConsoleApp
 {
     using System;
     using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace XQ38jl7awZgtD24swx
     using PelbeRex.Process;
     using PelbeRex.Analytics;
     
-    internal partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
+    internal partial class ConsoleCommands : PelbeRexConsole
     {
         private List<Scenario> GetScenariosFromArguments(Library library)
         {

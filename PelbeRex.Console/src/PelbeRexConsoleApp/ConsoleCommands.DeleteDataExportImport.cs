@@ -8,9 +8,9 @@ using System.Linq;
 using PelbeRex.Core;
 using ColumnExport;
 
-namespace XQ38jl7awZgtD24swx
+namespace PelbeRexConsoleApp
 {
-    partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
+    partial class ConsoleCommands : PelbeRexConsole
     {
         /// <summary>
         /// Deletes rows from one datasheet, either every row or only the rows whose primary keys

@@ -6,9 +6,9 @@ using System.Linq;
 using PelbeRex.Core;
 using PelbeRex.Process.Auth;
 
-namespace XQ38jl7awZgtD24swx
+namespace PelbeRexConsoleApp
 {
-    internal partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
+    internal partial class ConsoleCommands : PelbeRexConsole
     {
         private static void PrintListFoldersHelp()
         {

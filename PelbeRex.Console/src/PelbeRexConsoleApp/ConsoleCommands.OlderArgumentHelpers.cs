@@ -11,9 +11,9 @@ using PelbeRex.Core;
 using PelbeRex.Process;
 using PelbeRex.Process.Auth;
 
-namespace uarTJMpyhsjGZeHv4w
+namespace PelbeRexConsoleApp
 {
-    internal partial class tonmuV92WYULifLrnq : PelbeRexConsole
+    internal partial class ConsoleCommands : PelbeRexConsole
     {
         // Determine dependency scenarios from the command arguments
         private ScenarioDependencyCollection GetDependencyScenarios(Library library) {
@@ -74,11 +74,11 @@ namespace uarTJMpyhsjGZeHv4w
 
             if (!string.IsNullOrEmpty(transformerName))
             {
-                return uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.FindNamedTransformer(transformerName, scenario);
+                return PelbeRexConsoleApp.ConsoleCommands.FindNamedTransformer(transformerName, scenario);
             }
             else
             {
-                return uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.FindDefaultTransformer(scenario);
+                return PelbeRexConsoleApp.ConsoleCommands.FindDefaultTransformer(scenario);
             }
         }
         private static Transformer FindDefaultTransformer(Scenario scenario)
@@ -208,14 +208,14 @@ namespace uarTJMpyhsjGZeHv4w
                 return folder.Library.Folders;
             }
 
-            Folder parentFolder = uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.GetParentFolder(folder);
+            Folder parentFolder = PelbeRexConsoleApp.ConsoleCommands.GetParentFolder(folder);
 
             if (parentFolder != null)
             {
                 return parentFolder.Folders;
             }
 
-            Project parentProject = uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.GetParentProject(folder);
+            Project parentProject = PelbeRexConsoleApp.ConsoleCommands.GetParentProject(folder);
 
             if (parentProject != null)
             {
@@ -232,7 +232,7 @@ namespace uarTJMpyhsjGZeHv4w
                 return project.Library.Projects;
             }
 
-            Folder parentFolder = uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.GetProjectParentFolder(project);
+            Folder parentFolder = PelbeRexConsoleApp.ConsoleCommands.GetProjectParentFolder(project);
 
             if (parentFolder != null)
             {
@@ -246,13 +246,13 @@ namespace uarTJMpyhsjGZeHv4w
         // Find scenarios collection
         private static ScenarioCollection GetContainingScenarios(Scenario scenario)
         {
-            Folder parentFolder = uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.GetScenarioParentFolder(scenario);
+            Folder parentFolder = PelbeRexConsoleApp.ConsoleCommands.GetScenarioParentFolder(scenario);
             if (parentFolder != null)
             {
                 return parentFolder.Scenarios;
             }
 
-            Project parentProject = uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.GetScenarioParentProject(scenario);
+            Project parentProject = PelbeRexConsoleApp.ConsoleCommands.GetScenarioParentProject(scenario);
             if (parentProject != null)
             {
                 return parentProject.Scenarios;
@@ -369,7 +369,7 @@ namespace uarTJMpyhsjGZeHv4w
                     // check finishes before any command work begins. Any exception from it or from
                     // the validation below falls through to the legacy licence file check.
                     Task.Run(() => AuthState.AttemptSignInViaPersistedAuthStateAndRefreshToken()).Wait();
-                    uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.ValidateAuthState();
+                    PelbeRexConsoleApp.ConsoleCommands.ValidateAuthState();
                 }
                 catch (Exception)
                 {
@@ -379,7 +379,7 @@ namespace uarTJMpyhsjGZeHv4w
                     {
                         // The legacy licence is validated first. The data file is updated and the
                         // sign-in is recorded only if validation does not throw.
-                        uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.ValidateLegacyLicense();
+                        PelbeRexConsoleApp.ConsoleCommands.ValidateLegacyLicense();
                         Licensing.UpdateLicenseDataFile();
                         AuthState.OnSignInWithLegacyLicenseFile();
                     }
@@ -583,18 +583,18 @@ namespace uarTJMpyhsjGZeHv4w
         }
         internal static string FormatParentFolderId(Folder folder)
         {
-            Folder parentFolder = uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.GetParentFolder(folder);
+            Folder parentFolder = PelbeRexConsoleApp.ConsoleCommands.GetParentFolder(folder);
             return parentFolder == null ? "N/A" : System.Convert.ToString(parentFolder.Id);
         }
         internal static string FormatParentProjectId(Folder folder)
         {
-            Project project = uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.GetParentProject(folder);
+            Project project = PelbeRexConsoleApp.ConsoleCommands.GetParentProject(folder);
 
             // When the folder is not directly under a project, this climbs through parent folders
             // one level at a time until a project is found or no parent remains.
             if (project == null)
             {
-                folder = uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.GetParentFolder(folder);
+                folder = PelbeRexConsoleApp.ConsoleCommands.GetParentFolder(folder);
 
                 if (folder == null)
                 {
@@ -603,7 +603,7 @@ namespace uarTJMpyhsjGZeHv4w
 
                 // This recursion ends when GetParentFolder returns null, which happens for a
                 // non-child folder or for a folder found in no top-level folder.
-                return uarTJMpyhsjGZeHv4w.tonmuV92WYULifLrnq.FormatParentProjectId(folder);
+                return PelbeRexConsoleApp.ConsoleCommands.FormatParentProjectId(folder);
             }
 
             return System.Convert.ToString(project.Id);

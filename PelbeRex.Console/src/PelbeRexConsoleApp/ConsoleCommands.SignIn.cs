@@ -7,12 +7,12 @@ using PelbeRex.Process;
 using PelbeRex.Process.Auth;
 using Console = System.Console;
 
-namespace XQ38jl7awZgtD24swx
+namespace PelbeRexConsoleApp
 {
     /// <summary>
     /// Command line class for PelbeRex
     /// </summary>
-    partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
+    partial class ConsoleCommands : PelbeRexConsole
     {
         /// <summary>
         /// Returns true only when a session exists or was established; every declined prompt or

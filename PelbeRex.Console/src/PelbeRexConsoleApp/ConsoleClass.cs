@@ -8,9 +8,9 @@ using PelbeRex.Process;
 using PelbeRex.Analytics;
 
 
-namespace XQ38jl7awZgtD24swx
+namespace PelbeRexConsoleApp
 {
-	internal partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
+	internal partial class ConsoleCommands : PelbeRexConsole
 	{
 		/// <summary>
 		/// Creates the reference file for one datasheet of an input scenario. --reftype selects
@@ -661,7 +661,7 @@ namespace XQ38jl7awZgtD24swx
 			Console.WriteLine("  --create --result --lib=test.ssim --sid=123 --name=\"my result\"");
 		}
 
-		public CangEnT0Nbr7Q8dVgy(string[] args) : base(args)
+		public ConsoleCommands(string[] args) : base(args)
 		{
 			// With no arguments the console prints its banner and usage and runs no command.
 			if (GetArguments().Count() == 0)

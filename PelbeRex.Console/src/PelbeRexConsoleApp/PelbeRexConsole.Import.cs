@@ -8,9 +8,9 @@ using PelbeRex.Core.Properties;
 using PelbeRex.Process;
 using PelbeRex.Process.Auth;
 
-namespace XQ38jl7awZgtD24swx
+namespace PelbeRexConsoleApp
 {
-	internal partial class CangEnT0Nbr7Q8dVgy : PelbeRex.Core.PelbeRexConsole
+	internal partial class ConsoleCommands : PelbeRex.Core.PelbeRexConsole
 	{
 		private void ImportBulk(bool overwrite)
 		{

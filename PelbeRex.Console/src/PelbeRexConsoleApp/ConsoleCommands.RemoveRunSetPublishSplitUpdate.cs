@@ -1,4 +1,4 @@
-namespace XQ38jl7awZgtD24swx
+namespace PelbeRexConsoleApp
 {
     using PelbeRex.Analytics;
     using PelbeRex.Analytics.Events;
@@ -12,7 +12,7 @@ namespace XQ38jl7awZgtD24swx
     using System.Linq;
 
 
-    internal partial class CangEnT0Nbr7Q8dVgy : PelbeRexConsole
+    internal partial class ConsoleCommands : PelbeRexConsole
     {
         private void RemovePackage()
         {

@@ -1,4 +1,4 @@
-namespace XQ38jl7awZgtD24swx
+namespace PelbeRexConsoleApp
 {
 	using System;
 	using System.Data;
@@ -9,7 +9,7 @@ namespace XQ38jl7awZgtD24swx
 	/// <summary>
 	/// Console commands that list library items.
 	/// </summary>
-	internal partial class CangEnT0Nbr7Q8dVgy : PelbeRex.Core.PelbeRexConsole
+	internal partial class ConsoleCommands : PelbeRex.Core.PelbeRexConsole
 	{
 		/// <summary>
 		/// Lists data sheets with optional filtering.
