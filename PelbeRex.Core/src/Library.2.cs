@@ -382,9 +382,9 @@ namespace PelbeRex.Core
             {
                 // The handler and extra save run after commit; any exception is swallowed so the
                 // caller does not see a failure for a change already stored.
-                if (this.wdTfJXrAsD != null)
+                if (this.m_PackageAdded != null)
                 {
-                    this.wdTfJXrAsD(this, new EventArgs());
+                    this.m_PackageAdded(this, new EventArgs());
                 }
 
                 this.InternalSave();
@@ -453,9 +453,9 @@ namespace PelbeRex.Core
             {
                 // Runs after commit; exceptions are swallowed because the removal is already
                 // stored.
-                if (this.Ob0fxiLgy3 != null)
+                if (this.m_PackageRemoved != null)
                 {
-                    this.Ob0fxiLgy3(this, new EventArgs());
+                    this.m_PackageRemoved(this, new EventArgs());
                 }
 
                 this.InternalSave();
@@ -519,14 +519,14 @@ namespace PelbeRex.Core
             {
                 // Both handlers run after commit, and exceptions are swallowed since the change is
                 // already stored.
-                if (this.Ob0fxiLgy3 != null)
+                if (this.m_PackageRemoved != null)
                 {
-                    this.Ob0fxiLgy3(this, new EventArgs());
+                    this.m_PackageRemoved(this, new EventArgs());
                 }
 
-                if (this.wdTfJXrAsD != null)
+                if (this.m_PackageAdded != null)
                 {
-                    this.wdTfJXrAsD(this, new EventArgs());
+                    this.m_PackageAdded(this, new EventArgs());
                 }
 
                 this.InternalSave();
@@ -658,9 +658,9 @@ namespace PelbeRex.Core
             folder.SetIsNew(true);
             folder.Changes.Add(new ChangeRecord(this, "Create"));
 
-            if (hVFfbsXmSf != null)
+            if (m_FolderCreated != null)
             {
-                this.hVFfbsXmSf(this, new FolderEventArgs(folder));
+                this.m_FolderCreated(this, new FolderEventArgs(folder));
             }
 
             return folder;
@@ -719,9 +719,9 @@ namespace PelbeRex.Core
 
             project.Changes.Add(new ChangeRecord(this, "Create"));
 
-            if (this.XZmflhpOL1 != null)
+            if (this.m_ProjectCreated != null)
             {
-                this.XZmflhpOL1(this, new ProjectEventArgs(project,  store));
+                this.m_ProjectCreated(this, new ProjectEventArgs(project,  store));
             }
 
             return project;
@@ -783,9 +783,9 @@ namespace PelbeRex.Core
 
             scenario.Changes.Add(new ChangeRecord(this, "Create"));
 
-            if (!isResult && this.Qx8fTYfl97 != null)
+            if (!isResult && this.m_ScenarioCreated != null)
             {
-                this.Qx8fTYfl97(this, new ScenarioEventArgs(scenario, store));
+                this.m_ScenarioCreated(this, new ScenarioEventArgs(scenario, store));
             }
 
             return scenario;
@@ -953,9 +953,9 @@ namespace PelbeRex.Core
                 return;
             }
 
-            if (this.pmLfNJOl7p != null)
+            if (this.m_DeletingFolder != null)
             {
-                this.pmLfNJOl7p(this, new FolderEventArgs(folder));
+                this.m_DeletingFolder(this, new FolderEventArgs(folder));
             }
 
             // Children are deleted before the folder is marked deleted; each child returns early
@@ -978,9 +978,9 @@ namespace PelbeRex.Core
             folder.SetIsDeleted(true);
             folder.Changes.Add(new ChangeRecord(this, "Delete"));
 
-            if (this.dtVfPvGI5U != null)
+            if (this.m_FolderDeleted != null)
             {
-                this.dtVfPvGI5U(this, new FolderEventArgs(folder));
+                this.m_FolderDeleted(this, new FolderEventArgs(folder));
             }
         }
 
@@ -995,9 +995,9 @@ namespace PelbeRex.Core
                 return;
             }
 
-            if (this.lKZfeyQcEw != null)
+            if (this.m_DeletingProject != null)
             {
-                this.lKZfeyQcEw(this, new ProjectEventArgs(project, null));
+                this.m_DeletingProject(this, new ProjectEventArgs(project, null));
             }
 
             DeleteDataSheets(project.DataFeeds);
@@ -1019,9 +1019,9 @@ namespace PelbeRex.Core
             // one deleted.
             Boolean isActiveProject = (object)this.ActiveProject == (object)project;
 
-            if (this.lSZfhMd9dh != null)
+            if (this.m_ProjectDeleted != null)
             {
-                this.lSZfhMd9dh(this, new ProjectEventArgs(project, null));
+                this.m_ProjectDeleted(this, new ProjectEventArgs(project, null));
             }
 
             // If we are deleting the active project, we need to set a new active project 
@@ -1043,9 +1043,9 @@ namespace PelbeRex.Core
                 return;
             }
 
-            if (RVffdUOmXb != null)
+            if (m_DeletingScenario != null)
             {
-                RVffdUOmXb(this, new ScenarioEventArgs(scenario, null));
+                m_DeletingScenario(this, new ScenarioEventArgs(scenario, null));
             }
 
             // A scenario listed among its project's results is taken off that list first.
@@ -1066,9 +1066,9 @@ namespace PelbeRex.Core
             // The delete change record goes on the library, not the scenario.
             this.Changes.Add(new ChangeRecord(this, "Delete"));
 
-            if (this.Xdff1weaqs != null)
+            if (this.m_ScenarioDeleted != null)
             {
-                this.Xdff1weaqs(this, new ScenarioEventArgs(scenario, null));
+                this.m_ScenarioDeleted(this, new ScenarioEventArgs(scenario, null));
             }
         }
 

@@ -19,7 +19,7 @@ namespace PelbeRex.Core
         {
             // Listeners are raised before anything is written, so their changes are included in
             // this save.
-            VAFfsLfknL?.Invoke(this, new LibraryEventArgs(this, store));
+            m_Saving?.Invoke(this, new LibraryEventArgs(this, store));
 
             // Every table below is rewritten in full: all records are deleted and then recreated
             // from memory, so the order of steps controls what a failure midway leaves behind.
@@ -50,7 +50,7 @@ namespace PelbeRex.Core
             // Change lists are cleared even when structure was skipped because of a failure
             // status.
             Changes.Clear();
-            PJZfZfnIcX?.Invoke(this, new LibraryEventArgs(this, store));
+            m_Saved?.Invoke(this, new LibraryEventArgs(this, store));
         }
         
         /// <summary>

@@ -368,7 +368,7 @@ namespace PelbeRex.Core
         /// </summary>
         public Session Session
         {
-            get { return this.uYpfwyMWbh; }
+            get { return this.m_Session; }
         }
 
         /// <summary>
@@ -378,12 +378,12 @@ namespace PelbeRex.Core
         {
             get 
             {
-                return this.gvBf8nTh17;
+                return this.m_Connection;
             }
             // Only the library itself replaces the connection.
             private set
             {
-                this.gvBf8nTh17 = value;
+                this.m_Connection = value;
             }
         }
 
@@ -392,7 +392,7 @@ namespace PelbeRex.Core
         /// </summary>
         public FolderCollection Folders
         {
-            get { return this.wrGfkaOtyW; }
+            get { return this.m_Folders; }
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace PelbeRex.Core
         /// </summary>
         public ProjectCollection Projects
         {
-            get { return this.JnifHl65fF; }
+            get { return this.m_Projects; }
         }
 
         /// <summary>
@@ -408,7 +408,7 @@ namespace PelbeRex.Core
         /// </summary>
         public ScenarioCollection Scenarios
         {
-            get { return this.UIuf5OrnpL; }
+            get { return this.m_Scenarios; }
         }
 
         /// <summary>
@@ -416,9 +416,9 @@ namespace PelbeRex.Core
         /// </summary>
         public Project ActiveProject
         {
-            get { return this.AoTf38xXgu; }
+            get { return this.m_ActiveProject; }
             // No change event is raised when the active project is set.
-            set { this.AoTf38xXgu = value; }
+            set { this.m_ActiveProject = value; }
         }
 
         /// <summary>
@@ -426,7 +426,7 @@ namespace PelbeRex.Core
         /// </summary>
         public DataFeedCollection DataFeeds
         {
-            get { return this.emhfKTf2uo; }
+            get { return this.m_DataFeeds; }
         }
 
         #endregion
@@ -438,7 +438,7 @@ namespace PelbeRex.Core
         /// </summary>
         internal PackageCollectionKeyed Packages
         {
-            get { return this.Sr4fXJbEVx; }
+            get { return this.m_Packages; }
         }
 
         /// <summary>
@@ -446,8 +446,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal DateTime LastModified
         {
-            get { return this.wTFfE6XqPZ; }
-            set { this.wTFfE6XqPZ = value; }
+            get { return this.m_LastModified; }
+            set { this.m_LastModified = value; }
         }
 
         /// <summary>
@@ -455,8 +455,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal bool IsSimpleMode
         {
-            get { return this.a5XfOVkjKc; }
-            private set { this.a5XfOVkjKc = value; }
+            get { return this.m_IsSimpleMode; }
+            private set { this.m_IsSimpleMode = value; }
         }
 
         /// <summary>
@@ -464,8 +464,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal bool IsPartialLibrary
         {
-            get { return this.nbSfgXvHXS; }
-            private set { this.nbSfgXvHXS = value; }
+            get { return this.m_IsPartialLibrary; }
+            private set { this.m_IsPartialLibrary = value; }
         }
 
         /// <summary>
@@ -473,8 +473,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal LibraryStatus Status
         {
-            get { return this.mfef7yVd6A; }
-            set { this.mfef7yVd6A = value; }
+            get { return this.m_Status; }
+            set { this.m_Status = value; }
         }
 
         /// <summary>
@@ -482,8 +482,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal string StatusMessage
         {
-            get { return this.zw4fvOj44l; }
-            set { this.zw4fvOj44l = value; }
+            get { return this.m_StatusMessage; }
+            set { this.m_StatusMessage = value; }
         }
         
         /// <summary>
@@ -492,8 +492,8 @@ namespace PelbeRex.Core
         internal double CoreSchemaVersion
         {
             // Compared as a double, so schema versions are numeric, not dotted strings.
-            get { return this.qxpfQUXSkX; }
-            set { this.qxpfQUXSkX = value; }
+            get { return this.m_CoreSchemaVersion; }
+            set { this.m_CoreSchemaVersion = value; }
         }
 
         /// <summary>
@@ -501,8 +501,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal string Guid
         {
-            get { return this.bStfoIDl8j; }
-            set { this.bStfoIDl8j = value; }
+            get { return this.m_Guid; }
+            set { this.m_Guid = value; }
         }
 
         #endregion
@@ -519,14 +519,14 @@ namespace PelbeRex.Core
             // concurrent adds and removes are not lost.
             add 
             {
-                EventHandler<LibraryEventArgs> current = this.VAFfsLfknL;
+                EventHandler<LibraryEventArgs> current = this.m_Saving;
                 EventHandler<LibraryEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<LibraryEventArgs> updated = (EventHandler<LibraryEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.VAFfsLfknL, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_Saving, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -534,14 +534,14 @@ namespace PelbeRex.Core
             // that is not attached leaves the list unchanged.
             remove
             { 
-                EventHandler<LibraryEventArgs> current = this.VAFfsLfknL;
+                EventHandler<LibraryEventArgs> current = this.m_Saving;
                 EventHandler<LibraryEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<LibraryEventArgs> updated = (EventHandler<LibraryEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.VAFfsLfknL, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_Saving, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -556,28 +556,28 @@ namespace PelbeRex.Core
             // between the read and the exchange.
             add
             {
-                EventHandler<LibraryEventArgs> current = this.PJZfZfnIcX;
+                EventHandler<LibraryEventArgs> current = this.m_Saved;
                 EventHandler<LibraryEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<LibraryEventArgs> updated = (EventHandler<LibraryEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.PJZfZfnIcX, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_Saved, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove with the same retry rule.
             remove
             {
-                EventHandler<LibraryEventArgs> current = this.PJZfZfnIcX;
+                EventHandler<LibraryEventArgs> current = this.m_Saved;
                 EventHandler<LibraryEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<LibraryEventArgs> updated = (EventHandler<LibraryEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.PJZfZfnIcX, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_Saved, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -591,28 +591,28 @@ namespace PelbeRex.Core
             // Lock-free add using the compare-and-swap retry loop.
             add
             {
-                EventHandler<FolderEventArgs> current = this.hVFfbsXmSf;
+                EventHandler<FolderEventArgs> current = this.m_FolderCreated;
                 EventHandler<FolderEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<FolderEventArgs> updated = (EventHandler<FolderEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.hVFfbsXmSf, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_FolderCreated, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove using the compare-and-swap retry loop.
             remove 
             {
-                EventHandler<FolderEventArgs> current = this.hVFfbsXmSf;
+                EventHandler<FolderEventArgs> current = this.m_FolderCreated;
                 EventHandler<FolderEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<FolderEventArgs> updated = (EventHandler<FolderEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.hVFfbsXmSf, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_FolderCreated, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -626,28 +626,28 @@ namespace PelbeRex.Core
             // Lock-free add. The loop retries while another thread changes the handler list.
             add
             {
-                EventHandler<FolderEventArgs> current = this.pmLfNJOl7p;
+                EventHandler<FolderEventArgs> current = this.m_DeletingFolder;
                 EventHandler<FolderEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<FolderEventArgs> updated = (EventHandler<FolderEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.pmLfNJOl7p, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_DeletingFolder, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove. The loop retries while another thread changes the handler list.
             remove 
             {
-                EventHandler<FolderEventArgs> current = this.pmLfNJOl7p;
+                EventHandler<FolderEventArgs> current = this.m_DeletingFolder;
                 EventHandler<FolderEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<FolderEventArgs> updated = (EventHandler<FolderEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.pmLfNJOl7p, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_DeletingFolder, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -661,28 +661,28 @@ namespace PelbeRex.Core
             // Lock-free add using a compare-and-swap retry.
             add
             {
-                EventHandler<FolderEventArgs> current = this.dtVfPvGI5U;
+                EventHandler<FolderEventArgs> current = this.m_FolderDeleted;
                 EventHandler<FolderEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<FolderEventArgs> updated = (EventHandler<FolderEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.dtVfPvGI5U, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_FolderDeleted, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove using a compare-and-swap retry.
             remove
             {
-                EventHandler<FolderEventArgs> current = this.dtVfPvGI5U;
+                EventHandler<FolderEventArgs> current = this.m_FolderDeleted;
                 EventHandler<FolderEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<FolderEventArgs> updated = (EventHandler<FolderEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.dtVfPvGI5U, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_FolderDeleted, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -696,28 +696,28 @@ namespace PelbeRex.Core
             // Lock-free add. It retries until the exchange sees the value it read.
             add 
             {
-                EventHandler<ProjectEventArgs> current = this.XZmflhpOL1;
+                EventHandler<ProjectEventArgs> current = this.m_ProjectCreated;
                 EventHandler<ProjectEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ProjectEventArgs> updated = (EventHandler<ProjectEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.XZmflhpOL1, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_ProjectCreated, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove. It retries until the exchange sees the value it read.
             remove
             {
-                EventHandler<ProjectEventArgs> current = this.XZmflhpOL1;
+                EventHandler<ProjectEventArgs> current = this.m_ProjectCreated;
                 EventHandler<ProjectEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ProjectEventArgs> updated = (EventHandler<ProjectEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.XZmflhpOL1, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_ProjectCreated, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -730,27 +730,27 @@ namespace PelbeRex.Core
         {
             // Lock-free add using the same compare-and-swap loop as the other events.
             add {
-                EventHandler<ProjectEventArgs> current = this.lKZfeyQcEw;
+                EventHandler<ProjectEventArgs> current = this.m_DeletingProject;
                 EventHandler<ProjectEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ProjectEventArgs> updated = (EventHandler<ProjectEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.lKZfeyQcEw, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_DeletingProject, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove using the same compare-and-swap loop.
             remove {
-                EventHandler<ProjectEventArgs> current = this.lKZfeyQcEw;
+                EventHandler<ProjectEventArgs> current = this.m_DeletingProject;
                 EventHandler<ProjectEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ProjectEventArgs> updated = (EventHandler<ProjectEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.lKZfeyQcEw, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_DeletingProject, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -763,27 +763,27 @@ namespace PelbeRex.Core
         {
             // Lock-free add. The loop retries on concurrent change.
             add {
-                EventHandler<ProjectEventArgs> current = this.lSZfhMd9dh;
+                EventHandler<ProjectEventArgs> current = this.m_ProjectDeleted;
                 EventHandler<ProjectEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ProjectEventArgs> updated = (EventHandler<ProjectEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.lSZfhMd9dh, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_ProjectDeleted, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove. The loop retries on concurrent change.
             remove {
-                EventHandler<ProjectEventArgs> current = this.lSZfhMd9dh;
+                EventHandler<ProjectEventArgs> current = this.m_ProjectDeleted;
                 EventHandler<ProjectEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ProjectEventArgs> updated = (EventHandler<ProjectEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.lSZfhMd9dh, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_ProjectDeleted, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -797,28 +797,28 @@ namespace PelbeRex.Core
             // Lock-free add using a compare-and-swap retry.
             add 
             {
-                EventHandler<ScenarioEventArgs> current = this.Qx8fTYfl97;
+                EventHandler<ScenarioEventArgs> current = this.m_ScenarioCreated;
                 EventHandler<ScenarioEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ScenarioEventArgs> updated = (EventHandler<ScenarioEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.Qx8fTYfl97, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_ScenarioCreated, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove using a compare-and-swap retry.
             remove
             {
-                EventHandler<ScenarioEventArgs> current = this.Qx8fTYfl97;
+                EventHandler<ScenarioEventArgs> current = this.m_ScenarioCreated;
                 EventHandler<ScenarioEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ScenarioEventArgs> updated = (EventHandler<ScenarioEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.Qx8fTYfl97, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_ScenarioCreated, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -831,27 +831,27 @@ namespace PelbeRex.Core
         {
             // Lock-free add. The loop retries while the handler list changes under it.
             add {
-                EventHandler<ScenarioEventArgs> current = this.RVffdUOmXb;
+                EventHandler<ScenarioEventArgs> current = this.m_DeletingScenario;
                 EventHandler<ScenarioEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ScenarioEventArgs> updated = (EventHandler<ScenarioEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.RVffdUOmXb, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_DeletingScenario, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove. The loop retries while the handler list changes under it.
             remove {
-                EventHandler<ScenarioEventArgs> current = this.RVffdUOmXb;
+                EventHandler<ScenarioEventArgs> current = this.m_DeletingScenario;
                 EventHandler<ScenarioEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ScenarioEventArgs> updated = (EventHandler<ScenarioEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.RVffdUOmXb, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_DeletingScenario, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -864,27 +864,27 @@ namespace PelbeRex.Core
         {
             // Lock-free add using a compare-and-swap retry.
             add {
-                EventHandler<ScenarioEventArgs> current = this.Xdff1weaqs;
+                EventHandler<ScenarioEventArgs> current = this.m_ScenarioDeleted;
                 EventHandler<ScenarioEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ScenarioEventArgs> updated = (EventHandler<ScenarioEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.Xdff1weaqs, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_ScenarioDeleted, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove using a compare-and-swap retry.
             remove {
-                EventHandler<ScenarioEventArgs> current = this.Xdff1weaqs;
+                EventHandler<ScenarioEventArgs> current = this.m_ScenarioDeleted;
                 EventHandler<ScenarioEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<ScenarioEventArgs> updated = (EventHandler<ScenarioEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.Xdff1weaqs, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_ScenarioDeleted, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -898,28 +898,28 @@ namespace PelbeRex.Core
             // Lock-free add using a compare-and-swap retry.
             add
             {
-                EventHandler<LibraryEventArgs> current = this.j1MfpdHo9y;
+                EventHandler<LibraryEventArgs> current = this.m_MultiprocessingOptionsChanged;
                 EventHandler<LibraryEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<LibraryEventArgs> updated = (EventHandler<LibraryEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.j1MfpdHo9y, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_MultiprocessingOptionsChanged, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove using a compare-and-swap retry.
             remove
             {
-                EventHandler<LibraryEventArgs> current = this.j1MfpdHo9y;
+                EventHandler<LibraryEventArgs> current = this.m_MultiprocessingOptionsChanged;
                 EventHandler<LibraryEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<LibraryEventArgs> updated = (EventHandler<LibraryEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.j1MfpdHo9y, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_MultiprocessingOptionsChanged, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -933,27 +933,27 @@ namespace PelbeRex.Core
         {
             add
             {
-                EventHandler<PropertyChangeEventArgs> current = this.ohMfyKfAWC;
+                EventHandler<PropertyChangeEventArgs> current = this.m_PropertyChanged;
                 EventHandler<PropertyChangeEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<PropertyChangeEventArgs> updated = (EventHandler<PropertyChangeEventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.ohMfyKfAWC, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_PropertyChanged, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             remove
             {
-                EventHandler<PropertyChangeEventArgs> current = this.ohMfyKfAWC;
+                EventHandler<PropertyChangeEventArgs> current = this.m_PropertyChanged;
                 EventHandler<PropertyChangeEventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<PropertyChangeEventArgs> updated = (EventHandler<PropertyChangeEventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.ohMfyKfAWC, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_PropertyChanged, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -967,28 +967,28 @@ namespace PelbeRex.Core
             // Lock-free add using a compare-and-swap retry.
             add
             {
-                EventHandler<EventArgs> current = this.BSofV0Wj7R;
+                EventHandler<EventArgs> current = this.m_RowLimitSettingChanged;
                 EventHandler<EventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<EventArgs> updated = (EventHandler<EventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.BSofV0Wj7R, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_RowLimitSettingChanged, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove using a compare-and-swap retry.
             remove
             {
-                EventHandler<EventArgs> current = this.BSofV0Wj7R;
+                EventHandler<EventArgs> current = this.m_RowLimitSettingChanged;
                 EventHandler<EventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<EventArgs> updated = (EventHandler<EventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.BSofV0Wj7R, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_RowLimitSettingChanged, updated, original);
                 }
                 while ((object)current != (object)original);
             }
@@ -1002,28 +1002,28 @@ namespace PelbeRex.Core
             // Lock-free add using a compare-and-swap retry.
             add 
             {
-                EventHandler<EventArgs> current = this.cGHfM0JYFb;
+                EventHandler<EventArgs> current = this.m_DataLocalizedChanged;
                 EventHandler<EventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<EventArgs> updated = (EventHandler<EventArgs>)Delegate.Combine(original, value);
-                    current = Interlocked.CompareExchange(ref this.cGHfM0JYFb, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_DataLocalizedChanged, updated, original);
                 }
                 while ((object)current != (object)original);
             }
             // Lock-free remove using a compare-and-swap retry.
             remove 
             {
-                EventHandler<EventArgs> current = this.cGHfM0JYFb;
+                EventHandler<EventArgs> current = this.m_DataLocalizedChanged;
                 EventHandler<EventArgs> original;
 
                 do
                 {
                     original = current;
                     EventHandler<EventArgs> updated = (EventHandler<EventArgs>)Delegate.Remove(original, value);
-                    current = Interlocked.CompareExchange(ref this.cGHfM0JYFb, updated, original);
+                    current = Interlocked.CompareExchange(ref this.m_DataLocalizedChanged, updated, original);
                 }
                 while ((object)current != (object)original);
             }

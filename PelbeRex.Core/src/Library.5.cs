@@ -22,7 +22,7 @@ namespace PelbeRex.Core
         internal Library(DataStoreConnection connection, Session session)
         {
             this.Connection = connection;
-            uYpfwyMWbh = session;
+            m_Session = session;
 
             // Any add or remove in these collections becomes an unsaved change through
             // PropertyCollectionChanged.
@@ -62,8 +62,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal event EventHandler<PublishDataSheetEventArgs> PublishDataSheetsChanged
         {
-            add { pdGf9RYFLm += value; }
-            remove { pdGf9RYFLm -= value; }
+            add { m_PublishDataSheetsChanged += value; }
+            remove { m_PublishDataSheetsChanged -= value; }
         }
 
         /// <summary>
@@ -71,8 +71,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal event EventHandler<DataSheetEventArgs> PipelineDataChanged
         {
-            add { RDQfjHmn2k += value; }
-            remove { RDQfjHmn2k -= value; }
+            add { m_PipelineDataChanged += value; }
+            remove { m_PipelineDataChanged -= value; }
         }
 
         /// <summary>
@@ -80,8 +80,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal event EventHandler<EventArgs> EnableCondaChanged
         {
-            add { Xq5fYOcNCE += value; }
-            remove { Xq5fYOcNCE -= value; }
+            add { m_EnableCondaChanged += value; }
+            remove { m_EnableCondaChanged -= value; }
         }
 
         /// <summary>
@@ -89,8 +89,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal event EventHandler<EventArgs> PackageAdded
         {
-            add { wdTfJXrAsD += value; }
-            remove { wdTfJXrAsD -= value; }
+            add { m_PackageAdded += value; }
+            remove { m_PackageAdded -= value; }
         }
 
         /// <summary>
@@ -98,8 +98,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal event EventHandler<EventArgs> PackageRemoved
         {
-            add { Ob0fxiLgy3 += value; }
-            remove { Ob0fxiLgy3 -= value; }
+            add { m_PackageRemoved += value; }
+            remove { m_PackageRemoved -= value; }
         }
 
         /// <summary>
@@ -107,8 +107,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal event EventHandler<ProjectEventArgs> ActiveProjectSet
         {
-            add { kiQfUrZdQa += value; }
-            remove { kiQfUrZdQa -= value; }
+            add { m_ActiveProjectSet += value; }
+            remove { m_ActiveProjectSet -= value; }
         }
 
         /// <summary>
@@ -116,8 +116,8 @@ namespace PelbeRex.Core
         /// </summary>
         internal event EventHandler<LibraryEventArgs> LibraryCompacted
         {
-            add { cPNfG4q6O3 += value; }
-            remove { cPNfG4q6O3 -= value; }
+            add { m_LibraryCompacted += value; }
+            remove { m_LibraryCompacted -= value; }
         }
 
         public string Name
@@ -146,52 +146,52 @@ namespace PelbeRex.Core
         {
             get
             {
-                return XOwf2QCEqA;
+                return m_Owner;
             }
             internal set
             {
-                XOwf2QCEqA = value;
+                m_Owner = value;
                 this.PublishChildPropertyChange("Owner");
             }
         }
 
         internal void SetOwner(string value)
         {
-            XOwf2QCEqA = value;
+            m_Owner = value;
         }
 
         public string Description
         {
             get
             {
-                return PuifmmYy9M;
+                return m_Description;
             }
             internal set
             {
-                PuifmmYy9M = value;
+                m_Description = value;
                 this.PublishChildPropertyChange("Description");
             }
         }
 
         internal void SetDescription(string value)
         {
-            PuifmmYy9M = value;
+            m_Description = value;
         }
 
         public bool IsReadOnly
         {
             get
             {
-                return Y65fW8qZTS;
+                return m_IsReadOnly;
             }
 
             // Every assignment records a change and notifies listeners, even when the value does
             // not change. SetIsReadOnly(bool) sets the flag without either.
             internal set
             {
-                Y65fW8qZTS = value;
+                m_IsReadOnly = value;
                 this.Changes.Add(new ReadOnlyChangeRecord(this, "Read Only"));
-                ohMfyKfAWC?.Invoke(this, new PropertyChangeEventArgs("ReadOnly"));
+                m_PropertyChanged?.Invoke(this, new PropertyChangeEventArgs("ReadOnly"));
             }
         }
 
@@ -204,12 +204,12 @@ namespace PelbeRex.Core
             // null.
             get
             {
-                if (f7kfRsjdtR == null)
+                if (m_Changes == null)
                 {
-                    f7kfRsjdtR = new ChangeRecordCollection();
+                    m_Changes = new ChangeRecordCollection();
                 }
 
-                return f7kfRsjdtR;
+                return m_Changes;
             }
         }
 
@@ -220,12 +220,12 @@ namespace PelbeRex.Core
         {
             get
             {
-                if (c7vfA1HMdP == null)
+                if (m_Tags == null)
                 {
-                    c7vfA1HMdP = new TagCollection();
+                    m_Tags = new TagCollection();
                 }
 
-                return c7vfA1HMdP;
+                return m_Tags;
             }
         }
 
@@ -233,17 +233,17 @@ namespace PelbeRex.Core
         {
             get
             {
-                return IjcfuT9DSN;
+                return m_IsDisposed;
             }
             set
             {
-                IjcfuT9DSN = value;
+                m_IsDisposed = value;
             }
         }
 
         internal void SetIsReadOnly(bool value)
         {
-            Y65fW8qZTS = value;
+            m_IsReadOnly = value;
         }
 
         private void Dispose(bool disposing)
@@ -265,11 +265,11 @@ namespace PelbeRex.Core
             }
         }
 
-        private readonly FolderCollection wrGfkaOtyW = new FolderCollection();
-        private readonly ProjectCollection JnifHl65fF = new ProjectCollection();
-        private readonly ScenarioCollection UIuf5OrnpL = new ScenarioCollection();
-        private readonly DataFeedCollection emhfKTf2uo = new DataFeedCollection();
-        private readonly PackageCollectionKeyed Sr4fXJbEVx = new PackageCollectionKeyed();
+        private readonly FolderCollection m_Folders = new FolderCollection();
+        private readonly ProjectCollection m_Projects = new ProjectCollection();
+        private readonly ScenarioCollection m_Scenarios = new ScenarioCollection();
+        private readonly DataFeedCollection m_DataFeeds = new DataFeedCollection();
+        private readonly PackageCollectionKeyed m_Packages = new PackageCollectionKeyed();
 
         // Methods
         //---------------------------------------------------------------------
@@ -451,32 +451,32 @@ namespace PelbeRex.Core
 
             // The event is raised only after IsActive and ActiveProject are both updated, so
             // handlers see the new state.
-            kiQfUrZdQa?.Invoke(this, new ProjectEventArgs(project, null));
+            m_ActiveProjectSet?.Invoke(this, new ProjectEventArgs(project, null));
         }
 
         internal void RaiseMPOptionsChanged()
         {
-            j1MfpdHo9y?.Invoke(this, new LibraryEventArgs(this, null));
+            m_MultiprocessingOptionsChanged?.Invoke(this, new LibraryEventArgs(this, null));
         }
 
         internal void RaiseRowLimitSettingChanged()
         {
-            BSofV0Wj7R?.Invoke(this, new EventArgs());
+            m_RowLimitSettingChanged?.Invoke(this, new EventArgs());
         }
 
         internal void RaiseDataLocalizedChanged()
         {
-            cGHfM0JYFb?.Invoke(this, new EventArgs());
+            m_DataLocalizedChanged?.Invoke(this, new EventArgs());
         }
 
         internal void RaisePipelineDataChanged(DataSheet dataSheet)
         {
-            RDQfjHmn2k?.Invoke(this, new DataSheetEventArgs(dataSheet));
+            m_PipelineDataChanged?.Invoke(this, new DataSheetEventArgs(dataSheet));
         }
 
         internal void RaiseEnableCondaChanged()
         {
-            Xq5fYOcNCE?.Invoke(this, new EventArgs());
+            m_EnableCondaChanged?.Invoke(this, new EventArgs());
         }
 
         /// <summary>
@@ -713,8 +713,8 @@ namespace PelbeRex.Core
         {
             this.Changes.Add(new ChangeRecord(this, "Property Changed"));
 
-            if (ohMfyKfAWC != null)
-                ohMfyKfAWC(this, new PropertyChangeEventArgs(propertyName));
+            if (m_PropertyChanged != null)
+                m_PropertyChanged(this, new PropertyChangeEventArgs(propertyName));
         }
 
         private static void CreatePelbeRexTable(DataStore store)

@@ -110,7 +110,7 @@ namespace PelbeRex.Core
                 //add singular pkg ref as an assembly resolve event handler so we don't hit the assembly resolve event repeatedly
                 //for all packages in the .net appdomain due to the update provider implementations having lots of references to other
                 //external libraries in addition to the update provider and related dlls.
-                EnyfiSwbW6 = pkgRef;
+                m_UpdateProviderPackageReference = pkgRef;
                 // The handler is added just before the work and removed in finally. This way a
                 // failing update never leaves a stale resolver or package reference attached to
                 // the AppDomain.
@@ -121,7 +121,7 @@ namespace PelbeRex.Core
             {
                 //make sure to remove assembly resolve handler
                 AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
-                EnyfiSwbW6 = null;
+                m_UpdateProviderPackageReference = null;
             }
         }
 
@@ -532,7 +532,7 @@ namespace PelbeRex.Core
             }
 
             PackageManager pkgMgr = new PackageManager();
-            return Assembly.LoadFrom(Path.Combine(pkgMgr.GetInstalledPackagePath(EnyfiSwbW6.Name, EnyfiSwbW6.Version), target + ".dll"));
+            return Assembly.LoadFrom(Path.Combine(pkgMgr.GetInstalledPackagePath(m_UpdateProviderPackageReference.Name, m_UpdateProviderPackageReference.Version), target + ".dll"));
         }
 
         private Project GetFirstProject()

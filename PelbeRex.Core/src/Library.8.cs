@@ -18,33 +18,33 @@ namespace PelbeRex.Core
         private static readonly string UpcfIXHXru = "UpcfIXHXru";
         private static readonly string aM2f6AblrL = "aM2f6AblrL";
 
-        private EventHandler<LibraryEventArgs> VAFfsLfknL;
-        private EventHandler<LibraryEventArgs> PJZfZfnIcX;
-        private EventHandler<FolderEventArgs> hVFfbsXmSf;
-        private EventHandler<FolderEventArgs> pmLfNJOl7p;
-        private EventHandler<FolderEventArgs> dtVfPvGI5U;
-        private EventHandler<ProjectEventArgs> XZmflhpOL1;
-        private EventHandler<ProjectEventArgs> lKZfeyQcEw;
-        private EventHandler<ProjectEventArgs> lSZfhMd9dh;
-        private EventHandler<ScenarioEventArgs> Qx8fTYfl97;
-        private EventHandler<ScenarioEventArgs> RVffdUOmXb;
-        private EventHandler<ScenarioEventArgs> Xdff1weaqs;
-        private EventHandler<LibraryEventArgs> j1MfpdHo9y;
-        private EventHandler<PropertyChangeEventArgs> ohMfyKfAWC;
-        private EventHandler<EventArgs> BSofV0Wj7R;
-        private EventHandler<EventArgs> cGHfM0JYFb;
-        private EventHandler<PublishDataSheetEventArgs> pdGf9RYFLm;
-        private EventHandler<DataSheetEventArgs> RDQfjHmn2k;
-        private EventHandler<EventArgs> Xq5fYOcNCE;
-        private EventHandler<EventArgs> wdTfJXrAsD;
-        private EventHandler<EventArgs> Ob0fxiLgy3;
-        private EventHandler<ProjectEventArgs> kiQfUrZdQa;
-        private EventHandler<LibraryEventArgs> cPNfG4q6O3;
+        private EventHandler<LibraryEventArgs> m_Saving;
+        private EventHandler<LibraryEventArgs> m_Saved;
+        private EventHandler<FolderEventArgs> m_FolderCreated;
+        private EventHandler<FolderEventArgs> m_DeletingFolder;
+        private EventHandler<FolderEventArgs> m_FolderDeleted;
+        private EventHandler<ProjectEventArgs> m_ProjectCreated;
+        private EventHandler<ProjectEventArgs> m_DeletingProject;
+        private EventHandler<ProjectEventArgs> m_ProjectDeleted;
+        private EventHandler<ScenarioEventArgs> m_ScenarioCreated;
+        private EventHandler<ScenarioEventArgs> m_DeletingScenario;
+        private EventHandler<ScenarioEventArgs> m_ScenarioDeleted;
+        private EventHandler<LibraryEventArgs> m_MultiprocessingOptionsChanged;
+        private EventHandler<PropertyChangeEventArgs> m_PropertyChanged;
+        private EventHandler<EventArgs> m_RowLimitSettingChanged;
+        private EventHandler<EventArgs> m_DataLocalizedChanged;
+        private EventHandler<PublishDataSheetEventArgs> m_PublishDataSheetsChanged;
+        private EventHandler<DataSheetEventArgs> m_PipelineDataChanged;
+        private EventHandler<EventArgs> m_EnableCondaChanged;
+        private EventHandler<EventArgs> m_PackageAdded;
+        private EventHandler<EventArgs> m_PackageRemoved;
+        private EventHandler<ProjectEventArgs> m_ActiveProjectSet;
+        private EventHandler<LibraryEventArgs> m_LibraryCompacted;
 
-        private bool a5XfOVkjKc;
-        private bool nbSfgXvHXS;
-        private double qxpfQUXSkX;
-        private string bStfoIDl8j;
+        private bool m_IsSimpleMode;
+        private bool m_IsPartialLibrary;
+        private double m_CoreSchemaVersion;
+        private string m_Guid;
 
         #endregion
 

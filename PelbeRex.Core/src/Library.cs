@@ -16,27 +16,27 @@ namespace PelbeRex.Core
     {
         private DataSheet m_publishDataSheet;
         private DataView m_publishDataView;
-        private readonly Session uYpfwyMWbh;
-        private DataStoreConnection gvBf8nTh17;
-        private Project AoTf38xXgu;
-        private DateTime wTFfE6XqPZ;
-        private bool IjcfuT9DSN;
+        private readonly Session m_Session;
+        private DataStoreConnection m_Connection;
+        private Project m_ActiveProject;
+        private DateTime m_LastModified;
+        private bool m_IsDisposed;
         private bool m_isDirty;
-        private LibraryStatus mfef7yVd6A;
+        private LibraryStatus m_Status;
         private string m_completedOperation;
         private double m_progress;
-        private string zw4fvOj44l;
+        private string m_StatusMessage;
         private string m_Name;
-        private string PuifmmYy9M;
-        private string XOwf2QCEqA;
-        private bool Y65fW8qZTS;
+        private string m_Description;
+        private string m_Owner;
+        private bool m_IsReadOnly;
         private bool m_isClosing;
-        private ChangeRecordCollection f7kfRsjdtR;
-        private TagCollection c7vfA1HMdP;
+        private ChangeRecordCollection m_Changes;
+        private TagCollection m_Tags;
 
         #region Private Constants
 
-        private static PackageReference EnyfiSwbW6 = null;
+        private static PackageReference m_UpdateProviderPackageReference = null;
 
         #endregion
 
@@ -620,9 +620,9 @@ namespace PelbeRex.Core
                 m_publishDataSheet.Changes.Add(new ChangeRecord(this, "Edited Publish Datasheets"));
             }
 
-            if (this.pdGf9RYFLm != null)
+            if (this.m_PublishDataSheetsChanged != null)
             {
-                this.pdGf9RYFLm(this, new PublishDataSheetEventArgs(store));
+                this.m_PublishDataSheetsChanged(this, new PublishDataSheetEventArgs(store));
             }
         }
 
@@ -1288,9 +1288,9 @@ namespace PelbeRex.Core
                 store.Compact();
             }
 
-            if (this.cPNfG4q6O3 != null)
+            if (this.m_LibraryCompacted != null)
             {
-                this.cPNfG4q6O3(this, new LibraryEventArgs(library, null));
+                this.m_LibraryCompacted(this, new LibraryEventArgs(library, null));
             }
         }
 
