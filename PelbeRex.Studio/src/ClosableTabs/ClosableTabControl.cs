@@ -61,12 +61,12 @@ namespace ClosableTabs
                 ControlStyles.AllPaintingInWmPaint |
                 ControlStyles.OptimizedDoubleBuffer, true);
 
-            selectedForeBrush = new SolidBrush(ThemeColors2.MNGr06gCw3);
-            unselectedForeBrush = new SolidBrush(ThemeColors2.oTDr81CJUn);
-            highlightedBackBrush = new SolidBrush(ThemeColors2.mCyrd1sksl);
-            unselectedBackBrush = new SolidBrush(ThemeColors2.loxrY1IXTX);
-            selectedBackBrush = new SolidBrush(ThemeColors2.mCyrd1sksl);
-            backgroundBrush = new SolidBrush(ThemeColors2.ERtrAWTrgj);
+            selectedForeBrush = new SolidBrush(ThemeColors2.ActiveText);
+            unselectedForeBrush = new SolidBrush(ThemeColors2.InactiveText);
+            highlightedBackBrush = new SolidBrush(ThemeColors2.SelectedTabBackground);
+            unselectedBackBrush = new SolidBrush(ThemeColors2.UnselectedTabBackground);
+            selectedBackBrush = new SolidBrush(ThemeColors2.SelectedTabBackground);
+            backgroundBrush = new SolidBrush(ThemeColors2.WindowBackground);
             borderPen = new Pen(CoreFormsConstants.COLOR_CONTAINER_BORDER);
 
             textFormat = new StringFormat()
@@ -78,7 +78,7 @@ namespace ClosableTabs
             };
 
             ShowToolTips = true;
-            BackColor = ThemeColors2.ERtrAWTrgj;
+            BackColor = ThemeColors2.WindowBackground;
             Dock = DockStyle.Fill;
 
             CreateContextMenu();
@@ -121,7 +121,7 @@ namespace ClosableTabs
             {
                 // Every page is cast to ViewTabPage, so adding any other TabPage type makes these
                 // loops throw. The match's first child control is taken as its view.
-                if (LibraryFileFactory.Em3rBENYae(t.Tag, tag)) { return (PelbeRexView)(t.Controls[0]); }
+                if (LibraryFileFactory.AreTagsEqual(t.Tag, tag)) { return (PelbeRexView)(t.Controls[0]); }
             }
 
             return null;
@@ -131,7 +131,7 @@ namespace ClosableTabs
         {
             foreach (ViewTabPage t in TabPages)
             {
-                if (LibraryFileFactory.Em3rBENYae(t.Tag, tag))
+                if (LibraryFileFactory.AreTagsEqual(t.Tag, tag))
                 {
                     SelectedTab = t;
                     Focus();
@@ -163,7 +163,7 @@ namespace ClosableTabs
             {
                 TabPage tab = TabPages[i];
 
-                if (LibraryFileFactory.Em3rBENYae(tab.Tag, tag))
+                if (LibraryFileFactory.AreTagsEqual(tab.Tag, tag))
                 {
                     newSelectedTab = GetNextSelectedTab(i);
                     tab.Dispose();
@@ -202,7 +202,7 @@ namespace ClosableTabs
         {
             foreach (ViewTabPage t in TabPages)
             {
-                if (LibraryFileFactory.Em3rBENYae(t.Tag, tag))
+                if (LibraryFileFactory.AreTagsEqual(t.Tag, tag))
                 {
                     t.SetTitle(text);
                     break;
@@ -225,8 +225,8 @@ namespace ClosableTabs
             IntPtr hFont = Font.ToHfont();
             // A non-zero lParam asks the control to redraw with the new font. The native font
             // handle is not freed here.
-            NativeMethods2.VpRECjHIqm(Handle, WM_SETFONT, hFont, new IntPtr(-1));
-            NativeMethods2.VpRECjHIqm(Handle, WM_FONTCHANGE, IntPtr.Zero, IntPtr.Zero);
+            NativeMethods2.SendMessage(Handle, WM_SETFONT, hFont, new IntPtr(-1));
+            NativeMethods2.SendMessage(Handle, WM_FONTCHANGE, IntPtr.Zero, IntPtr.Zero);
             // Reapplies styles so the native control recomputes tab sizes for the new font.
             UpdateStyles();
         }
@@ -242,8 +242,8 @@ namespace ClosableTabs
         {
             base.OnMouseMove(e);
 
-            NativeMethods2.YPcXogsKomBstocmNBS hitTest = new NativeMethods2.YPcXogsKomBstocmNBS(e.X, e.Y);
-            int hit = NativeMethods2.cY9EFaeTuZ(Handle, TCM_HITTEST, IntPtr.Zero, ref hitTest);
+            NativeMethods2.TCHITTESTINFO hitTest = new NativeMethods2.TCHITTESTINFO(e.X, e.Y);
+            int hit = NativeMethods2.SendHitTestMessage(Handle, TCM_HITTEST, IntPtr.Zero, ref hitTest);
 
             if (hit != hotTabIndex)
             {
@@ -332,7 +332,7 @@ namespace ClosableTabs
                 // Fixed 37-pixel tab height with extra horizontal padding; the font size does not
                 // change it.
                 int tabHeight = 37;
-                m.LParam = NativeMethods2.ePDET5p6hg(tabHeight, Padding.Y + 5);
+                m.LParam = NativeMethods2.MakeLParam(tabHeight, Padding.Y + 5);
             }
 
             else if (m.Msg == 0x1328)
@@ -340,18 +340,18 @@ namespace ClosableTabs
                 // Adjusts the display rectangle the native control reports, so the pages fill the
                 // edges around the custom-drawn strip.
                 NativeMethods2.NativeRect r = (NativeMethods2.NativeRect)m.GetLParam(typeof(NativeMethods2.NativeRect));
-                r.jxPJsWrdeu -= 4;
-                r.fYWJOyiprT += 4;
-                r.vqVJf5MsrV -= 2;
-                r.OdUJWbuVu4 += 4;
+                r.Left -= 4;
+                r.Right += 4;
+                r.Top -= 2;
+                r.Bottom += 4;
                 Marshal.StructureToPtr(r, m.LParam, true);
             }
 
             else if (m.Msg == 0x0201)
             {
                 Point mousePos = PointToClient(Cursor.Position);
-                NativeMethods2.YPcXogsKomBstocmNBS hitTest = new NativeMethods2.YPcXogsKomBstocmNBS(mousePos.X, mousePos.Y);
-                clickedTabIndex = NativeMethods2.cY9EFaeTuZ(Handle, TCM_HITTEST, IntPtr.Zero, ref hitTest);
+                NativeMethods2.TCHITTESTINFO hitTest = new NativeMethods2.TCHITTESTINFO(mousePos.X, mousePos.Y);
+                clickedTabIndex = NativeMethods2.SendHitTestMessage(Handle, TCM_HITTEST, IntPtr.Zero, ref hitTest);
 
                 if (-1 != clickedTabIndex)
                 {
@@ -373,9 +373,9 @@ namespace ClosableTabs
             else if (m.Msg == 0x0204)
             {
                 Point mousePos = PointToClient(Cursor.Position);
-                NativeMethods2.YPcXogsKomBstocmNBS hitTest = new NativeMethods2.YPcXogsKomBstocmNBS(mousePos.X, mousePos.Y);
+                NativeMethods2.TCHITTESTINFO hitTest = new NativeMethods2.TCHITTESTINFO(mousePos.X, mousePos.Y);
 
-                clickedTabIndex = NativeMethods2.cY9EFaeTuZ(Handle, TCM_HITTEST, IntPtr.Zero, ref hitTest);
+                clickedTabIndex = NativeMethods2.SendHitTestMessage(Handle, TCM_HITTEST, IntPtr.Zero, ref hitTest);
 
                 if (-1 != clickedTabIndex)
                 {

@@ -9,8 +9,8 @@ namespace ColorTables
     /// </summary>
     class ThemedToolStripColorTable : PelbeRexToolStripColorTable
     {
-        public override Color ToolStripGradientBegin { get { return ThemeColors2.klNrrwLx6i; } }
-        public override Color ToolStripGradientMiddle { get { return ThemeColors2.klNrrwLx6i; } }
-        public override Color ToolStripGradientEnd { get { return ThemeColors2.klNrrwLx6i; } }
+        public override Color ToolStripGradientBegin { get { return ThemeColors2.ToolStripBackground; } }
+        public override Color ToolStripGradientMiddle { get { return ThemeColors2.ToolStripBackground; } }
+        public override Color ToolStripGradientEnd { get { return ThemeColors2.ToolStripBackground; } }
     }
 }

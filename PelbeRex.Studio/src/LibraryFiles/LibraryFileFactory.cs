@@ -24,7 +24,7 @@ namespace LibraryFiles
         /// Returns the library file named on the command line, or null when none was given. Options
         /// (such as the analytics session id passed to a new instance) start with "--".
         /// </summary>
-        internal static string aYhr3xfTyG()
+        internal static string GetStartupFileName()
         {
             string[] args = Environment.GetCommandLineArgs();
 
@@ -42,7 +42,7 @@ namespace LibraryFiles
         /// <summary>
         /// True when two view tags stand for the same library object.
         /// </summary>
-        internal static bool Em3rBENYae(object tag1, object tag2)
+        internal static bool AreTagsEqual(object tag1, object tag2)
         {
             return object.Equals(tag1, tag2);
         }
@@ -51,7 +51,7 @@ namespace LibraryFiles
         /// The main window title while a library is open; it names the library file, so that
         /// other instances can find the window that holds it.
         /// </summary>
-        internal static string MJYrING9oc(string fileName)
+        internal static string GetWindowTitle(string fileName)
         {
             return Path.GetFullPath(fileName);
         }
@@ -60,9 +60,9 @@ namespace LibraryFiles
         /// Returns the main window of another Studio instance that has the library open, or
         /// IntPtr.Zero.
         /// </summary>
-        internal static IntPtr qjJrQSOjW6(string fileName)
+        internal static IntPtr FindLibraryWindow(string fileName)
         {
-            string title = MJYrING9oc(fileName);
+            string title = GetWindowTitle(fileName);
             Process current = Process.GetCurrentProcess();
 
             foreach (Process p in Process.GetProcessesByName(current.ProcessName))
@@ -87,7 +87,7 @@ namespace LibraryFiles
         /// <summary>
         /// Brings another instance's main window to the front.
         /// </summary>
-        internal static void qaOrK3ccTt(IntPtr windowHandle)
+        internal static void ActivateWindow(IntPtr windowHandle)
         {
             NativeMethods2.ShowWindow(windowHandle, SW_RESTORE);
             NativeMethods2.SetForegroundWindow(windowHandle);
@@ -96,7 +96,7 @@ namespace LibraryFiles
         /// <summary>
         /// False, after telling the user, when a library cannot be written to this file name.
         /// </summary>
-        internal static bool URtr2bmu38(string fileName)
+        internal static bool ValidateLibraryFileName(string fileName)
         {
             if (string.IsNullOrWhiteSpace(Path.GetFileNameWithoutExtension(fileName)))
             {
@@ -118,7 +118,7 @@ namespace LibraryFiles
         /// The save data for a library file name. When a library already stands there the user
         /// confirms its deletion and picks which of its folders go with it; null if declined.
         /// </summary>
-        internal static SaveAsLibraryData FWirSqFuyD(string fileName, IWin32Window owner)
+        internal static SaveAsLibraryData GetSaveAsLibraryData(string fileName, IWin32Window owner)
         {
             SaveAsLibraryData data = new SaveAsLibraryData(fileName);
 
@@ -153,18 +153,18 @@ namespace LibraryFiles
         /// </summary>
         internal static SaveAsLibraryData CreateNewLibrary(string fileName, IWin32Window owner)
         {
-            if (qjJrQSOjW6(fileName) != IntPtr.Zero)
+            if (FindLibraryWindow(fileName) != IntPtr.Zero)
             {
                 CoreFormsShared.ErrorMessageBox(Resources.LibraryAlreadyOpenAnotherInstanceSaveAs);
                 return null;
             }
 
-            if (!URtr2bmu38(fileName))
+            if (!ValidateLibraryFileName(fileName))
             {
                 return null;
             }
 
-            return FWirSqFuyD(fileName, owner);
+            return GetSaveAsLibraryData(fileName, owner);
         }
     }
 }

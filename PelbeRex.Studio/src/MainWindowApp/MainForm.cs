@@ -391,7 +391,7 @@ namespace MainWindowApp
             m_MultiProcessingControl.MultiprocessingCombo().Text =
                 Math.Min(AuthState.GetLicenseMaxAuthorizedParallelJobs(), 32).ToString();
 
-            string startupFileName = LibraryFileFactory.aYhr3xfTyG();
+            string startupFileName = LibraryFileFactory.GetStartupFileName();
 
             if (startupFileName != null)
             {
@@ -581,7 +581,7 @@ namespace MainWindowApp
             // colour. The completed handler restores both.
             DisableMultiprocessingControls();
             StatusLabelMessage.ForeColor = System.Drawing.Color.White;
-            StatusStripMain.BackColor = ThemeColors2.VCbr6XE0QO;
+            StatusStripMain.BackColor = ThemeColors2.StatusBarRunningBackground;
         }
 
         private void OnModelRunCompleted(object sender, EventArgs e)
@@ -591,7 +591,7 @@ namespace MainWindowApp
             ApplyMultiBanding();
             RestoreMultiprocessingControls();
             StatusLabelMessage.ForeColor = System.Drawing.Color.Black;
-            StatusStripMain.BackColor = ThemeColors2.M1GrJ9lKLa;
+            StatusStripMain.BackColor = ThemeColors2.StatusBarIdleBackground;
             ((IWinFormApplication)this).SetStatusMessage(string.Empty);
         }
 
@@ -646,16 +646,16 @@ namespace MainWindowApp
         /// </summary>
         private void InitializeLookAndFeel()
         {
-            this.BackColor = ThemeColors2.ERtrAWTrgj;
+            this.BackColor = ThemeColors2.WindowBackground;
 
             // PanelApplicationBackground
             // ------------------------------
-            PanelApplicationBackground.BackColor = ThemeColors2.ERtrAWTrgj;
+            PanelApplicationBackground.BackColor = ThemeColors2.WindowBackground;
             PanelApplicationBackground.Padding = new Padding(6, 4, 6, 0);
 
             // PanelMainClientArea
             // ------------------------------
-            PanelMainClientArea.BackColor = ThemeColors2.ERtrAWTrgj;
+            PanelMainClientArea.BackColor = ThemeColors2.WindowBackground;
             PanelMainClientArea.Padding = new Padding(0, 8, 0, 6);
 
             // SplitContainerMain
@@ -692,7 +692,7 @@ namespace MainWindowApp
         /// </summary>
         private void InitializeStatusBar()
         {
-            StatusStripMain.BackColor = ThemeColors2.M1GrJ9lKLa;
+            StatusStripMain.BackColor = ThemeColors2.StatusBarIdleBackground;
             ProgressBarStatus.Visible = false;
             StatusLabelMessage.Text = "Ready";
             StatusLabelMessage.ForeColor = System.Drawing.Color.Black;
@@ -717,8 +717,8 @@ namespace MainWindowApp
         private void AddToRecentLibraries(string fileName)
         {
             RecentLibraries recent = new RecentLibraries();
-            recent.piLEhLfME6(fileName);
-            recent.KvIEzTAMZF();
+            recent.AddFile(fileName);
+            recent.SaveList();
         }
 
         internal void FocusExplorer()
@@ -764,7 +764,7 @@ namespace MainWindowApp
 
                 CoreFormsShared.SetSplitterDistance(SplitContainerMain, 25);
 
-                SplitContainerMain.BackColor = ThemeColors2.ERtrAWTrgj;
+                SplitContainerMain.BackColor = ThemeColors2.WindowBackground;
                 SplitContainerMain.SplitterWidth = 4;
 
                 m_SessionExplorer.SetLibrary(m_Library);
@@ -1761,7 +1761,7 @@ namespace MainWindowApp
             RecentLibraries recent = new RecentLibraries();
 
             // Open Recent is enabled only when the recent list has at least one entry.
-            cmd.IsEnabled = (recent.xxwrWs0BnP() > 0);
+            cmd.IsEnabled = (recent.GetFileCount() > 0);
         }
 
         private void OnExecuteManagePackages(Command cmd)
@@ -2214,7 +2214,7 @@ namespace MainWindowApp
 
             // A non-zero handle means another window already has this file. After the user agrees,
             // that window is brought forward instead of opening the file twice.
-            IntPtr windowHandle = LibraryFileFactory.qjJrQSOjW6(fileName);
+            IntPtr windowHandle = LibraryFileFactory.FindLibraryWindow(fileName);
 
             if (windowHandle != IntPtr.Zero)
             {
@@ -2223,7 +2223,7 @@ namespace MainWindowApp
                     return false;
                 }
 
-                LibraryFileFactory.qaOrK3ccTt(windowHandle);
+                LibraryFileFactory.ActivateWindow(windowHandle);
 
                 return true;
             }
@@ -2264,7 +2264,7 @@ namespace MainWindowApp
 
             AddToRecentLibraries(libraryFileName);
 
-            this.Text = LibraryFileFactory.MJYrING9oc(libraryFileName);
+            this.Text = LibraryFileFactory.GetWindowTitle(libraryFileName);
 
             // The status report is posted so it runs after this open sequence and the explorer
             // layout have finished.
@@ -2385,8 +2385,8 @@ namespace MainWindowApp
                 {
                     RecentLibraries recent = new RecentLibraries();
 
-                    recent.hExEnSRZwo(menuItem.Identifier());
-                    recent.KvIEzTAMZF();
+                    recent.RemoveFile(menuItem.Identifier());
+                    recent.SaveList();
                 }
             }
             else
@@ -3002,20 +3002,20 @@ namespace MainWindowApp
                 }
 
                 // A file already open in another window cannot be chosen as the target.
-                if (LibraryFileFactory.qjJrQSOjW6(sfd.FileName) != IntPtr.Zero)
+                if (LibraryFileFactory.FindLibraryWindow(sfd.FileName) != IntPtr.Zero)
                 {
                     CoreFormsShared.ErrorMessageBox(Resources.LSEAMTamyi());
                     u.Cancel = true;
                     return;
                 }
 
-                if (!LibraryFileFactory.URtr2bmu38(sfd.FileName))
+                if (!LibraryFileFactory.ValidateLibraryFileName(sfd.FileName))
                 {
                     u.Cancel = true;
                     return;
                 }
 
-                SaveLibData = LibraryFileFactory.FWirSqFuyD(sfd.FileName, this);
+                SaveLibData = LibraryFileFactory.GetSaveAsLibraryData(sfd.FileName, this);
 
                 if (SaveLibData == null)
                 {
@@ -3081,7 +3081,7 @@ namespace MainWindowApp
                     }
 
                     RefreshExplorerAfterSaveAs(saveData.FileName, libraryNode.Text, explorer);
-                    this.Text = LibraryFileFactory.MJYrING9oc(saveData.FileName);
+                    this.Text = LibraryFileFactory.GetWindowTitle(saveData.FileName);
                 }
             }
             finally
@@ -3172,8 +3172,8 @@ namespace MainWindowApp
 
             RecentLibraries recent = new RecentLibraries();
 
-            recent.piLEhLfME6(newFileName);
-            recent.KvIEzTAMZF();
+            recent.AddFile(newFileName);
+            recent.SaveList();
         }
 
         private bool SaveOrRevert(SaveAction action)
@@ -3550,7 +3550,7 @@ namespace MainWindowApp
         private void InitializeMultiprocessingControl()
         {
             m_MultiProcessingControl = new MultiProcessingControl(
-                ThemeColors2.klNrrwLx6i);
+                ThemeColors2.ToolStripBackground);
             m_MultiProcessingControl.MinimumSize = new Size(m_MultiProcessingControl.Width,
                 m_MultiProcessingControl.Height);
 
@@ -4076,7 +4076,7 @@ namespace MainWindowApp
         {
             foreach (DetachForm detachForm in m_DetachedForms)
             {
-                if (LibraryFileFactory.Em3rBENYae(detachForm.Tag, tag))
+                if (LibraryFileFactory.AreTagsEqual(detachForm.Tag, tag))
                 {
                     return detachForm.View;
                 }
@@ -4274,7 +4274,7 @@ namespace MainWindowApp
             // Only the first detached form with a matching tag is closed.
             foreach (DetachForm detachForm in m_DetachedForms)
             {
-                if (LibraryFileFactory.Em3rBENYae(detachForm.Tag, tag))
+                if (LibraryFileFactory.AreTagsEqual(detachForm.Tag, tag))
                 {
                     detachForm.Close();
                     return;
@@ -4293,7 +4293,7 @@ namespace MainWindowApp
 
             foreach (DetachForm detachForm in m_DetachedForms)
             {
-                if (LibraryFileFactory.Em3rBENYae(detachForm.Tag, tag))
+                if (LibraryFileFactory.AreTagsEqual(detachForm.Tag, tag))
                 {
                     detachForm.Text = title;
                     return;
@@ -4312,7 +4312,7 @@ namespace MainWindowApp
 
             foreach (DetachForm detachForm in m_DetachedForms)
             {
-                if (LibraryFileFactory.Em3rBENYae(detachForm.Tag, tag))
+                if (LibraryFileFactory.AreTagsEqual(detachForm.Tag, tag))
                 {
                     // The form is restored from minimized before being activated, so it becomes
                     // visible.
@@ -4363,7 +4363,7 @@ namespace MainWindowApp
 
             for (int p = m_DetachedForms.Count - 1; p >= 0; p--)
             {
-                // The tag is matched by reference here. Elsewhere LibraryFileFactory.Em3rBENYae is
+                // The tag is matched by reference here. Elsewhere LibraryFileFactory.AreTagsEqual is
                 // used.
                 if (m_DetachedForms[p].Tag == detachForm.Tag)
                 {
@@ -4886,7 +4886,7 @@ namespace MainWindowApp
             AddPackageSettings settings = new AddPackageSettings();
 
             settings.CurrentDataProvider = value;
-            settings.gPIEbGwkR3();
+            settings.SaveSettings();
         }
 
         /// <summary>
@@ -4921,7 +4921,7 @@ namespace MainWindowApp
             AddPackageSettings settings = new AddPackageSettings();
 
             settings.CurrentOpenLibraryFolder = value;
-            settings.gPIEbGwkR3();
+            settings.SaveSettings();
         }
 
         /// <summary>
@@ -4954,7 +4954,7 @@ namespace MainWindowApp
             AddPackageSettings settings = new AddPackageSettings();
 
             settings.CurrentAddPackageFolder = value;
-            settings.gPIEbGwkR3();
+            settings.SaveSettings();
         }
 
         /// <summary>

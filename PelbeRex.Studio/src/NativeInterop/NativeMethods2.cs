@@ -13,13 +13,13 @@ namespace NativeInterop
         /// The hit-test record of TCM_HITTEST: a client point, and the flags the control returns.
         /// </summary>
         [StructLayout(LayoutKind.Sequential)]
-        internal struct YPcXogsKomBstocmNBS
+        internal struct TCHITTESTINFO
         {
             public int X;
             public int Y;
             public uint Flags;
 
-            public YPcXogsKomBstocmNBS(int x, int y)
+            public TCHITTESTINFO(int x, int y)
             {
                 X = x;
                 Y = y;
@@ -33,20 +33,20 @@ namespace NativeInterop
         [StructLayout(LayoutKind.Sequential)]
         internal struct NativeRect
         {
-            public int jxPJsWrdeu;
-            public int vqVJf5MsrV;
-            public int fYWJOyiprT;
-            public int OdUJWbuVu4;
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
         }
 
         [DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Auto)]
-        internal static extern IntPtr VpRECjHIqm(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+        internal static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
         /// TCM_HITTEST: the index of the tab under the record's point, or -1. The tab rectangles
         /// are asked of the control itself, so the test gives the same answer on every platform.
         /// </summary>
-        internal static int cY9EFaeTuZ(IntPtr hWnd, int msg, IntPtr wParam, ref YPcXogsKomBstocmNBS lParam)
+        internal static int SendHitTestMessage(IntPtr hWnd, int msg, IntPtr wParam, ref TCHITTESTINFO lParam)
         {
             TabControl tabControl = Control.FromHandle(hWnd) as TabControl;
 
@@ -75,7 +75,7 @@ namespace NativeInterop
         /// <summary>
         /// Packs two 16-bit values into an LPARAM, low word first (MAKELPARAM).
         /// </summary>
-        internal static IntPtr ePDET5p6hg(int low, int high)
+        internal static IntPtr MakeLParam(int low, int high)
         {
             return new IntPtr((high << 16) | (low & 0xFFFF));
         }

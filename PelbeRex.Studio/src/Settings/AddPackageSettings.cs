@@ -43,7 +43,7 @@ namespace PelbeRex.Core.Forms
         /// <summary>
         /// Saves the settings.
         /// </summary>
-        public void gPIEbGwkR3()
+        public void SaveSettings()
         {
             Save();
         }

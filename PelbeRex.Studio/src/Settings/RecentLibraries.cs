@@ -31,16 +31,16 @@ namespace Settings
         /// <summary>
         /// Puts a library file at the top of the list.
         /// </summary>
-        public void piLEhLfME6(string fileName)
+        public void AddFile(string fileName)
         {
-            hExEnSRZwo(fileName);
+            RemoveFile(fileName);
             GetFiles().Insert(0, fileName);
         }
 
         /// <summary>
         /// Removes a library file from the list.
         /// </summary>
-        public void hExEnSRZwo(string fileName)
+        public void RemoveFile(string fileName)
         {
             StringCollection files = GetFiles();
 
@@ -56,7 +56,7 @@ namespace Settings
         /// <summary>
         /// The number of library files in the list.
         /// </summary>
-        public int xxwrWs0BnP()
+        public int GetFileCount()
         {
             return GetFiles().Count;
         }
@@ -64,7 +64,7 @@ namespace Settings
         /// <summary>
         /// Saves the list.
         /// </summary>
-        public void KvIEzTAMZF()
+        public void SaveList()
         {
             Save();
         }

@@ -13,7 +13,7 @@ namespace SplitContainers
         public FlatSplitContainer()
         {
             Dock = DockStyle.Fill;
-            BackColor = ThemeColors2.ERtrAWTrgj;
+            BackColor = ThemeColors2.WindowBackground;
             SplitterWidth = 4;
             // Not selectable, so the splitter never takes keyboard focus.
             SetStyle(ControlStyles.Selectable, false);
@@ -21,7 +21,7 @@ namespace SplitContainers
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            e.Graphics.Clear(ThemeColors2.ERtrAWTrgj);
+            e.Graphics.Clear(ThemeColors2.WindowBackground);
         }
     }
 }

@@ -23,12 +23,12 @@ namespace ViewHosting
         {
             m_Title = title;
 
-            m_ActiveTextBrush = new SolidBrush(ThemeColors2.MNGr06gCw3);
-            m_InactiveTextBrush = new SolidBrush(ThemeColors2.oTDr81CJUn);
-            m_ActiveBackBrush = new SolidBrush(ThemeColors2.HijrNYoB8Q);
+            m_ActiveTextBrush = new SolidBrush(ThemeColors2.ActiveText);
+            m_InactiveTextBrush = new SolidBrush(ThemeColors2.InactiveText);
+            m_ActiveBackBrush = new SolidBrush(ThemeColors2.HeaderBackground);
             // Active and inactive backgrounds use the same color here, so only the text brush
             // tells the states apart.
-            m_InactiveBackBrush = new SolidBrush(ThemeColors2.HijrNYoB8Q);
+            m_InactiveBackBrush = new SolidBrush(ThemeColors2.HeaderBackground);
 
             m_StringFormat = new StringFormat
             {
