@@ -461,7 +461,7 @@ namespace PelbeRex.Core
             }
 
             // Add -9999 for NULL
-            if (col.AllowDBNull) { lookupValues.Add(-9999); }
+            if (col.AllowDBNull) { lookupValues.Add(CoreConstants.CHART_INCLUDE_DATA_NULL_ID); }
 
             return lookupValues;
         }

@@ -58,7 +58,7 @@ namespace PelbeRex.Core
             if (col.AllowDBNull == true)
             {
                 // Id -9999 marks the blank entry so it stays apart from the real value ids.
-                this.Items.Add(new JsonChartFilterItem(-9999, "(Blank)"));
+                this.Items.Add(new JsonChartFilterItem(CoreConstants.CHART_INCLUDE_DATA_NULL_ID, "(Blank)"));
             }
         }
     }

@@ -118,7 +118,7 @@ namespace PelbeRex.Core
                 string separator = "-";
                 // With this separator the suffix is "-" + "-9999", which is "--9999". An include
                 // key that carries this "none" value is not remapped. It is selected as it stands.
-                int noneValue = -9999;
+                int noneValue = CoreConstants.CHART_INCLUDE_DATA_NULL_ID;
 
                 string noneSuffix;
                 noneSuffix = separator + noneValue.ToString(CultureInfo.InvariantCulture);

@@ -43,8 +43,8 @@ namespace PelbeRex.Core
         /// These defaults are always overwritten by Initialize, since every constructor calls it.
         /// </summary>
         private string m_CellSizeUnits = "Undefined";
-        private double m_NoDataValue = -9999;
-        private int m_NoDataValueInt = -9999;
+        private double m_NoDataValue = Spatial.DefaultNoDataValue;
+        private int m_NoDataValueInt = Spatial.DefaultNoDataValue;
 
         public PelbeRexRaster(string fileName, RasterDataType loadAsType, bool loadData, int band)
         {
@@ -384,7 +384,7 @@ namespace PelbeRex.Core
 
             for (int i = 0; i < TotalCells; i++)
             {
-                m_IntCells[i] = -9999;
+                m_IntCells[i] = Spatial.DefaultNoDataValue;
             }
         }
 
@@ -397,7 +397,7 @@ namespace PelbeRex.Core
 
             for (int i = 0; i < TotalCells; i++)
             {
-                m_DblCells[i] = -9999;
+                m_DblCells[i] = Spatial.DefaultNoDataValue;
             }
         }
 
@@ -410,7 +410,7 @@ namespace PelbeRex.Core
 
             for (int i = 0; i < TotalCells; i++)
             {
-                m_FloatCells[i] = -9999f;
+                m_FloatCells[i] = Spatial.DefaultNoDataValue;
             }
         }
 
@@ -422,7 +422,7 @@ namespace PelbeRex.Core
         {
             for (int i = 0; i < TotalCells; i++)
             {
-                if (!MathUtilities.CompareDoublesEqual(m_DblCells[i], -9999.0, double.Epsilon))
+                if (!MathUtilities.CompareDoublesEqual(m_DblCells[i], Spatial.DefaultNoDataValue, double.Epsilon))
                 {
                     m_DblCells[i] *= multiplier;
                 }
@@ -433,7 +433,7 @@ namespace PelbeRex.Core
         {
             for (int i = 0; i < TotalCells; i++)
             {
-                if (!MathUtilities.CompareFloatsEqual(m_FloatCells[i], -9999f, float.Epsilon))
+                if (!MathUtilities.CompareFloatsEqual(m_FloatCells[i], Spatial.DefaultNoDataValue, float.Epsilon))
                 {
                     m_FloatCells[i] *= multiplier;
                 }
@@ -452,14 +452,14 @@ namespace PelbeRex.Core
             {
                 double value = m_DblCells[i];
                 double addValue = rasterAdd.m_DblCells[i];
-                if (MathUtilities.CompareDoublesEqual(value, -9999.0, double.Epsilon))
+                if (MathUtilities.CompareDoublesEqual(value, Spatial.DefaultNoDataValue, double.Epsilon))
                 {
-                    if (!MathUtilities.CompareDoublesEqual(addValue, -9999.0, double.Epsilon))
+                    if (!MathUtilities.CompareDoublesEqual(addValue, Spatial.DefaultNoDataValue, double.Epsilon))
                     {
                         value = addValue;
                     }
                 }
-                else if (!MathUtilities.CompareDoublesEqual(addValue, -9999.0, double.Epsilon))
+                else if (!MathUtilities.CompareDoublesEqual(addValue, Spatial.DefaultNoDataValue, double.Epsilon))
                 {
                     value += addValue;
                 }
@@ -477,14 +477,14 @@ namespace PelbeRex.Core
             {
                 float num = m_FloatCells[i];
                 float num2 = rasterAdd.m_FloatCells[i];
-                if (MathUtilities.CompareFloatsEqual(num, -9999f, float.Epsilon))
+                if (MathUtilities.CompareFloatsEqual(num, Spatial.DefaultNoDataValue, float.Epsilon))
                 {
-                    if (!MathUtilities.CompareFloatsEqual(num2, -9999f, float.Epsilon))
+                    if (!MathUtilities.CompareFloatsEqual(num2, Spatial.DefaultNoDataValue, float.Epsilon))
                     {
                         num = num2;
                     }
                 }
-                else if (!MathUtilities.CompareFloatsEqual(num2, -9999f, float.Epsilon))
+                else if (!MathUtilities.CompareFloatsEqual(num2, Spatial.DefaultNoDataValue, float.Epsilon))
                 {
                     num += num2;
                 }
@@ -510,12 +510,12 @@ namespace PelbeRex.Core
             // comparisons always have a usable sentinel.
             if (double.IsNaN(value) || double.IsInfinity(value))
             {
-                return -9999;
+                return Spatial.DefaultNoDataValue;
             }
 
             if (value < -2147483648.0 || value > 2147483647.0)
             {
-                return -9999;
+                return Spatial.DefaultNoDataValue;
             }
 
             // Convert.ToInt32 rounds to the nearest integer, with ties going to even, so 2.5

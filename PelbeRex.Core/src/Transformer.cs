@@ -125,11 +125,11 @@ namespace PelbeRex.Core
                 {
                     if (inputRaster.DataType == RasterDataType.DTInteger)
                     {
-                        inputRaster.IntCells[i] = -9999;
+                        inputRaster.IntCells[i] = Spatial.DefaultNoDataValue;
                     }
                     else
                     {
-                        inputRaster.DblCells[i] = -9999d;
+                        inputRaster.DblCells[i] = Spatial.DefaultNoDataValue;
                     }
                 }
             }
@@ -335,7 +335,7 @@ namespace PelbeRex.Core
             p.InBuf = sharedInputBufferManager.GetSharedIntBuffer();
 
             int[] OutBuf = sharedOutputBufferManager.GetSharedIntBuffer();
-            for (int i = 0; i < OutBuf.Length; i++) OutBuf[i] = -9999;
+            for (int i = 0; i < OutBuf.Length; i++) OutBuf[i] = Spatial.DefaultNoDataValue;
 
             using (Driver outputRasterDriver = Gdal.GetDriverByName("GTiff"))
             {
@@ -364,7 +364,7 @@ namespace PelbeRex.Core
                         }
                         // No need for lock the outRaster object here because we're using a dedicated dataset
                         outBand.WriteRaster(0, 0, outBand.XSize, outBand.YSize, OutBuf, p.template.Width, p.template.Height, 0, 0);
-                        outBand.SetNoDataValue(-9999d);
+                        outBand.SetNoDataValue(Spatial.DefaultNoDataValue);
                     }
                     outRaster.FlushCache();
                 }
@@ -389,7 +389,7 @@ namespace PelbeRex.Core
             p.InBuf = sharedInputBufferManager.GetSharedDoubleBuffer();
 
             double[] OutBuf = sharedOutputBufferManager.GetSharedDoubleBuffer();
-            for (int i = 0; i < OutBuf.Length; i++) OutBuf[i] = -9999d;
+            for (int i = 0; i < OutBuf.Length; i++) OutBuf[i] = Spatial.DefaultNoDataValue;
 
             using (Driver outputRasterDriver = Gdal.GetDriverByName("GTiff"))
             {
@@ -419,7 +419,7 @@ namespace PelbeRex.Core
                         }
                         // No need for lock the outRaster object here because we're using a dedicated dataset
                         outBand.WriteRaster(0, 0, outBand.XSize, outBand.YSize, OutBuf, p.template.Width, p.template.Height, 0, 0);
-                        outBand.SetNoDataValue(-9999d);
+                        outBand.SetNoDataValue(Spatial.DefaultNoDataValue);
                     }
                     outRaster.FlushCache();
                 }
@@ -444,7 +444,7 @@ namespace PelbeRex.Core
             p.InBuf = sharedInputBufferManager.GetSharedFloatBuffer();
 
             float[] OutBuf = sharedOutputBufferManager.GetSharedFloatBuffer();
-            for (int i = 0; i < OutBuf.Length; i++) OutBuf[i] = -9999f;
+            for (int i = 0; i < OutBuf.Length; i++) OutBuf[i] = Spatial.DefaultNoDataValue;
 
             using (Driver outputRasterDriver = Gdal.GetDriverByName("GTiff"))
             {
@@ -473,7 +473,7 @@ namespace PelbeRex.Core
                         }
                         // No need for lock the outRaster object here because we're using a dedicated dataset
                         outBand.WriteRaster(0, 0, outBand.XSize, outBand.YSize, OutBuf, p.template.Width, p.template.Height, 0, 0);
-                        outBand.SetNoDataValue(-9999d);
+                        outBand.SetNoDataValue(Spatial.DefaultNoDataValue);
                     }
                     outRaster.FlushCache();
                 }

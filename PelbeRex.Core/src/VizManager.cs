@@ -346,7 +346,7 @@ namespace PelbeRex.Core
 
                 // -9999 is the id used for a blank filter value; it becomes an IS NULL test rather
                 // than an equality test, because blank values are stored as nulls.
-                if (item.Id == -9999)
+                if (item.Id == CoreConstants.CHART_INCLUDE_DATA_NULL_ID)
                 {
                     //Blank data showed as (Blank) in editor and NODATA in database
                     expression = parentExpression + string.Format(CultureInfo.InvariantCulture, "([{0}] IS NULL) AND ", item.Column);
@@ -427,15 +427,15 @@ namespace PelbeRex.Core
                     //If the blank id already exists in the list, don't insert it.  This handles the situation when there are two identical
                     //display values with one being -9999 and one not.
 
-                    isBlankPresent |= id == -9999;
+                    isBlankPresent |= id == CoreConstants.CHART_INCLUDE_DATA_NULL_ID;
                 }
             }
 
             //If we allow nulls, include an option for blanks, but only if the blank option wasn't already added in the above code.
 
-            if (!isBlankPresent && meta.AllowDBNull && criteria.IsIncludeDataItemSelected(cVar.Name, columnName, -9999, validationTable.DataSource.TableName))
+            if (!isBlankPresent && meta.AllowDBNull && criteria.IsIncludeDataItemSelected(cVar.Name, columnName, CoreConstants.CHART_INCLUDE_DATA_NULL_ID, validationTable.DataSource.TableName))
             {
-                includeItems.Add(new IncludeDataItem(-9999, "(Blank)", columnName));
+                includeItems.Add(new IncludeDataItem(CoreConstants.CHART_INCLUDE_DATA_NULL_ID, "(Blank)", columnName));
             }
 
             //If we didn't select any items, select all items.  This handles case where the filter choice wasn't saved correctly or if a new ID
@@ -458,14 +458,14 @@ namespace PelbeRex.Core
                     //If the blank id already exists in the list, don't insert it.  This handles the situation when there are two identical
                     //display values with one being -9999 and one not.
 
-                    isBlankPresent |= id == -9999;
+                    isBlankPresent |= id == CoreConstants.CHART_INCLUDE_DATA_NULL_ID;
                 }
 
                 //If we allow nulls, include an option for blanks, but only if the blank option wasn't already added in the above code.
 
                 if (!isBlankPresent && meta.AllowDBNull)
                 {
-                    includeItems.Add(new IncludeDataItem(-9999, "(Blank)", columnName));
+                    includeItems.Add(new IncludeDataItem(CoreConstants.CHART_INCLUDE_DATA_NULL_ID, "(Blank)", columnName));
                 }
             }
 
@@ -499,7 +499,7 @@ namespace PelbeRex.Core
                     //If the blank id already exists in the list, don't insert it.  This handles the situation when there are two identical
                     //display values with one being -9999 and one not.
 
-                    isBlankPresent |= id == -9999;
+                    isBlankPresent |= id == CoreConstants.CHART_INCLUDE_DATA_NULL_ID;
                 }
             }
 
@@ -507,9 +507,9 @@ namespace PelbeRex.Core
 
             if (!isBlankPresent && meta.AllowDBNull)
             {
-                if (criteria.IsIncludeDataItemSelected(cVar.Name, columnName, -9999, validationTable.DataSource.TableName))
+                if (criteria.IsIncludeDataItemSelected(cVar.Name, columnName, CoreConstants.CHART_INCLUDE_DATA_NULL_ID, validationTable.DataSource.TableName))
                 {
-                    include.Add(new IncludeDataItem(-9999, "(Blank)", columnName));
+                    include.Add(new IncludeDataItem(CoreConstants.CHART_INCLUDE_DATA_NULL_ID, "(Blank)", columnName));
                 }
 
                 // The blank option counts as one more possible value whether or not it is
@@ -553,7 +553,7 @@ namespace PelbeRex.Core
                 {
                     foreach (IncludeDataItem dataItem in dataItems)
                     {
-                        if (dataItem.Id == -9999)
+                        if (dataItem.Id == CoreConstants.CHART_INCLUDE_DATA_NULL_ID)
                         {
                             isNullRequired = true;
                         }
