@@ -4120,7 +4120,7 @@ namespace PelbeRex.Core
             // Translate parameters
             if (v != DBNull.Value)
             {
-                // #254 Convert to the correct data type for the column
+                // Convert to the correct data type for the column
                 Type t = _data.Columns[columnName].DataType;
 
                 // String input is parsed from the original value, not from v. NumberStyles.Any
