@@ -184,16 +184,16 @@ namespace PelbeRex.Core.Forms
             // The bottom padding of 3 gives top = 2, so the border sits 2 pixels above the panel
             // bottom, which leaves a gap next to the splitter.
             Padding padding = mySplitContainer.Panel1.Padding;
+            Rectangle panel = mySplitContainer.Panel1.ClientRectangle;
 
             using (Pen pen = new Pen(CoreFormsConstants.COLOR_CONTAINER_BORDER))
             {
                 // The name top holds the inset from the bottom edge and is not a y coordinate.
                 int top = padding.Bottom - 1;
-                Rectangle cr = mySplitContainer.Panel1.ClientRectangle;
-                int left = cr.Left;
-                int upperTop = cr.Top;
-                int right = cr.Right - 1;
-                int bottom = cr.Bottom - 1 - top;
+                int left = panel.Left;
+                int upperTop = panel.Top;
+                int right = panel.Right - 1;
+                int bottom = panel.Bottom - 1 - top;
                 e.Graphics.DrawLine(pen, left, upperTop, left, bottom);
                 e.Graphics.DrawLine(pen, left, bottom, right, bottom);
                 e.Graphics.DrawLine(pen, right, bottom, right, upperTop);
@@ -201,7 +201,6 @@ namespace PelbeRex.Core.Forms
 
             // A white line is drawn over the top edge after the border, so the top of the panel
             // has no border line.
-            Rectangle panel = mySplitContainer.Panel1.ClientRectangle;
             e.Graphics.DrawLine(Pens.White, panel.Left, panel.Top, panel.Right - 1, panel.Top);
         }
 

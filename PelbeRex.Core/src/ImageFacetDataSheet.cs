@@ -87,14 +87,11 @@ namespace PelbeRex.Core
                     vidLookup.Add(vid, true);
                 }
 
-                foreach (DataRow dr in drs)
+                if (!CoreShared.CanImportFacetRecordsForFileViz(id, this.Project, drs, "core_Image"))
                 {
-                    if (!CoreShared.CanImportFacetRecordsForFileViz(id, this.Project, drs, "core_Image"))
-                    {
-                        DataRow viz = this.GetImageRow(id);
-                        string name = Convert.ToString(viz["Name"]);
-                        CoreShared.ThrowDataException(PelbeRex.Core.Properties.Resources.CORE_ERROR_NESTING_CANNOT_IMPORT_FACET_DATA, name);
-                    }
+                    DataRow viz = this.GetImageRow(id);
+                    string name = Convert.ToString(viz["Name"]);
+                    CoreShared.ThrowDataException(PelbeRex.Core.Properties.Resources.CORE_ERROR_NESTING_CANNOT_IMPORT_FACET_DATA, name);
                 }
             }
         }

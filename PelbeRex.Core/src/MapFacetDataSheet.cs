@@ -114,15 +114,11 @@ namespace PelbeRex.Core
 
                 // (2) Add a rule to ensure we can safely import the facet records as a group.
 
-                foreach (DataRow dr in mapFacetRecords)
+                // The map's own row holds the nesting setting and the name for the error message.
+                if (!CoreShared.CanImportFacetRecordsForFileViz(mapId, Project, mapFacetRecords, "core_Map"))
                 {
-                    // The map's own row holds the nesting setting and the name for the error
-                    // message.
-                    if (!CoreShared.CanImportFacetRecordsForFileViz(mapId, Project, mapFacetRecords, "core_Map"))
-                    {
-                        string mapName = Convert.ToString(GetParentMapRecord(mapId)[MapColumn.Name.ToString()]);
-                        CoreShared.ThrowDataException(Resources.CORE_ERROR_NESTING_CANNOT_IMPORT_FACET_DATA, new string[] { mapName });
-                    }
+                    string mapName = Convert.ToString(GetParentMapRecord(mapId)[MapColumn.Name.ToString()]);
+                    CoreShared.ThrowDataException(Resources.CORE_ERROR_NESTING_CANNOT_IMPORT_FACET_DATA, new string[] { mapName });
                 }
             }
         }
