@@ -140,8 +140,8 @@ namespace PelbeRex.Core
                     PanelFixedYAxisIntervals ,
                     PanelNoDataAsZero        ,
                     PanelShowDataPoints      ,
-                    PanelTitleFont           ,
                     PanelAxisFont            ,
+                    PanelTitleFont           ,
                     Criteria                 ,
                     LayoutName 
                     FROM TEMP_TABLE

@@ -201,5 +201,22 @@ namespace PelbeRex.Tests
             Assert.Equal(new[] { "1,1,Base case" }, ListScenarios(lib, work));
         }
 
+        // A 2.x library's chart table is rebuilt by the 0.101 chart step, which --update runs on
+        // such a library: every chart keeps its own panel title font and panel axis font.
+        [Fact]
+        public void ChartUpdateKeepsEachPanelFont()
+        {
+            string lib = Path.Combine(TestPaths.NewTempFolder(), "charts.ssim");
+            Sql(lib,
+                "CREATE TABLE STime_Chart(ChartID, ProjectID, Name, IsReadOnly, ChartType, TimestepsLine, TimestepsColumn, IterationType, Iteration, ErrorBarType, ErrorBarMinPercentile, ErrorBarMaxPercentile, ChartTitleLeft, ChartTitleBottom, ChartTitleFont, ChartShowLegend, ChartLegendFont, ShowScenarioID, PanelYAxisSameScale, PanelYAxisMinZero, PanelShowToolTips, PanelShowTitles, PanelFixedYAxisIntervals, PanelNoDataAsZero, PanelShowDataPoints, PanelTitleFont, PanelAxisFont, Criteria, LayoutName)",
+                "INSERT INTO STime_Chart(ChartID, PanelTitleFont, PanelAxisFont) VALUES(1, 'Title font', 'Axis font')");
+
+            using (PelbeRex.Core.DataStore store = PelbeRex.Core.Session.CreateDataStore(lib))
+            {
+                typeof(PelbeRex.Core.Library).Assembly.GetType("PelbeRex.Core.STimeUpdates").GetMethod("Update_0_101").Invoke(null, new object[] { store });
+            }
+
+            Assert.Equal(1, Count(lib, "SELECT count(*) FROM STime_Chart WHERE PanelTitleFont = 'Title font' AND PanelAxisFont = 'Axis font'"));
+        }
     }
 }
