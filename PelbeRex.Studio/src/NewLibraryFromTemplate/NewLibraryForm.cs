@@ -411,6 +411,15 @@ namespace NewLibraryFromTemplate
             }
 
             string folder = this.folderTextBox.Text.Trim();
+
+            // A name or folder with characters that a path can't hold is refused before the path
+            // is made, as Path.Combine would throw on it.
+            if (fileName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || folder.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
+            {
+                CoreFormsShared.InformationMessageBox("The file name or folder contains characters that are not allowed.");
+                return;
+            }
+
             string path = Path.Combine(folder, fileName);
 
             // The check uses the name without its extension, so a blank entry, which has become
