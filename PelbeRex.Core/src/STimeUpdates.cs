@@ -174,6 +174,11 @@ namespace PelbeRex.Core
 
             // Rename all the other [STime_Map] and [STime_Chart] tables ([STime_MapXXX] and [STime_ChartXXX])
             RenameTablesWithPrefix(store, "STime_", "corestime_");
+
+            // RenameTable names a renamed table's key after the table, here ChartsId and MapsId.
+            // The steps from 0.104 on read ChartID and MapID, so the keys take those names back.
+            if (CoreShared.TableHasColumn("corestime_Charts", "ChartsId", store)) RenameColumn(store, "corestime_Charts", "ChartsId", "ChartID");
+            if (CoreShared.TableHasColumn("corestime_Maps", "MapsId", store)) RenameColumn(store, "corestime_Maps", "MapsId", "MapID");
         }
 
         [Update(0.103, "This update adds the new internal [gamma] distribution type")]

@@ -201,10 +201,11 @@ namespace PelbeRex.Tests
             Assert.Equal(new[] { "1,1,Base case" }, ListScenarios(lib, work));
         }
 
-        // A 2.x library's chart table is rebuilt by the 0.101 chart step, which --update runs on
-        // such a library: every chart keeps its own panel title font and panel axis font.
+        // A 2.x library's chart table goes through the chart steps that --update runs on such a
+        // library: 0.101 rebuilds it, 0.102 renames it, 0.104 rebuilds it again from its rows. Every
+        // chart keeps its id, its panel title font and its panel axis font.
         [Fact]
-        public void ChartUpdateKeepsEachPanelFont()
+        public void ChartUpdatesKeepEachChartAndItsPanelFonts()
         {
             string lib = Path.Combine(TestPaths.NewTempFolder(), "charts.ssim");
             Sql(lib,
@@ -213,10 +214,13 @@ namespace PelbeRex.Tests
 
             using (PelbeRex.Core.DataStore store = PelbeRex.Core.Session.CreateDataStore(lib))
             {
-                typeof(PelbeRex.Core.Library).Assembly.GetType("PelbeRex.Core.STimeUpdates").GetMethod("Update_0_101").Invoke(null, new object[] { store });
+                foreach (string step in new[] { "Update_0_101", "Update_0_102", "Update_0_104" })
+                {
+                    typeof(PelbeRex.Core.Library).Assembly.GetType("PelbeRex.Core.STimeUpdates").GetMethod(step).Invoke(null, new object[] { store });
+                }
             }
 
-            Assert.Equal(1, Count(lib, "SELECT count(*) FROM STime_Chart WHERE PanelTitleFont = 'Title font' AND PanelAxisFont = 'Axis font'"));
+            Assert.Equal(1, Count(lib, "SELECT count(*) FROM corestime_Charts WHERE ChartID = 1 AND PanelTitleFont = 'Title font' AND PanelAxisFont = 'Axis font'"));
         }
     }
 }
