@@ -599,7 +599,7 @@ namespace PelbeRex.Core
         // Print unless quiet flag is specified
         protected void PrintQuiet(string text)
         {
-            PrintQuiet(text, null);
+            PrintQuiet("{0}", text);
         }
 
         // Format and print unless quiet flag is specified
